@@ -1,0 +1,140 @@
+using System.Net.Http.Json;
+using Microsoft.JSInterop;
+using Zalbezo.Shared;
+
+namespace Zalbezo.Client.Data
+{
+  /// <summary>
+  /// Class to provide on-demand loading of javascript library files
+  /// </summary>
+  
+  public class BFLazyJS : IBFLazyJS, IDisposable
+  {
+    private readonly IJSRuntime js;
+    private readonly HttpClient httpNA;
+    private bool IsLoading;
+    /// <summary>
+    /// With an empty list FetchLazyJS loads nothing.
+    /// </summary>
+    private readonly string[] jsFiles = new string[] {
+    };
+    public BFLazyJS(IJSRuntime jsrt ,IHttpClientFactory clf)
+    {
+      js = jsrt;
+      httpNA = clf.CreateClient("Zalbezo.ServerAPI.NoAuthenticationClient");
+    }
+
+    public async Task InitLazy(int idel=1000)
+    {
+      await Task.Delay(idel);
+      Console.WriteLine("JSLazy - starting lazy js load");
+      await FetchLazyJS();
+    }
+    public async Task FetchLazyJS()
+    {
+      // Guards against overlapping loads while one is still running; the flag is not reset if a
+      // call throws.
+      if (IsLoading) return;
+      IsLoading = true;
+
+      for (int i=0;i<jsFiles.Length;i++)
+      {
+        // The PWA cache is tried first; the server is contacted only on a miss.
+        if (!await js.InvokeAsync<bool>("bfapp.LoadJSFromPWACache", jsFiles[i]))
+        {
+          // file in pwa cache not available --> fetch file length from server
+          
+          await FetchJSFile(jsFiles[i]);
+        }
+      }
+
+
+      IsLoading = false;
+    }
+
+    public async Task FetchJSFile(string sfile)
+    {
+      var rsl = await GetJSFileSize(sfile);
+      Console.WriteLine("rsl " + rsl);
+      // A size of -1 on error or 0 for an empty file skips the download.
+      if (Convert.ToInt64(rsl) > 0)
+      {
+        long ttb = Convert.ToInt64(rsl);
+        long lbt = 0;
+        byte[] btrs = new byte[ttb];
+        bool bErr = false;
+        while (lbt < ttb)
+        {
+          FileChunk ck = null;
+          ck = await GetJSLazyFile(sfile, lbt);
+          // if chunk is still null req timed out -
+          if (ck != null)
+          {
+            // A chunk with null Data throws here; only a null chunk is handled as an error.
+            Buffer.BlockCopy(ck.Data, 0, btrs, Convert.ToInt32(lbt), ck.Data.Length);
+            lbt += ck.Data.Length;
+          }
+          if (ck == null)
+          {
+            Console.WriteLine("# Error js lazy loading!");
+            bErr = true;
+            break;
+          }
+
+        }
+        if (!bErr)
+        {
+          Console.WriteLine("Finished downloading:: " + sfile);
+          string sScript = "";
+          if (js is IJSUnmarshalledRuntime manipulator)
+          {
+            // Unmarshalled interop hands the raw bytes to the script loader; on other runtimes
+            // sScript stays empty and an empty string is still cached.
+            sScript = manipulator.InvokeUnmarshalled<byte[], string>("bfapp.AppendScript", btrs);
+          }
+          if (sScript != null)
+          {
+            //write to pwa cache
+            _ = js.InvokeVoidAsync("bfapp.AppendToPWACache", sfile, sScript);
+          }
+          }
+      }
+    }
+
+    public async Task<long> GetJSFileSize(string sfile)
+    {
+      try
+      {
+        HttpResponseMessage response;
+        // The file name is appended directly to the route without a separator.
+        response = await httpNA.GetAsync("api/lazyjs/GetLength" + sfile);
+        if (response.IsSuccessStatusCode)
+        {
+          var rsl = await response.Content.ReadAsStringAsync();
+          return Convert.ToInt64(rsl);
+        }
+      }
+      catch (Exception) { return -1; }
+      return -1;
+    }
+    public async Task<FileChunk> GetJSLazyFile(string sfile, long offset)
+    {
+      try
+      {
+        HttpResponseMessage response;
+        response = await httpNA.GetAsync("api/lazyjs/GetChunk" + sfile + "/" + offset);
+        if (response.IsSuccessStatusCode)
+          return await response.Content.ReadFromJsonAsync<FileChunk>();
+      }
+      catch (HttpRequestException) { Console.WriteLine("BFPubWebService::DownloadFileChunk HTTP Exception"); }
+      return null;
+    }
+
+    #region IDisposable Support
+    public void Dispose()
+    {
+      httpNA.Dispose();
+    }
+    #endregion
+  }
+}
