@@ -1,0 +1,1 @@
+window.bfapp = window.bfapp || {};

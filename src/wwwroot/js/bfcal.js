@@ -1,0 +1,1 @@
+window.bfcal = window.bfcal || {};

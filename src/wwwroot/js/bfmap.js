@@ -1,0 +1,1 @@
+window.bfmap = window.bfmap || {};

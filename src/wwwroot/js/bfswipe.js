@@ -1,0 +1,1 @@
+window.bfswipe = window.bfswipe || {};
