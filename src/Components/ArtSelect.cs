@@ -1,15 +1,10 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
-using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Zalbezo.Client.Components.VSnip;
 using Zalbezo.Client.Service;
-using Zalbezo.Shared;
 using Microsoft.JSInterop;
-using static Zalbezo.Client.Utils.LibFX;
-using System.Net.Http.Json;
-using System.Text.Json;
 using Zalbezo.Shared.BKat;
 
 /**

@@ -1,12 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Security.Claims;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Routing;
-using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
@@ -19,8 +16,6 @@ namespace Zalbezo.Client.Components
     public partial class BFCts : ComponentBase
     {
 
-        protected EdMds edMd;
-        protected EdMds sbeMd;
         protected bool resSel;
 
         protected bool bShow { get; set; } = false;
@@ -262,7 +257,7 @@ namespace Zalbezo.Client.Components
                 // Notes whose clc has bit 1 set and that have no done date sort last, because
                 // false orders before true. Within each group, the newest mdt comes first.
                 lstNotes = lst.OrderBy(p => p.clc != null && ((p.clc & 1) > 0) && !p.dtDone.HasValue).ThenByDescending(p => p.mdt).ToList();
-                OnSubMdChange();
+                OnSubMdChange(null);
             }
             dpNotes = false;
             StateHasChanged();
@@ -340,7 +335,7 @@ namespace Zalbezo.Client.Components
             // The command is chosen before CloseEditSave runs, so it reflects the edit state as it
             // was when the button was pressed.
             var cmd = editCtx != null ? "dismiss-edit" : AspCtx != null ? "close-edit" : "dlg-cts-close";
-            await CloseEditSave();
+            await OnDropDragClick1(brk);
             if (!brk)
             {
                 await _jsRt.InvokeAsync<string>("bfapp.bfCt.HdBtnPress", cmd);
@@ -734,10 +729,7 @@ namespace Zalbezo.Client.Components
                                 {
                                     ((BFCont)editCtx.Model).mak = edOpt == 1 ? (int?)0 : null;
                                 }
-                                // The concatenated tpa + tpo + cat strings are parsed as one hex
-                                // number. For example, "1", "0" and "A" give 0x10A, which is 266.
-                                // Null parts add nothing, and an empty or non-hex result throws.
-                                var iNCnt = await _dts.UpdBFCont((BFCont)editCtx.Model, int.Parse(((BFCont)editCtx.Model).tpa + ((BFCont)editCtx.Model).tpo + ((BFCont)editCtx.Model).cat, System.Globalization.NumberStyles.HexNumber));
+                                var iNCnt = await _dts.UpdateCts(new List<BFCont> { (BFCont)editCtx.Model });
                                 if (iNCnt != null && iNCnt.Count() > 0)
                                 {
                                     Console.WriteLine("Cnt upd " + iNCnt.Count().ToString());
@@ -775,7 +767,7 @@ namespace Zalbezo.Client.Components
                                     edMsg.Add(() => editCtx.Field(nameof(BFCont.Name)), "Incomplete fields (first or last name)");
                                     isok = false;
                                 }
-                                if (com.NoE(((BFCont)editCtx.Model).onm) || ((BFCont)editCtx.Model).onm.Length > 254)
+                                if (com.NoE(((BFCont)editCtx.Model).Corp) || ((BFCont)editCtx.Model).Corp.Length > 254)
                                 {
                                     edMsg.Add(() => editCtx.Field(nameof(BFCont.Corp)), "Incorrect name length");
                                     isok = false;
@@ -798,7 +790,7 @@ namespace Zalbezo.Client.Components
                         if (editCtx.IsModified() && editCtx.Validate())
                         {
                             ((BFObj)editCtx.Model).id = lstObjSel.Last();
-                            var iNOb = await _dts.UpdBFObj((BFObj)editCtx.Model);
+                            var iNOb = (await _dts.UpdateBFObjs(new List<BFObj> { (BFObj)editCtx.Model }))?.ToList();
                             if (iNOb != null)
                             {
                                 Console.WriteLine("Obj upd " + iNOb.ToString());
@@ -850,6 +842,14 @@ namespace Zalbezo.Client.Components
             {
                 StateHasChanged();
             }
+        }
+        /// <summary>
+        /// Reports the saved contact; reload reads the contact list again first.
+        /// </summary>
+        protected async Task SetLatestCt(bool reload)
+        {
+            if (reload) await UpdateCtList(ctFilt);
+            _ = Alert?.Show(DlgAlert.MsgType.CtMsgUpdOk001, 3000);
         }
 
     }

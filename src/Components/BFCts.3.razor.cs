@@ -5,16 +5,9 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.JSInterop;
-using System.Dynamic;
-using System.Net.Http.Json;
-using Zalbezo.Shared;
 using Zalbezo.Shared.BKat;
 using System.Text.Json;
-using System.Reflection;
 using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.Components.Routing;
-using Microsoft.AspNetCore.Components.Web;
-using System.ComponentModel.DataAnnotations;
 
 namespace Zalbezo.Client.Components
 {
@@ -51,13 +44,6 @@ namespace Zalbezo.Client.Components
 		protected List<string> lstObjSel { get; set; } = new List<string>();
 
 		protected bool dpNotes { get; set; } = true;
-		#nullable restore
-		protected DlgAlert Alert;
-		#nullable disable
-
-		protected EdMds edMd;
-		protected EdMds sbeMd;
-
 
 		protected Dictionary<string, object> inpOrtAttr { get; set; } = new Dictionary<string, object> { { "tabindex", "-1" } };
 

@@ -1,26 +1,7 @@
-using Microsoft.AspNetCore.Authorization;
-using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
-using System.Text.Json;
 using Zalbezo.Shared.BKat;
-using Zalbezo.Shared.Res;
-using Zalbezo.Client.Components;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.Primitives;
-using System.Data.SqlTypes;
-using System.Text.Json.Serialization;
 using System;
-using System.Reflection.Metadata;
-using Microsoft.Extensions.Options;
-using static System.Net.WebRequestMethods;
-using Microsoft.AspNetCore.Components.Routing;
-using System.ComponentModel.Design;
-using Microsoft.AspNetCore.Components.Authorization;
-using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
-using System.Net.Http.Json;
-using Zalbezo.Shared.AViews;
-using System.Net.Http;
 
 namespace Zalbezo.Client.Components;
 public partial class BFCts
@@ -51,8 +32,10 @@ public partial class BFCts
         no = 0,
         ed = 1,
         nw = 2,
+        Sedm = ed,
+        Sadd = nw,
     }
-    public enum ResMd { no = 0, cts = 1, obs = 2 }
+    public enum ResMd { no = 0, cts = 1, obs = 2, pd = obs }
 
     /// <summary>
     /// Flags combined into edOpt; each value is a separate bit so several can be set at once.
@@ -232,7 +215,7 @@ public partial class BFCts
 
                     };
 
-                    edOpt = (itm.Corp != null) ? EDOpt.Corp : 0;
+                    edOpt = (itm.Corp != null) ? (int)EDOpt.Corp : 0;
                     // One EditContext per contact person so each can be validated separately.
                     AspCtx = new(((BFCont)edItm).asp != null ? ((BFCont)edItm).asp!.Count : 0);
                     foreach (var asp in ((BFCont)edItm).asp)
@@ -263,10 +246,10 @@ public partial class BFCts
                     };
 
                     editCtx = new EditContext(((BFObj)edItm));
-                    edOpt = ((BFObj)edItm).onm != null ? EDOpt.ONm : 0;
+                    edOpt = ((BFObj)edItm).onm != null ? (int)EDOpt.ONm : 0;
                     // XOR sets ONr here because edOpt holds at most ONm at this point, e.g. ONm ^
                     // ONr gives 768.
-                    edOpt = ((BFObj)edItm).snr != null ? (edOpt ^ EDOpt.ONr) : edOpt;
+                    edOpt = ((BFObj)edItm).snr != null ? (edOpt ^ (int)EDOpt.ONr) : edOpt;
                     Console.WriteLine("edCtx changed: {0}", editCtx!.Model.GetType().Name);
                 }
 
@@ -302,8 +285,8 @@ public partial class BFCts
                             };
                             editCtx = new EditContext(((BFObj)edItm));
 
-                            edOpt = ((BFObj)edItm).onm != null ? EDOpt.ONm : 0;
-                            edOpt = ((BFObj)edItm).snr != null ? (edOpt ^ EDOpt.ONr) : edOpt;
+                            edOpt = ((BFObj)edItm).onm != null ? (int)EDOpt.ONm : 0;
+                            edOpt = ((BFObj)edItm).snr != null ? (edOpt ^ (int)EDOpt.ONr) : edOpt;
 
                             // Editing a property from the contact tab sets both the side-panel and
                             // main edit modes.

@@ -1,16 +1,10 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using Zalbezo.Client.Service;
-using Zalbezo.Shared;
 using Zalbezo.Shared.BKat;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 
 namespace Zalbezo.Client.Components
@@ -328,7 +322,7 @@ namespace Zalbezo.Client.Components
                                 // where they belong.
                                 lstNotes = lstNotes.OrderBy(p => (p.clc != null ? (p.clc & 1) > 0 : false) && p.dtDone == null).ThenByDescending(p => p.mdt).ToList();
 
-                                OnSubArchMD(1);
+                                OnSubArchMD(1, false);
                                 if (sbeMd > 0) ntsCp.CancelEdit();
                             }
                             else

@@ -11,7 +11,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using Zalbezo.Shared;
 using Zalbezo.Shared.BKat;
 using Zalbezo.Shared.Gis;
 
@@ -1038,7 +1037,7 @@ namespace Zalbezo.Client.Components
 			builder.CloseElement();
 		}
 
-		public async Task Show(FlaeGCl.Feature ft)
+		public async Task Show(FlaeGCl.Feature? ft = null)
 		{
 			IsDetVw = false;
 			showDlg = true;
@@ -1337,19 +1336,12 @@ namespace Zalbezo.Client.Components
 				var retVl = await _dts.ExpFl(edFt.id, imd);
 				if (retVl != null)
 				{
-					// An unmarshalled call is possible only on the WebAssembly runtime. On any
-					// other runtime the export result is dropped without a message.
-					if (_js is IJSUnmarshalledRuntime webAssemblyJSRuntime)
-					{
-						byte[] vl = (byte[])retVl;
-						// Every mode below 5 is named "filename.pdf", so the .svg export also
-						// downloads under that name.
-						webAssemblyJSRuntime.InvokeUnmarshalled<string, string, byte[], byte[]>("bfapp.Main.webDownload",
-														imd<5 ? "filename.pdf" : "flaeExp.dxf",
-														"application/octet-stream;base64",
-														vl);
-						Console.WriteLine("ExpF Success");
-					}
+					byte[] vl = (byte[])retVl;
+					await _js.InvokeVoidAsync("bfapp.Main.webDownload",
+													imd == 1 ? "flaeExp.svg" : imd<5 ? "filename.pdf" : "flaeExp.dxf",
+													"application/octet-stream;base64",
+													vl);
+					Console.WriteLine("ExpF Success");
 				}
 			}
 		}

@@ -387,6 +387,14 @@ namespace Zalbezo.Client.Components
 			public string ltx { get; set; }
 			public string dtx { get; set; }
 		}
+		/// <summary>
+		/// One value handed to the script as an object, v holding it.
+		/// </summary>
+		public class f<T>
+		{
+			public f(T v) { this.v = v; }
+			public T v { get; }
+		}
 		#endregion
 	}
 }

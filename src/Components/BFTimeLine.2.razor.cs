@@ -14,17 +14,13 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.JSInterop;
-using static Zalbezo.Shared.BFDataStrings;
 using Zalbezo.Shared;
 using Zalbezo.Shared.BKat;
-using Zalbezo.Shared.BForm;
 
 namespace Zalbezo.Client.Components
 {
     public partial class BFTimeLine : ComponentBase
     {
-
-        protected BFTLnItemEx curItem;
 
         protected bool ShowD
         {
@@ -80,7 +76,7 @@ namespace Zalbezo.Client.Components
             get;
             set;
         }
-        protected string CurSearch
+        protected string? CurSearch
         {
             get;
             set;
@@ -241,7 +237,7 @@ namespace Zalbezo.Client.Components
             set;
         }
 
-        protected IList<BFCont> lstCt
+        protected IList<BFCont>? lstCt
         {
             get;
             set;
@@ -324,21 +320,21 @@ namespace Zalbezo.Client.Components
                     lstItm = rs;
 
                 await _js.InvokeVoidAsync("bfapp.CreateTimeLn",
-                    itm.Select(p => (
-                    p.Id,
-                    FmtItmContent((p.stxt == null ? "[Kein Titel]" : p.stxt), p.ctid != null ? clst.FirstOrDefault(d => d.Id == p.ctid) : null),
-                    FmtItmClass(p.ctp, p.pri),
-                    GetItmType(p.ctp),
-                    p.start.Value,
-                    p.end.HasValue? p.end.Value : (DateTime?)null,
-                    p.group)
+                    itm.Select(p => new {
+                    id = p.Id,
+                    cont = FmtItmContent((p.stxt == null ? "[Kein Titel]" : p.stxt), p.ctid != null ? clst.FirstOrDefault(d => d.Id == p.ctid) : null),
+                    classNames = FmtItmClass(p.ctp, p.pri),
+                    type = GetItmType(p.ctp),
+                    start = p.start.Value,
+                    end = p.end.HasValue? p.end.Value : (DateTime?)null,
+                    group = p.group}
                     ),
                     grs.Select(
-                    p => (p.id,
-                    FmtGrpCont(p.nsrt),
-                    p.gname,
-                    FmtGrpClass(p.id) + (p.gact ? "" : " disabled")
-                    )
+                    p => new { id = p.id,
+                    cont = FmtGrpCont(p.nsrt),
+                    nam = p.gname,
+                    classNames = FmtGrpClass(p.id) + (p.gact ? "" : " disabled")
+                    }
                     ));
                 return true;
             }
@@ -450,13 +446,13 @@ namespace Zalbezo.Client.Components
                 IsEditMd = false;
 
                 await _js.InvokeVoidAsync("bfcal.UpdateItem",
-                    (cid,
-                    FmtItmContent((itm.stxt == null ? "[Kein Titel]" : itm.stxt), selCt),
-                    FmtItmClass(itm.ctp, itm.pri),
-                    GetItmType(itm.ctp),
-                    itm.start,
-                    itm.end,
-                    itm.group)
+                    new { id = cid,
+                    cont = FmtItmContent((itm.stxt == null ? "[Kein Titel]" : itm.stxt), selCt),
+                    classNames = FmtItmClass(itm.ctp, itm.pri),
+                    type = GetItmType(itm.ctp),
+                    start = itm.start,
+                    end = itm.end,
+                    group = itm.group }
                     );
             }
             else if (IsNewMd)
@@ -467,7 +463,7 @@ namespace Zalbezo.Client.Components
             }
 
             // The last argument tells the script whether to hide groups that are now empty.
-            await _js.InvokeVoidAsync("bfcal.OnEditCancel", ValueTuple.Create(cid), jsRem, null, !GrpShowAll);
+            await _js.InvokeVoidAsync("bfcal.OnEditCancel", new { id = cid }, jsRem, null, !GrpShowAll);
             UseSmallCards = false;
             edContext = null;
             valFields.Clear();
@@ -629,7 +625,7 @@ namespace Zalbezo.Client.Components
                     curItem.mdt = DateFromS64(si.minf[1]);
                     Task.Run(async () =>
                     {
-                        lstHst = await _dts.GetCalItemData(si.Id);
+                        lstHst = await _dts.GetCalAud(si.Id);
                         StateHasChanged();
                     });
                 }
@@ -640,8 +636,8 @@ namespace Zalbezo.Client.Components
                 IsEditMd = true;
                 IsNewMd = false;
                 // An item that already has a title opens on its content, and one without a title
-                // opens on the topic. stxt must not be null here.
-                edMd = curItem.stxt.Length > 0 ? EDModes.eContent : EDModes.eTopic;
+                // opens on the topic.
+                edMd = curItem.stxt?.Length > 0 ? EDModes.eContent : EDModes.eTopic;
                 lstSel.Clear();
                 EdOkState = true;
                 UseSmallCards = true;
@@ -684,7 +680,7 @@ namespace Zalbezo.Client.Components
 
                 var glst = lstGrp?.Where(p=>p.id == "G0");
 
-                _ = _js.InvokeVoidAsync("bfcal.AddNewItem", (nid, "G0", FmtItemContent(TLSDe[0], true), nov), glst);
+                _ = _js.InvokeVoidAsync("bfcal.AddNewItem", new { id = nid, group = "G0", cont = FmtItemContent(TLSDe[0], true), start = nov }, glst);
 
                 // The "N-" prefix marks the item as unsaved. GetCurJsID and the delete path both
                 // rely on this prefix.
@@ -763,7 +759,7 @@ namespace Zalbezo.Client.Components
                     var did = rs.FirstOrDefault();
                     // The first returned id is removed from the view only when the server returned
                     // one.
-                    _ = _js.InvokeVoidAsync("bfcal.OnEditCancel", ValueTuple.Create(did), did != null, null);
+                    _ = _js.InvokeVoidAsync("bfcal.OnEditCancel", new { id = did }, did != null, null);
 
                     lstSel.Clear();
                     selMd = SelModes.noSel;

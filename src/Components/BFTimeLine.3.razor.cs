@@ -200,7 +200,7 @@ public partial class BFTimeLine : ComponentBase
         return pr;
     }
 
-    protected async Task OnEdItemChange(EField obj, object? vl)
+    protected async Task OnEdItemChange(EField obj, object? vl = null)
     {
 
         //update the item values and send them to js to update the content

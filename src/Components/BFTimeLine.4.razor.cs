@@ -6,7 +6,7 @@ using System.Net.Http.Json;
 using System.Linq;
 using System.Security.Authentication;
 using System.Security.Claims;
-using static Zalbezo.Client.DlgAlert;
+using static Zalbezo.Client.Components.DlgAlert;
 
 namespace Zalbezo.Client.Components
 {
@@ -44,7 +44,8 @@ namespace Zalbezo.Client.Components
             eUser,
             eObj,
             Inf,
-            Del
+            Del,
+            eContent = eNone
         }
         protected enum EField {
             pri,
@@ -88,8 +89,6 @@ namespace Zalbezo.Client.Components
                 };
             }
         }
-
-        protected BFTLnItemEx? curItem = default;
 
         protected EDModes edMd { get; set; } = EDModes.eDate;
         protected enum SPGMD { opt, hst };

@@ -3,8 +3,6 @@ namespace Zalbezo.Client.Components
   using System.Collections.Generic;
   using Microsoft.AspNetCore.Components;
   using Zalbezo.Client.Data;
-  using Zalbezo.Client.MClasses;
-  using Zalbezo.Client.Resources;
   using Zalbezo.Shared.BKat;
 
   public partial class BFTimeLine : ComponentBase

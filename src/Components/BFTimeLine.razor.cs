@@ -14,6 +14,7 @@ using Microsoft.JSInterop;
 using Zalbezo.Shared;
 using Zalbezo.Client.Data;
 using Zalbezo.Shared.BKat;
+using Zalbezo.Client.UxS;
 
 namespace Zalbezo.Client.Components
 {
@@ -28,8 +29,6 @@ namespace Zalbezo.Client.Components
 
 		[Parameter] public IList<IBFTLnDrop>? LGrpsCts { get; set; }
 
-		IList<BFCont>? lstCt;
-
 		public void SetLstCt(IList<BFCont> rLst)
 		{
 			if(rLst == null) lstCt = new List<BFCont>();
@@ -38,13 +37,13 @@ namespace Zalbezo.Client.Components
 			StateHasChanged();
 		}
 
-		private string? CurSearch;
+		protected void JSIsLookupOn()
+		{
+			if (LookupOn && CurSearch != null) _js.InvokeVoidAsync("bfcal.FilterItems", CurSearch);
+		}
 
-		int curPg; SPGMD subPgMD;
-
-		bool LookupOn = false; 
-
-		bool CanLookup = false;
+		UState? spUsr => ust;
+		UState? user => ust;
 
 		protected override void BuildRenderTree(RenderTreeBuilder __builder)
 		{

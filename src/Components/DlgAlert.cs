@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 
 namespace Zalbezo.Client.Components
@@ -289,6 +288,10 @@ if (showHelpLn) {
 			CdtEdDataLoadErr,          
 			CdtMAKatErr001,
 			CdtMAKatUpdSuc,
+			tlDevMsg023 = tlmsg005,
+			uImTit2Chk = CtMsgExLErr002,
+			uImMess7Chk = CtMsgExLErr001,
+			uImGeu8Chk = CtMsgExLErr003,
 		}
 	}
 }

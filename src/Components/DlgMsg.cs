@@ -1,12 +1,11 @@
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Web;
 
 namespace Zalbezo.Client.Components
 {
 	/// <summary>
 	/// Modal message box opened by ShowDlg. The user's choice is reported through OnDlgResult as -1
-	/// for cancel or 3 for delete.
+	/// for cancel or no, 1 for yes or 3 for delete.
 	/// </summary>
 	public class DlgMsg : ComponentBase
 	{
@@ -72,8 +71,6 @@ if (dlgMd == DlgImg.dlgWarn) {
             // Centers the footer only for the single OK button.
             __builder.AddAttribute(31, "class", "modal-footer " + (dBtn == DlgBtn.dlgOk ? "justify-content-center" : ""));
 
-	// Only delDelCancel and dlgOk produce buttons. Any other DlgBtn value renders an empty footer,
-	// leaving just the header close button.
 	if (dBtn == DlgBtn.delDelCancel) {
             __builder.OpenElement(32, "button");
             __builder.AddAttribute(33, "type", "button");
@@ -96,6 +93,19 @@ if (dlgMd == DlgImg.dlgWarn) {
             __builder.AddAttribute(47, "style", "width:25%;");
             __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(48, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnDlgOkClick));
             __builder.AddContent(49, "OK");
+            __builder.CloseElement();
+	} else if (dBtn == DlgBtn.dlgYesNo) {
+            __builder.OpenElement(50, "button");
+            __builder.AddAttribute(51, "type", "button");
+            __builder.AddAttribute(52, "class", "btn btn-secondary");
+            __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(53, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnDlgCancel));
+            __builder.AddContent(54, "Nein");
+            __builder.CloseElement();
+            __builder.OpenElement(55, "button");
+            __builder.AddAttribute(56, "type", "button");
+            __builder.AddAttribute(57, "class", "btn btn-danger");
+            __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(58, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnDlgYesClick));
+            __builder.AddContent(59, "Ja");
             __builder.CloseElement();
 	}
             __builder.CloseElement();
@@ -122,7 +132,7 @@ if (dlgMd == DlgImg.dlgWarn) {
 		}
 
 		protected async Task OnDlgCancel() {
-			// -1 reports cancel, from either the close button or the cancel button.
+			// -1 reports cancel, from the close, cancel or no button.
 			OnDlgResult.InvokeAsync(-1);
 			// The dialog is hidden after the result callback is started but not awaited. The
 			// re-render after the click event removes it.
@@ -131,6 +141,10 @@ if (dlgMd == DlgImg.dlgWarn) {
 		protected async Task OnDlgDeleteClick() {
 			// 3 reports delete. Parents must compare against these literal values.
 			OnDlgResult.InvokeAsync(3);
+			bShow = false;
+		}
+		protected async Task OnDlgYesClick() {
+			OnDlgResult.InvokeAsync((int)DlgRs.dlgYes);
 			bShow = false;
 		}
 		/// <summary>
@@ -144,6 +158,11 @@ if (dlgMd == DlgImg.dlgWarn) {
 			dlgOk,
 			dlgYesNo,
 			delDelCancel,
+		}
+
+		public enum DlgRs {
+			dlgNo = -1,
+			dlgYes = 1,
 		}
 
 		public enum DlgImg {

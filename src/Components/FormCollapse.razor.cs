@@ -1,8 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Web;
-using Microsoft.JSInterop;
-using Zalbezo.Client.Shared;
-using Zalbezo.Shared;
 
 namespace Zalbezo.Client.Components;
 

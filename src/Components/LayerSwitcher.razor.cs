@@ -217,6 +217,38 @@ namespace Zalbezo.Client.Components
 			}
 		}
 
+		/// <summary>
+		/// Customer base layers (tpu null or below 1), counted as OnBsLayerClick counts them.
+		/// </summary>
+		private void BuildOrthoLayers(RenderTreeBuilder builder) {
+			if (CstLayers == null) return;
+			int slc = -1;
+			foreach (WMS wms in CstLayers) {
+				if (wms.tpu.HasValue && wms.tpu >= 1) continue;
+				slc++;
+				int ci = slc;
+				string cb = "cb" + ci.ToString();
+				builder.OpenElement(0, "div");
+				builder.AddAttribute(1, "class", "litm");
+				builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnBsLayerClick(ci + 3)));
+				builder.OpenElement(3, "div");
+				builder.AddAttribute(4, "class", "form-check");
+				builder.OpenElement(5, "input");
+				builder.AddAttribute(6, "id", cb);
+				builder.AddAttribute(7, "class", "form-check-input");
+				builder.AddAttribute(8, "type", "radio");
+				builder.AddMultipleAttributes(9, cBsL == cb ? dcChked : dcUnChk);
+				builder.CloseElement();
+				builder.OpenElement(10, "label");
+				builder.AddAttribute(11, "class", "form-check-label");
+				builder.AddAttribute(12, "for", cb);
+				builder.AddContent(13, wms.nm);
+				builder.CloseElement();
+				builder.CloseElement();
+				builder.CloseElement();
+			}
+		}
+
 		private void RenderFlaeSection(RenderTreeBuilder builder) {
 			builder.OpenElement(0, "div");
 			builder.AddAttribute(1, "class", "lsec");

@@ -1,10 +1,6 @@
 using Microsoft.AspNetCore.Components;
-using Bfd;
 using Zalbezo.Client.Shared;
 using System.Threading.Tasks;
-using Zalbezo.Client.Components;
-using System.ComponentModel.Design;
-using Zalbezo.Client.Pages;
 
 namespace Zalbezo.Client.Components
 {

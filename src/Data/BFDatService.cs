@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Zalbezo.Client.Service;
 using Zalbezo.Shared;
-using Zalbezo.Shared.Bdt;
 using Zalbezo.Shared.Gis;
 using System.Linq;
 using Zalbezo.Shared.BKat;
@@ -224,6 +223,20 @@ namespace Zalbezo.Client.Data
             catch (Exception)
             {
                 Console.WriteLine("BFDat->UpdateCts:: Unexpected Exception updating contact data");
+            }
+            return null;
+        }
+        public async Task<BFCAPers> UpdCtAsp(BFCAPers ap)
+        {
+            try
+            {
+                var response = await _http.PostAsJsonAsync("api/data/UpdCtAsp", ap);
+                if (response.IsSuccessStatusCode)
+                    return await response.Content.ReadFromJsonAsync<BFCAPers>();
+            }
+            catch (Exception)
+            {
+                Console.WriteLine("BFDat->UpdCtAsp:: Unexpected Exception updating contact person");
             }
             return null;
         }

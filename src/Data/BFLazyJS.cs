@@ -85,13 +85,8 @@ namespace Zalbezo.Client.Data
         if (!bErr)
         {
           Console.WriteLine("Finished downloading:: " + sfile);
-          string sScript = "";
-          if (js is IJSUnmarshalledRuntime manipulator)
-          {
-            // Unmarshalled interop hands the raw bytes to the script loader; on other runtimes
-            // sScript stays empty and an empty string is still cached.
-            sScript = manipulator.InvokeUnmarshalled<byte[], string>("bfapp.AppendScript", btrs);
-          }
+          // The bytes reach the script loader as a Uint8Array; it returns the script text.
+          string sScript = await js.InvokeAsync<string>("bfapp.AppendScript", btrs);
           if (sScript != null)
           {
             //write to pwa cache

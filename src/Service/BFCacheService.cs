@@ -228,7 +228,7 @@ namespace Zalbezo.Client.Service
             }
             else if (scp == DatScope.Nts)
             {
-                if (cot == null && lmNts == LMode.cts)
+                if (cot == null && lmNts == LMode.all)
                 {
                     if (ctNts.ContainsKey("") && (ctNts[""].AddMinutes(ltNormPri) > DateTime.Now))
                         return true;
@@ -317,7 +317,8 @@ namespace Zalbezo.Client.Service
                     else
                     {
                         var ctr= (IList<BFCType>)cto;
-                        List<BFCont> l = (List<BFCont>)dlst;
+                        // A copy, so the list the caller gets back keeps only the requested types.
+                        List<BFCont> l = ((IList<BFCont>)dlst).ToList();
                         foreach(var t in dcCt)
                         {
                             // Only the requested types get a new timestamp. Types that were never
@@ -435,7 +436,7 @@ namespace Zalbezo.Client.Service
                     else
                     {
                         // A load without a contact id replaces every note. The empty key "" stands
-                        // for the whole set, and CheckData(Nts) tests that key when lmNts is cts.
+                        // for the whole set, and CheckData(Nts) tests that key when lmNts is all.
                         lstNts = ((IList<BFNote>)dlst).ToList();
                         ctNts.Clear();
                         ctNts.Add("", DateTime.Now);
@@ -460,8 +461,8 @@ namespace Zalbezo.Client.Service
                         {
                             // Category c is stored in the high byte of apr, as c * 256. Bits that
                             // fall in the low byte never cause a removal. Example: category 2
-                            // tests against mask 512.
-                            lstSpec.RemoveAll(p => ((p.apr & (Int16)((Int32)ct * 256)) > (Int32)0));
+                            // tests against mask 512. Species without apr come with category 1.
+                            lstSpec.RemoveAll(p => ((p.apr & (Int16)((Int32)ct * 256)) > (Int32)0) || (!p.apr.HasValue && ct == SPKat.Follaceous));
                         }
 
                         if (dcSpec.ContainsKey(ct))
@@ -469,7 +470,8 @@ namespace Zalbezo.Client.Service
 
                         bool[] cha = new bool[4];
                         var n=0;
-                        foreach (var so in dcSpec)
+                        // The whole-catalogue stamp (Unknown) has no slot.
+                        foreach (var so in dcSpec.Where(p => p.Key != SPKat.Unknown))
                         {
                             // Mister and Madam go to slots 2 and 3; every other category goes to
                             // its value minus one. Any other category whose value is above 4 makes

@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using System.ComponentModel.DataAnnotations;
 
 namespace Zalbezo.Client.Components.VSnip;
 

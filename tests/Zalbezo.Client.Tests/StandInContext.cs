@@ -1,0 +1,64 @@
+using System.Net.Http.Headers;
+using System.Security.Claims;
+using Bunit;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Zalbezo.Server;
+
+namespace Zalbezo.Client.Tests;
+
+/// <summary>
+/// bunit with the client's own services (as Program.cs joins them) talking to the stand-in server in-process.
+/// Anonymous until <see cref="SignIn"/>.
+/// </summary>
+public abstract class StandInContext : BunitContext
+{
+    protected readonly WebApplication Server;
+    readonly Bunit.TestDoubles.BunitAuthorizationContext auth;
+    string? token;
+
+    protected StandInContext()
+    {
+        Server = StandIn.Build([], b => b.WebHost.UseTestServer());
+        Server.StartAsync().GetAwaiter().GetResult();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        auth = AddAuthorization();
+        Services.AddSingleton<IHttpClientFactory>(new Clients(this));
+        Services.AddScoped(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient("Zalbezo.ServerAPI"));
+        Services.AddScoped<SignOutSessionStateManager>();
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
+            .AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json")).Build());
+        Services.AddBFServices();
+    }
+
+    /// <summary>Signs in as a stand-in account: the page sees its claims, the API gets its token.</summary>
+    protected void SignIn(string sub)
+    {
+        var acc = Server.Services.GetRequiredService<Accounts>();
+        token = acc.Issue(sub);
+        var a = acc.Find(sub);
+        auth.SetAuthorized(a.name);
+        auth.SetRoles(a.role);
+        auth.SetClaims(a.Claims().ToArray());
+    }
+
+    class Clients(StandInContext c) : IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name)
+        {
+            var h = c.Server.GetTestClient();
+            if (name == "Zalbezo.ServerAPI" && c.token != null)
+                h.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", c.token);
+            return h;
+        }
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        if (disposing) Server.DisposeAsync().AsTask().GetAwaiter().GetResult();
+    }
+}
