@@ -85,7 +85,7 @@ public class ArtSelect : ComponentBase
 
 	protected bool inpGenValid { get; set; }         // gen valid from Spe input?
 	protected string resId { get; set; }        // further input results
-	protected string resOS { get; set; }        // further input results
+	protected string resOS => selOS?.sid;        // further input results
 
 	protected bool soLoading { get; set; }
 	protected bool edSorte { get; set; }
@@ -368,7 +368,7 @@ public class ArtSelect : ComponentBase
 				builder.CloseElement();
 				builder.AddMarkupContent(115, "\r\n\t\t\t\t\t\t");
 				builder.OpenElement(116, "ul");
-				builder.AddAttribute(117, "class", "dropdown-menu dropdown-menu-dark " + showSpe.ToString());
+				builder.AddAttribute(117, "class", "dropdown-menu dropdown-menu-dark " + (showSpe ? "" : "d-none"));
 				builder.AddAttribute(118, "role", "menu");
 				builder.AddAttribute(119, "tabindex", "0");
 				builder.AddAttribute(120, "aria-labelledby", "inpSpe");
@@ -736,12 +736,9 @@ public class ArtSelect : ComponentBase
 
 				if (resOS != null)
 				{
-					// The cultivar is looked up again from the service by resOS. selOS changes
-					// only when a match is found, and it is cleared when no cultivar was chosen.
-					BFCtv rr = (await _pts.GetSortenBySpe(resId)).FirstOrDefault(p => p.sid == resOS);
-					if (rr != null) { 
-						selOS = rr; 
-					}
+					// The cultivar is looked up again from the service by resOS. It is cleared
+					// when it does not belong to the confirmed species.
+					selOS = (await _pts.GetSortenBySpe(resId))?.FirstOrDefault(p => p.sid == resOS);
 				} else
 				{
 					selOS = null;
@@ -911,7 +908,7 @@ public class ArtSelect : ComponentBase
             // render (fgen or fspe) or the first cultivar containing the text.
             if (iip == 1 && fgen != null)
             {
-                sa = flst.FirstOrDefault(p => p.Gatt.Contains(fgen, StringComparison.CurrentCultureIgnoreCase));
+                sa = flst.FirstOrDefault(p => p.Gatt.Equals(fgen, StringComparison.CurrentCultureIgnoreCase));
                 if (sa != null)
                 {
                     inpGen = sa.Gatt;
@@ -1096,7 +1093,7 @@ public class ArtSelect : ComponentBase
     protected async Task LoadSorten(string sid)
 	{
 		soLoading = true; StateHasChanged();
-		IList<BFCtv> ls = await _pts.GetSortenBySpe(resId);
+		IList<BFCtv> ls = await _pts.GetSortenBySpe(sid);
 		if (ls != null ? ls.Count > 0 : false)
 		{
 			lstSo = ls;

@@ -5,7 +5,7 @@ using Zalbezo.Shared.BKat;
 
 namespace Zalbezo.Server;
 
-[ApiController, Authorize, Route("api/data")]
+[Authorize, Route("api/data")]
 public class CalendarController : ControllerBase
 {
     RealmData Db => RealmData.For(User);
@@ -33,7 +33,7 @@ public class CalendarController : ControllerBase
 
     /// <summary>New items ("N..") get E&lt;n&gt;; the id of a deleted item restores it.</summary>
     [HttpPost("UpdateCal")]
-    public IList<BFTLnItem> Update(IList<BFTLnItem> ls)
+    public IList<BFTLnItem> Update([FromBody] IList<BFTLnItem> ls)
     {
         var d = Db;
         lock (d)

@@ -6,7 +6,7 @@ using Zalbezo.Shared.BKat;
 
 namespace Zalbezo.Server;
 
-[ApiController, Authorize, Route("api/data")]
+[Authorize, Route("api/data")]
 public class ContactsController : ControllerBase
 {
     RealmData Db => RealmData.For(User);
@@ -32,7 +32,7 @@ public class ContactsController : ControllerBase
 
     /// <summary>New contacts ("N..") get K-, P- or M-&lt;n&gt; by their type.</summary>
     [HttpPost("UpdBFCts")]
-    public IList<BFCont> Update(IList<BFCont> ls)
+    public IList<BFCont> Update([FromBody] IList<BFCont> ls)
     {
         var d = Db;
         lock (d)
@@ -63,7 +63,7 @@ public class ContactsController : ControllerBase
 
     /// <summary>New notes ("N..") get B&lt;n&gt;; "R&lt;Nid&gt;" restores that note with the content sent.</summary>
     [HttpPost("UpdNotes")]
-    public IList<BFNote> UpdNotes(IList<BFNote> ls)
+    public IList<BFNote> UpdNotes([FromBody] IList<BFNote> ls)
     {
         var d = Db;
         lock (d)
@@ -97,7 +97,7 @@ public class ContactsController : ControllerBase
 
     /// <summary>New objects ("N..") get O&lt;n&gt;; "R&lt;n&gt;" restores object O&lt;n&gt; with the content sent.</summary>
     [HttpPost("UpdateObjs")]
-    public IList<BFObj> UpdObjs(IList<BFObj> ls)
+    public IList<BFObj> UpdObjs([FromBody] IList<BFObj> ls)
     {
         var d = Db;
         lock (d)

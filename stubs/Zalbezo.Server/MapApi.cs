@@ -88,8 +88,11 @@ public class MapController : ControllerBase
             return new() { type = "FeatureCollection", features = MapStore.Trees.Values.Where(p => p.sub == Sub).Select(p => p.ft).ToList() };
     }
 
+    /// <summary>px/py as float.ToString(): an exponent's '+' arrives unescaped, so as a space.</summary>
     [HttpGet("GetBEVFlaeByPt")]
-    public FlaeGCl GetBEVFlaeByPt(double px, double py) => new() { type = "FeatureCollection", features = [Cadastre.At(px, py)] };
+    public FlaeGCl GetBEVFlaeByPt(string px, string py) => new() { type = "FeatureCollection", features = [Cadastre.At(Num(px), Num(py))] };
+
+    static double Num(string s) => double.Parse(s.Replace(' ', '+'), NumberStyles.Float, CultureInfo.InvariantCulture);
 
     /// <summary>Saves one area: a known id of the account is updated, any other gets a new "F-n" and the parcel data at its vertices' mean.</summary>
     [HttpPost("UpdFlGC")]
