@@ -70,7 +70,7 @@ public class BFObj
     public string? snrt { get; set; }
 }
 
-public class BFObjType { }
+public class BFObjType { public int itp { get; set; } public string? tnm { get; set; } }
 
 public class BFNote
 {

@@ -850,6 +850,8 @@ public class ArtSelect : ComponentBase
 
 	protected async Task OnKatChanged(bool rsL = false)
 	{
+		// The lower categories, which the menu shows as checked, are loaded first: the cache joins them.
+		for (var k = SPKat.IndEx; k < cKat; k = (SPKat)((int)k * 2)) await _pts.GetSpeByKat(k);
 		var lrs = await _pts.GetSpeByKat(cKat);
 
 		if (lrs != null)
@@ -1080,6 +1082,7 @@ public class ArtSelect : ComponentBase
         {
             BFArt rs = lstSel.FirstOrDefault(p => p.sid == itmSel);
             if (rs != null) { lstSel.Remove(rs); }
+            itmSel = null;
             OnSelChanged.InvokeAsync();
         }
         else

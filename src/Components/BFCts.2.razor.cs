@@ -154,7 +154,7 @@ namespace Zalbezo.Client.Components
             }
             if (fmd != null)
             {
-                ctFilt = fmd;
+                ctFilt = fmd.ToList();
             }
             var bnr = false;
             if (curDlgMd == CtDlgMd.ct)
@@ -747,7 +747,7 @@ namespace Zalbezo.Client.Components
                                 }
                                 else
                                 {
-                                    edMsg.Add(() => editCtx.Field(nameof(BFCont.Corp)), "Edit failed");
+                                    edMsg.Add(editCtx.Field(nameof(BFCont.Corp)), "Edit failed");
                                 }
                             }
                             else
@@ -764,12 +764,12 @@ namespace Zalbezo.Client.Components
                                         || ((BFCont)editCtx.Model).LastName.Length < 1
                                         || ((BFCont)editCtx.Model).LastName.Length > 254)))
                                 {
-                                    edMsg.Add(() => editCtx.Field(nameof(BFCont.Name)), "Incomplete fields (first or last name)");
+                                    edMsg.Add(editCtx.Field(nameof(BFCont.Name)), "Incomplete fields (first or last name)");
                                     isok = false;
                                 }
                                 if (com.NoE(((BFCont)editCtx.Model).Corp) || ((BFCont)editCtx.Model).Corp.Length > 254)
                                 {
-                                    edMsg.Add(() => editCtx.Field(nameof(BFCont.Corp)), "Incorrect name length");
+                                    edMsg.Add(editCtx.Field(nameof(BFCont.Corp)), "Incorrect name length");
                                     isok = false;
                                 }
                                 if (isok)
@@ -801,7 +801,7 @@ namespace Zalbezo.Client.Components
                             }
                             else
                             {
-                                edMsg.Add(() => editCtx.Field(nameof(BFObj.str)), "Edit failed");
+                                edMsg.Add(editCtx.Field(nameof(BFObj.str)), "Edit failed");
                             }
                         }
                         else
@@ -810,7 +810,7 @@ namespace Zalbezo.Client.Components
                             var isok = true;
                             if (com.NoE(((BFObj)editCtx.Model).str) || ((BFObj)editCtx.Model).str.Length > 254)
                             {
-                                edMsg.Add(() => editCtx.Field(nameof(BFObj.str)), "Incorrect type name length");
+                                edMsg.Add(editCtx.Field(nameof(BFObj.str)), "Incorrect type name length");
                                 isok = false;
                             }
                             if (isok)

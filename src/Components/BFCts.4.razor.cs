@@ -221,6 +221,7 @@ public partial class BFCts
                     foreach (var asp in ((BFCont)edItm).asp)
                         AspCtx.Add(new EditContext(asp));
                     editCtx = new EditContext(((BFCont)edItm));
+                    edMsg = new ValidationMessageStore(editCtx);
                 }
                 else if (lstObjSel.Count == 1)
                 {

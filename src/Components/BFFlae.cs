@@ -1040,6 +1040,9 @@ namespace Zalbezo.Client.Components
 		public async Task Show(FlaeGCl.Feature? ft = null)
 		{
 			IsDetVw = false;
+			IsNewMd = IsEditMd = false;
+			edMd = EdMds.None;
+			curPg = sbgPg = "";
 			showDlg = true;
 			edFt = ft;
 			// The map script gets a reference to this component, so that it can call OnBrowserBtn
@@ -1106,6 +1109,7 @@ namespace Zalbezo.Client.Components
 			{
 				Task.Run(async () => {
 					lstObj = await _dts.GetBFObj();
+					StateHasChanged();
 				});
 			}
 
@@ -1166,9 +1170,8 @@ namespace Zalbezo.Client.Components
 					curPg = "sub-pgb";
 				}
 			}
-			// Every page other than pga is reported as "pgb", even when the state has just moved
-			// to the main page or to sub-hst.
-			_js.InvokeVoidAsync("bfapp.SetHSubState", (curPg == "sub-pga" ? "pga" : "pgb"));
+			// Null marks the main page, as in OnPagePrev.
+			_js.InvokeVoidAsync("bfapp.SetHSubState", (curPg == "sub-pga" ? "pga" : curPg == "sub-pgb" ? "pgb" : null));
 			StateHasChanged();
 		}
 
@@ -1265,6 +1268,7 @@ namespace Zalbezo.Client.Components
 				// The list is set to null before the await, so that a site from the old contact
 				// cannot be picked while the new list is loading.
 				lstObj = null;
+				edItm.oid = null;
 				selKD = ci;
 				StateHasChanged();
 				lstObj = await _dts.GetBFObj(new string[] { ci.Substring(2) });
@@ -1312,18 +1316,20 @@ namespace Zalbezo.Client.Components
 					// the sbd that ShowNew read the municipality data from. _ptc must hold at
 					// least two elements or this line throws. For example, 48.3069 becomes
 					// "48.31".
-					mFt.properties.sbd = new string[] { _ptc[0].ToString("F"), _ptc[1].ToString("F") };
+					mFt.properties.sbd = new string[] { _ptc[0].ToString("F", System.Globalization.CultureInfo.InvariantCulture), _ptc[1].ToString("F", System.Globalization.CultureInfo.InvariantCulture) };
 					var newFl = await _dts.UpdKFlae(new FlaeGCl
 					{
 						type = "FeatureCollection",
 						features = new[] { mFt }
 					});
 					// A null result means nothing was saved. In that case the parent is not told
-					// and the dialog stays open.
+					// and the dialog stays open; after a save it closes to the map.
 					if(newFl != null)
 					{
 						OnFlChanged.InvokeAsync(newFl.features[0]);
 						Console.WriteLine("sucessfully saved new fl");
+						IsNewMd = false;
+						await OnHDCancel();
 					}
 				}
 			}
@@ -1351,7 +1357,7 @@ namespace Zalbezo.Client.Components
 		{
 			Console.WriteLine("Browser Btn " + starg + " curPg " + curPg + " sbpg " + ssb);
 			// A browser back with no sub-page argument steps back one page: pgb goes to pga, and
-			// pga goes to the main page. On the main page it closes to the map, and passing true
+			// pga goes to the main page. On the main page or sub-hst it closes to the map, and passing true
 			// here keeps the second map argument false.
 			if (ssb == null)		/* no parameter given, by defaut on nonsb pg is back to map without save */
 			{
@@ -1370,6 +1376,7 @@ namespace Zalbezo.Client.Components
 					{
 						curPg = "sub-pga";
 					}
+					else OnHDCancel(true);
 				}
 			}
 			else if (ssb.Length > 0)

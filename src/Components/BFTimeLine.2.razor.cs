@@ -724,11 +724,9 @@ namespace Zalbezo.Client.Components
                 EdOkState = true;
                 StateHasChanged();
             });
-            // A new item takes the preset contact unless a contact is already chosen.
-            if (selCt == null && preCt != null)
-            {
-                selCt = preCt;
-            }
+            // A new item takes the preset contact, or none.
+            selCt = preCt;
+            curItem.ctid = preCt?.Id;
 
             StateHasChanged();
         }

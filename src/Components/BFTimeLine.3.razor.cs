@@ -74,7 +74,8 @@ public partial class BFTimeLine : ComponentBase
                             lstItm.Remove(itmexs);
                         }
 
-                        lstItm!.Add(rval);
+                        // lstItm may be the cache's own list (scope All), which already holds rval.
+                        if (!lstItm!.Contains(rval)) lstItm.Add(rval);
                         nid = rval.Id;
                         // Ids beginning with 'N' are new items not yet saved. For those the UI is
                         // given the id without its first two characters, plus the id the service
@@ -87,7 +88,7 @@ public partial class BFTimeLine : ComponentBase
                 else 
                 {
                     Alert?.Show(DlgAlert.MsgType.tlmsg008, 2400, false);
-                    _js.InvokeVoidAsync("bfcal.OnEditCancel", new { id = curItem!.Id }, false, null, true);
+                    _js.InvokeVoidAsync("bfcal.OnEditCancel", new { id = GetCurJsID() }, IsNewMd, null, true);
                 }
                 if (IsArchMd) { await OnHistModeToggle(); }
                 
@@ -96,8 +97,8 @@ public partial class BFTimeLine : ComponentBase
                 edContext = null;
                 curItem = null;
                 // After a save the saved item stays selected. nid is the returned id, or the old
-                // one if the save failed.
-                lstSel.Clear(); lstSel.Add(nid);
+                // one if the save failed (a new item is then dropped).
+                lstSel.Clear(); if (lstItm!.Any(p => p.Id == nid)) lstSel.Add(nid);
                 selMd = SelModes.itmSel;
                 EdOkState = false;
                 valFields.Clear();
@@ -323,10 +324,11 @@ public partial class BFTimeLine : ComponentBase
                 {
                     var tinp = curItem.start.Value;
                     valid = true;
-                    curItem.start = new DateTime(tinp.Year, tinp.Month, tinp.Day, dt.Hour, dt.Minute, 0);
-                    if(curItem.end!=null  && curItem.start >= curItem.end) { valid = false; }
+                    var nst = new DateTime(tinp.Year, tinp.Month, tinp.Day, dt.Hour, dt.Minute, 0);
+                    if(curItem.end!=null  && nst >= curItem.end) { valid = false; }
                     if (valid)
                     {
+                        curItem.start = nst;
                         valSum?.ClearErrors("start");
                         valSum?.ClearErrors("tms");
                         AddValField("stm", true);
@@ -433,9 +435,7 @@ public partial class BFTimeLine : ComponentBase
                         valSum?.ClearErrors("end");
                         valSum?.ClearErrors("tme");
                         await AddValField("etm", true);
-                        
-                        // This sends the old end to the UI, because curItem.end is only set
-                        // further down.
+                        curItem.end = etV;
                         await OnEdItemChange(EField.dte, curItem.end);
 
                         if (curItem.otp > 0)
@@ -445,7 +445,6 @@ public partial class BFTimeLine : ComponentBase
                         // otp keeps the type the item had before an invalid end reset it to 0. It
                         // is cleared here so a later valid end does not restore it a second time.
                         curItem.otp = 0;//important to reset here
-                        curItem.end = etV;
                         return;
                     }
                 }
@@ -534,7 +533,7 @@ public partial class BFTimeLine : ComponentBase
 
     protected async Task OnEdQBtnClick()
     {
-        if (edMd < EDModes.eObj)
+        if (edMd < EDModes.eObj && edMd != EDModes.eTopic)
         {
             await OnChangeEditMD(EDModes.eTopic);
         }

@@ -214,7 +214,7 @@ namespace Zalbezo.Client.Components
         protected async Task OnItemOpacityChange(ChangeEventArgs e)
         {
             ItmOpc = Convert.ToInt32(e.Value);
-            // Slider values start at 1, so value 1 gives opacity 0 and value 11 gives 1.0.
+            // The fade of the items: the slider's start value 1 gives none, 4 gives .3.
             var opc = ((float)ItmOpc - 1) / 10;
 
             _js.InvokeVoidAsync("bfcal.ChangeItemOpc",opc);
@@ -286,7 +286,7 @@ namespace Zalbezo.Client.Components
             System.Console.WriteLine("sid "+sid+"  "+curItem.Id);
             // Moves of items other than the one being edited are ignored. curItem must not be null
             // here.
-            if (curItem.Id.Equals(sid))
+            if (GetCurJsID() == sid)
             {
                 curItem.start = dtst.ToLocalTime();
                 curItem.tms = new TimeOnly(dtst.ToLocalTime().Hour, dtst.ToLocalTime().Minute);

@@ -320,8 +320,9 @@ public class DlgAddImg: ComponentBase {
 		// A null file size becomes 0, which the size panel shows as NaN.
 		oFSz = fsz.GetValueOrDefault();
 		bShow =	true;
-		img = new WebThumb();
-		edImg = new WebThumbEd();
+		szBt = null;
+		RtVal = null;
+		img = edImg = new WebThumbEd();
 		// The metadata date is taken as UTC-convertible and shown in local time. Without it, the
 		// current time is used.
 		edImg.imgDt = mDt.HasValue? mDt.Value.ToLocalTime(): DateTime.Now;
@@ -330,8 +331,7 @@ public class DlgAddImg: ComponentBase {
 		// The dialog view is switched on in JS before edCtx is created. The form renders only
 		// after img exists, so edCtx must be set before the next render.
 		await _jsRt.InvokeVoidAsync("bfmap.ToggleContentView","imgnw",DotNetObjectReference.Create<DlgAddImg>(this));
-		// The edit context wraps img, not edImg. Validation messages therefore follow img's
-		// annotations.
+		// img and edImg are the same object, so the form's fields reach OnDlgResult.
 		edCtx = new(img);
 		StateHasChanged();
 		_jsRt.InvokeVoidAsync("bfswipe.CurImgToCanvas");
@@ -377,8 +377,7 @@ public class DlgAddImg: ComponentBase {
 			Console.WriteLine("Thumb present, hiding now");
 		}
 
-		// The caller gets img, the object bound to edCtx. The fields entered into edImg are not
-		// copied into it here.
+		img.idt = edImg.imgDt;
 		await OnDlgResult.InvokeAsync(img);
 		bShow = false;
 		_jsRt.InvokeVoidAsync("bfmap.OnMapDropClick", true, false);

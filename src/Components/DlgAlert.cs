@@ -205,6 +205,7 @@ if (showHelpLn) {
 				StateHasChanged();
 			}
 			else {
+				autoHide = true;
 				// Renders first so the banner appears, then starts the countdown without awaiting
 				// it, so Show returns while the banner is still visible.
 				StateHasChanged();
@@ -229,6 +230,7 @@ if (showHelpLn) {
             }
             else
             {
+                autoHide = true;
                 StateHasChanged();
                 Hide(to);
             }

@@ -771,6 +771,7 @@ namespace Zalbezo.Client.Pages
             {
                 Console.WriteLine("Error loading thumbs");
                 bThumbsInit = false;
+                bThumbsLoad = false;
                 return;
             }
             if(!await MainLayout.bfst.awaitModule(_js, "bfswipe"))
@@ -958,6 +959,7 @@ namespace Zalbezo.Client.Pages
         public async Task ImgUploadDone(WebThumb nwt, string? nid = null)
         {
             Console.WriteLine("Upload of high res img ok");
+            bImgUpl = false;
         }
 
         /// <summary>

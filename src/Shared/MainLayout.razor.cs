@@ -430,7 +430,7 @@ namespace Zalbezo.Client.Shared {
       if (curUsr != null && !InLOut) {
         var curOptCl = curUsr.Claims.FirstOrDefault(p => p.Type == "sop");
         var curRoleCl = curUsr.Claims.FirstOrDefault(p => p.Type == "role");
-        if ((curOptCl != null) && (curUsr != null)) {
+        if ((curOptCl != null) && (curRoleCl != null)) {
           string curRole = curRoleCl.Value;
           // The "sop" claim holds a hex number. With the "0x" prefix and base 16, "1F" becomes 31.
           // An empty value gives options of 0, which counts as missing settings below. A value
@@ -518,6 +518,7 @@ namespace Zalbezo.Client.Shared {
     /* ---------------- HERE Dialog Dyn-Time generic MainLayout Funcs. ------------------------------ */
     public async Task OnDlgDropClicked() {
       Console.WriteLine("In MapDropClicked");
+      _ = _js.InvokeVoidAsync("bfmap.OnMapDropClick", true, true);
       CurDlgType = null;
       this.StateHasChanged();
     }

@@ -47,7 +47,7 @@ public static class PhotoStore
             for (int x = 0; x < w; x++)
             {
                 double u = (x - w / 2.0) / w, v = (double)y / h;   // v: 0 at the bottom row
-                int[] p = v < .15 ? [90, 150, 60] : u * u + (v - .6) * (v - .6) * ((double)h * h / w / w) < .09 ? c
+                int[] p = v < .15 ? [90, 150, 60] : u * u + (v - .6) * (v - .6) * ((double)h * h / w / w) < .04 ? c
                     : Math.Abs(u) < .04 && v < .5 ? [100, 70, 40] : [(int)(150 + 60 * v), (int)(190 + 40 * v), 235];
                 int o = 54 + y * rs + x * 3;
                 b[o] = (byte)p[2]; b[o + 1] = (byte)p[1]; b[o + 2] = (byte)p[0];

@@ -5,7 +5,7 @@ using Zalbezo.Client.Components;
 namespace Zalbezo.Client.Tests;
 
 /// <summary>The contacts area's dialogs.</summary>
-public class ContactsTests : BunitContext
+public class ContactsTests : StandInContext
 {
     [Theory]
     [InlineData("Ja", (int)DlgMsg.DlgRs.dlgYes)]

@@ -1,0 +1,197 @@
+using System.Globalization;
+using System.Security.Claims;
+using System.Text;
+using AngleSharp.Dom;
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using Zalbezo.Client.Components;
+using Zalbezo.Client.Data;
+using Zalbezo.Server;
+using Zalbezo.Shared.BKat;
+using Zalbezo.Shared.Gis;
+
+namespace Zalbezo.Client.Tests;
+
+/// <summary>The map's area dialog (BFFlae), tree dialog (BFTree) and species picker (ArtSelect).</summary>
+public class MapDialogsTests : StandInContext
+{
+    IBFDatService Dts => Services.GetRequiredService<IBFDatService>();
+
+    ClaimsPrincipal Login(string sub)
+    {
+        SignIn(sub);
+        return new ClaimsPrincipal(new ClaimsIdentity(Server.Services.GetRequiredService<Accounts>().Find(sub).Claims(), "t"));
+    }
+
+    IElement Btn<T>(IRenderedComponent<T> cut, string icon) where T : Microsoft.AspNetCore.Components.IComponent
+        => cut.FindAll("button").First(b => b.InnerHtml.Contains("bi " + icon + "\""));
+
+    [Fact]
+    public async Task New_area_needs_a_site_and_is_saved_for_the_customers_site()
+    {
+        CultureInfo.CurrentCulture = new CultureInfo("de-AT");
+        var usr = Login("cadmin");
+        var parcel = (await Dts.GetBEVFlaeByPt([1650500, 6154800])).features[0];
+        FlaeGCl.Feature? saved = null;
+        var cut = Render<BFFlae>(p => p.AddCascadingValue(usr).Add(x => x.OnFlChanged, f => saved = f));
+        await cut.InvokeAsync(() => cut.Instance.ShowNew(parcel, [1650500.5f, 6154800.25f]));
+
+        cut.Find(".btn-ok").Click();
+        Assert.Contains("Objekt fehlt", cut.Markup);
+        for (int i = 0; i < 100 && !cut.Markup.Contains(">Blum<"); i++) { await Task.Delay(50); cut.Render(); }   // loaded off the render thread
+        cut.FindAll(".dropdown-item").First(a => a.TextContent == "Blum").Click();
+        cut.WaitForAssertion(() => cut.FindAll(".dropdown-item").First(a => a.TextContent == "Baumschule Nord").Click());
+        Assert.DoesNotContain("Objekt fehlt", cut.Markup);
+        cut.Find(".btn-ok").Click();
+
+        cut.WaitForAssertion(() => Assert.NotNull(saved));
+        Assert.Equal("O2", saved!.properties.oid);
+        Assert.Equal(["1650500.50", "6154800.25"], saved.properties.sbd);
+        Assert.Contains((await Dts.GetFlae(null!, null!)).features, f => f.id == saved.id);
+        JSInterop.VerifyInvoke("bfmap.OnMapDropClick");
+    }
+
+    [Fact]
+    public async Task Opened_area_shows_its_species_the_measures_by_kind_and_steps_back_through_its_pages()
+    {
+        var usr = Login("cadmin");
+        var fl = (await Dts.GetFlae(null!, null!)).features.First(f => f.id == "F-1");
+        var cut = Render<BFFlae>(p => p.AddCascadingValue(usr));
+        await cut.InvokeAsync(() => cut.Instance.Show(fl));
+        cut.WaitForAssertion(() => Assert.Contains("Spitzahorn", cut.Markup));
+        Assert.Contains("Winterlinde", cut.Markup);
+
+        Btn(cut, "bi-box-arrow-in-up-right").Click();
+        cut.WaitForAssertion(() => Assert.Contains("Totholzentfernung", cut.Markup));
+        Assert.DoesNotContain("Kroneneinkürzung", cut.Markup);
+        cut.FindAll(".dropdown-item").First(a => a.TextContent == "Stark Eingreifende Maßnahmen").Click();
+        Assert.Contains("Kroneneinkürzung", cut.Markup);
+        Assert.DoesNotContain("Totholzentfernung", cut.Markup);
+        JSInterop.VerifyInvoke("bfapp.bfCt.selectDropdownItm", 2);
+
+        cut.FindAll("button").First(b => b.TextContent == "nxt").Click();
+        cut.FindAll("button").First(b => b.TextContent == "nxt").Click();
+        Assert.Contains("sub-pga", cut.Find(".fct-wrp").ClassName);
+        Assert.Equal([null, "pga"], JSInterop.Invocations["bfapp.SetHSubState"].Select(i => i.Arguments[0]));
+        await cut.InvokeAsync(() => cut.Instance.OnBrowserBtn("bffl"));
+        Assert.DoesNotContain("sub-", cut.Find(".fct-wrp").ClassName);
+        JSInterop.VerifyNotInvoke("bfmap.OnMapDropClick");
+        await cut.InvokeAsync(() => cut.Instance.OnBrowserBtn("bfmn"));
+        Assert.Equal(false, JSInterop.VerifyInvoke("bfmap.OnMapDropClick").Arguments[1]);
+    }
+
+    [Fact]
+    public async Task Area_exports_hold_its_outline()
+    {
+        var usr = Login("cadmin");
+        var fl = (await Dts.GetFlae(null!, null!)).features.First(f => f.id == "F-1");
+        var cut = Render<BFFlae>(p => p.AddCascadingValue(usr));
+        await cut.InvokeAsync(() => cut.Instance.Show(fl));
+
+        foreach (var ext in new[] { ".svg", ".pdf", ".dxf" })
+            await cut.InvokeAsync(() => cut.FindAll(".dropdown-sub a").First(a => a.TextContent == ext).Click());
+
+        cut.WaitForAssertion(() => Assert.Equal(3, JSInterop.Invocations["bfapp.Main.webDownload"].Count));
+        var dl = JSInterop.Invocations["bfapp.Main.webDownload"].ToDictionary(i => (string)i.Arguments[0]!, i => Encoding.ASCII.GetString((byte[])i.Arguments[2]!));
+        Assert.Contains("<path d=\"M0 ", dl["flaeExp.svg"]);
+        Assert.StartsWith("%PDF", dl["filename.pdf"]);
+        Assert.Contains(" l ", dl["filename.pdf"]);
+        Assert.Contains("VERTEX\n8\n0\n10\n1649180\n20\n6154560", dl["flaeExp.dxf"]);
+    }
+
+    [Fact]
+    public async Task New_tree_is_saved_with_number_and_species_and_a_cancelled_edit_leaves_the_map_feature()
+    {
+        Login("cadmin");
+        JSInterop.Setup<string>("bfmap.PtToCoordsXY", _ => true).SetResult("14.815000, 48.310000");
+        var tft = new TreeGCl.Feature { id = "T1-" + Random.Shared.Next(0x100, 0xfffff).ToString("x"), type = "Feature", properties = new(),
+            geometry = new() { type = "Point", coordinates = [1649250, 6154600], crs = new() { type = "name", properties = new() { name = "EPSG:3857" } } } };
+        IList<TreeGCl.Feature> sel = [tft];
+        IList<FlaeGCl.Feature> fll = (await Dts.GetFlae(null!, null!)).features;
+        TreeGCl.Feature? saved = null;
+        var cut = Render<BFTree>(p => p.AddCascadingValue(sel).AddCascadingValue(fll).Add(x => x.OnTreeUpd, f => saved = f));
+
+        await cut.InvokeAsync(() => cut.Instance.Show(BFTree.TDM.tnw));
+        Assert.Contains("48.310000, 14.815000", cut.Markup);
+        cut.Find("#ipCtn").Change("9");
+        Btn(cut, "bi-x-lg").Click();
+        Assert.True(cut.Instance.CancelAction);
+        Assert.Null(tft.properties.ctn);
+
+        await cut.InvokeAsync(() => cut.Instance.Show(BFTree.TDM.tnw));
+        cut.Find("#ipCtn").Change("17");
+        cut.Find(".edbar .btn-primary").Click();
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("ul[aria-labelledby=inpGen] li")));
+        cut.Find("#inpGen").Input("Acer");
+        cut.Find("#inpGen").KeyUp("r");
+        cut.Find("#inpSpe").Input("platanoides");
+        cut.Find("#inpSpe").KeyUp("s");
+        cut.Find(".edbar .btn-primary").Click();
+        Assert.Contains("Spitzahorn", cut.Find(".itm-ct").TextContent);
+        cut.Find(".btn-ok").Click();
+
+        cut.WaitForAssertion(() => Assert.NotNull(saved));
+        Assert.Equal(("17", "95", 1), (saved!.properties.ctn, saved.properties.spe, saved.properties.bop));
+        Assert.Contains((await Dts.GetTreeGCl()).features, f => f.id == tft.id && f.properties.ctn == "17");
+    }
+
+    [Fact]
+    public void Species_picker_completes_genus_and_species_and_follows_the_category_and_filters()
+    {
+        var lst = new List<BFArt>();
+        var cut = Render<ArtSelect>(p => p.Add(x => x.IsEdit, true).Add(x => x.selMd, ArtSelect.SelMd.Multi).Add(x => x.lstSel, lst));
+        IEnumerable<string> Menu(string inp) => cut.FindAll($"ul[aria-labelledby={inp}] li").Select(l => l.TextContent);
+        cut.WaitForAssertion(() => Assert.NotEmpty(Menu("inpGen")));
+        Assert.DoesNotContain("Picea", Menu("inpGen"));
+        Assert.DoesNotContain("Corylus", Menu("inpGen"));
+        cut.Find(".edbar .btn-primary").Click();
+
+        cut.Find("#inpGen").Input("ace");
+        cut.Find("#inpGen").KeyUp("e");
+        Assert.Equal(["Acer"], Menu("inpGen"));
+        cut.Find("#inpGen").KeyDown("Tab");
+        cut.Find("#inpSpe").Input("plx");
+        cut.Find("#inpSpe").KeyUp("x");
+        Assert.Contains("d-none", cut.Find("ul[aria-labelledby=inpSpe]").ClassName);
+        cut.Find("#inpSpe").Input("pla");
+        cut.Find("#inpSpe").KeyUp("a");
+        Assert.DoesNotContain("d-none", cut.Find("ul[aria-labelledby=inpSpe]").ClassName);
+        Assert.Equal(["platanoides", "pseudoplatanus"], Menu("inpSpe"));
+        cut.Find("#inpSpe").KeyDown("Tab");
+        cut.Find(".edbar .btn-primary").Click();
+        Assert.Equal("S95", lst.Single().sid);
+
+        cut.Find("#ipKIndEx").Change(true);
+        cut.WaitForAssertion(() => Assert.Contains("Carpinus", Menu("inpGen")));
+        cut.Find("#ipKExot").Change(true);
+        cut.WaitForAssertion(() => Assert.Contains("Ginkgo", Menu("inpGen")));
+        Assert.Contains("Sorbus", Menu("inpGen"));
+        cut.Find("#ipBKon").Change(true);
+        cut.WaitForAssertion(() => Assert.Contains("Picea", Menu("inpGen")));
+        cut.Find("#ipBShrub").Change(true);
+        Assert.Contains("Corylus", Menu("inpGen"));
+    }
+
+    [Fact]
+    public void Species_picker_takes_a_german_name_and_deletes_the_marked_entry()
+    {
+        var lst = new List<BFArt> { new() { sid = "S24", GNm = "Winterlinde", Gatt = "Tilia", Art = "cordata" } };
+        var cut = Render<ArtSelect>(p => p.Add(x => x.IsEdit, true).Add(x => x.selMd, ArtSelect.SelMd.Multi).Add(x => x.lstSel, lst));
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("ul[aria-labelledby=inpGen] li")));
+        cut.Find(".edbar .btn-primary").Click();
+        Btn(cut, "bi-arrow-left-right").Click();
+
+        cut.Find("#inpGNm").Input("spitz");
+        cut.Find("#inpGNm").KeyUp("z");
+        cut.FindAll("ul[aria-labelledby=inpGNm] a").Single(a => a.TextContent == "Spitzahorn").Click();
+        cut.Find(".edbar .btn-primary").Click();
+        Assert.Equal(["S24", "S95"], lst.Select(a => a.sid));
+
+        cut.FindAll(".aitm")[0].ContextMenu();
+        Assert.Contains("sel", cut.FindAll(".aitm")[0].ClassName);
+        Btn(cut, "bi-trash3").Click();
+        Assert.Equal("S95", lst.Single().sid);
+        Assert.Contains("disabled", Btn(cut, "bi-trash3").ClassName);
+    }
+}
