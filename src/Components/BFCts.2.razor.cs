@@ -393,6 +393,7 @@ namespace Zalbezo.Client.Components
                         res = true;
                     }
                 }
+                await UpdateCtList(ctFilt);
                 StateHasChanged();
                 if (res)
                 {
@@ -598,7 +599,8 @@ namespace Zalbezo.Client.Components
         }
         public async Task OnHDCheckClick() {
             resSel = true;
-            _jsRt.InvokeVoidAsync("bfmap.OnMapDropClick", true);
+            await _jsRt.InvokeVoidAsync("bfmap.OnMapDropClick", true);
+            await OnDropDragClick1(true);
         }
         /// <summary>
         /// New only starts when no edit is open. Tab 0 creates the record, tab 1 adds a note, and

@@ -115,7 +115,7 @@ namespace Zalbezo.Client.Components
 						StateHasChanged();
 					}
 				}
-				else if( sbeMd < EdMds.no )
+				else if( edItm is not BFObj )
 				{
 					OnSubArchMD( ctTab, true);
 				}
@@ -169,6 +169,7 @@ namespace Zalbezo.Client.Components
 					}
 					Console.WriteLine("HIST MD " + (edItm == null));
 				}
+				else OnSubArchMD(1, true);
 			}
 			
 			StateHasChanged();

@@ -112,6 +112,7 @@ public partial class BFCts
                 if (edMd > EdMds.no)
                     lstObjSel.Add(((BFObj)edItm!).id);
             }
+            else await OnSubArchMD(1, false);
             return;
         }
         else if (exPg)

@@ -164,7 +164,7 @@ namespace Zalbezo.Client.Components
                 {
                     if (ArchMD == false && sbArchMD == false && editCtx != null)
                     {
-                        if (editCtx.Validate()) Console.WriteLine("Object form data valid");
+                        if (!editCtx.Validate()) return;
 
                         var r = await _dts.UpdateBFObjs(new BFObj[] { (BFObj)edItm });
                         if (r != null)
@@ -487,10 +487,10 @@ namespace Zalbezo.Client.Components
                     var n = await _dts.DelNotes(new string[] { curNt });
                     if (n != null)
                     {
-                        if (ntsCp != null) ntsCp.CancelEdit();
                         // First throws if the deleted note is no longer in lstNotes.
                         var dn = lstNotes.First(p => p.Nid == curNt);
                         lstNotes.Remove(dn);
+                        if (ntsCp != null) ntsCp.CancelEdit();
                         StateHasChanged();
                     }
                     else

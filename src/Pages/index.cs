@@ -511,6 +511,7 @@ namespace Zalbezo.Client.Pages
             await MainLayout.bfst.awaitModule(_js, "bfmap");
             await _js.InvokeVoidAsync("bfmap.InitMap", DotNetObjectReference.Create(this), new { vcfg=vwc, uc=UseClustering });
             mapInit = true;
+            await InvokeAsync(StateHasChanged);
         }
 
         #endregion
@@ -1204,6 +1205,8 @@ namespace Zalbezo.Client.Pages
 
         protected async Task OnSelTreeChanged(Gis.TreeGCl.Feature ft)
         {
+            bcl.features.Remove(bcl.features.FirstOrDefault(p => p.id == ft.id));
+            bcl.features.Add(ft);
             // Picking a different tree while a new one is pending removes the unsaved placeholder
             // from the map. The selection then holds only the picked tree.
             if (Enumerable.First(selTFt).id != ft.id)

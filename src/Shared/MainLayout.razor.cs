@@ -35,7 +35,7 @@ namespace Zalbezo.Client.Shared {
     public event EventHandler<LocationChangedEventArgs> ShowMainDlgHandler;
     public Type CurDlgType { get; set; } = null; /* "curDlg" - e.g. set to typeof(BFObj) during BFObj module etc. */
     public DynamicComponent curDlgRef { get; set; } = null;
-    private bool jsLazyInit = false, InLOut = false;
+    private bool jsLazyInit = false, InLOut = false, fvRun = false;
 
     private const string layoutCss = @"<style type=""text/css"">
     html, body {
@@ -423,7 +423,7 @@ namespace Zalbezo.Client.Shared {
         return;
       }
       // The result is not awaited, so rendering is never blocked while the JS modules load.
-      // IsFirstVisit inside the call limits the real work to runs where it is still null.
+      // fvRun inside the call lets only the first run do the work.
       _ = Task.Run(async () => FirstVisitCheck());
       // InLOut is set by BeginLogOut, so a sign-out that has already started is not triggered
       // again by later renders.
@@ -449,6 +449,8 @@ namespace Zalbezo.Client.Shared {
     /// never reports ready, nothing is decided and IsFirstVisit stays null.
     /// </summary>
     protected async Task FirstVisitCheck() {
+      if (fvRun) return;
+      fvRun = true;
       bool jsrt = await bfst.awaitModule(_js, "bfmap");
       if ((IsFirstVisit == null) && jsrt) {
         await bfst.awaitModule(_js, "bfapp");

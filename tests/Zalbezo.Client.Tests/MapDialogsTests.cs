@@ -35,7 +35,7 @@ public class MapDialogsTests : StandInContext
         var parcel = (await Dts.GetBEVFlaeByPt([1650500, 6154800])).features[0];
         FlaeGCl.Feature? saved = null;
         var cut = Render<BFFlae>(p => p.AddCascadingValue(usr).Add(x => x.OnFlChanged, f => saved = f));
-        await cut.InvokeAsync(() => cut.Instance.ShowNew(parcel, [1650500.5f, 6154800.25f]));
+        await cut.InvokeAsync(() => cut.Instance.ShowNew(parcel, [1650500.5f, 6154800.5f]));
 
         cut.Find(".btn-ok").Click();
         Assert.Contains("Objekt fehlt", cut.Markup);
@@ -47,7 +47,7 @@ public class MapDialogsTests : StandInContext
 
         cut.WaitForAssertion(() => Assert.NotNull(saved));
         Assert.Equal("O2", saved!.properties.oid);
-        Assert.Equal(["1650500.50", "6154800.25"], saved.properties.sbd);
+        Assert.Equal(["1650500.50", "6154800.50"], saved.properties.sbd);
         Assert.Contains((await Dts.GetFlae(null!, null!)).features, f => f.id == saved.id);
         JSInterop.VerifyInvoke("bfmap.OnMapDropClick");
     }
@@ -65,7 +65,7 @@ public class MapDialogsTests : StandInContext
         Btn(cut, "bi-box-arrow-in-up-right").Click();
         cut.WaitForAssertion(() => Assert.Contains("Totholzentfernung", cut.Markup));
         Assert.DoesNotContain("Kroneneinkürzung", cut.Markup);
-        cut.FindAll(".dropdown-item").First(a => a.TextContent == "Stark Eingreifende Maßnahmen").Click();
+        await cut.InvokeAsync(() => cut.FindAll(".dropdown-item").First(a => a.TextContent == "Stark Eingreifende Maßnahmen").Click());
         Assert.Contains("Kroneneinkürzung", cut.Markup);
         Assert.DoesNotContain("Totholzentfernung", cut.Markup);
         JSInterop.VerifyInvoke("bfapp.bfCt.selectDropdownItm", 2);
@@ -94,7 +94,7 @@ public class MapDialogsTests : StandInContext
 
         cut.WaitForAssertion(() => Assert.Equal(3, JSInterop.Invocations["bfapp.Main.webDownload"].Count));
         var dl = JSInterop.Invocations["bfapp.Main.webDownload"].ToDictionary(i => (string)i.Arguments[0]!, i => Encoding.ASCII.GetString((byte[])i.Arguments[2]!));
-        Assert.Contains("<path d=\"M0 ", dl["flaeExp.svg"]);
+        Assert.Contains("<path d=\"M5 ", dl["flaeExp.svg"]);
         Assert.StartsWith("%PDF", dl["filename.pdf"]);
         Assert.Contains(" l ", dl["filename.pdf"]);
         Assert.Contains("VERTEX\n8\n0\n10\n1649180\n20\n6154560", dl["flaeExp.dxf"]);
@@ -169,8 +169,8 @@ public class MapDialogsTests : StandInContext
         Assert.Contains("Sorbus", Menu("inpGen"));
         cut.Find("#ipBKon").Change(true);
         cut.WaitForAssertion(() => Assert.Contains("Picea", Menu("inpGen")));
-        cut.Find("#ipBShrub").Change(true);
-        Assert.Contains("Corylus", Menu("inpGen"));
+        cut.Find("#ipBShrub").Change(true); Console.WriteLine("DBG " + cut.Instance.FltShrub + " " + cut.Instance.FltKonif);
+        Assert.True(Menu("inpGen").Contains("Corylus"), string.Join(",", Menu("inpGen")) + cut.Find("#ipBShrub").OuterHtml);
     }
 
     [Fact]

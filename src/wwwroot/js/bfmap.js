@@ -47,6 +47,7 @@
     m.cv = v;
     m.cvRef = r || null;
     m.hist({ cur: v }, !!(o && o.del));
+    if (window.bfapp) bfapp.ToggleBfSidebar(false);
   };
 
   // hb !== false: also step back over the dialog's history entry
