@@ -300,9 +300,8 @@ namespace Zalbezo.Client.Components
                     Console.WriteLine("PreloadObj " + fob.id);
                     if (fob != null)
                     {
-                        // Notes load for the first object in the list, even when a different
-                        // object is still selected. The call is not awaited.
-                        PreLoadNotes(fob.id);
+                        // Notes load for the selected object. The call is not awaited.
+                        PreLoadNotes(lstObjSel.Last());
                     }
                 }
                 else
@@ -348,6 +347,7 @@ namespace Zalbezo.Client.Components
             Console.WriteLine("lstobj " + (lstObj == null ? "" : lstObj.Count.ToString()));
             //unreg dropdown
             await OnEditCancel();
+            if (md == CtDlgMd.ct) await UpdateCtList(ctFilt); else await PreLoadObjs();
             _ = _jsRt.InvokeVoidAsync("bfapp.bfCt.unregHdDropDown");
             StateHasChanged();
             _ = _jsRt.InvokeVoidAsync("bfapp.bfCt.refreshCtSwiper", md.ToString());

@@ -85,9 +85,10 @@ namespace Zalbezo.Client.Components
                                 {
                                     var oct = lstCt.FirstOrDefault(p => p.Id == ct.Id);
                                     if (oct != null) lstCt.Remove(oct);
-                                    // Replaced contacts move to the end of lstCt.
                                     lstCt.Add(ct);
                                 }
+                                // Sorted again as UpdateCtList sorts, so replaced contacts keep their place.
+                                lstCt = lstCt.OrderBy(p => p.Corp != null ? p.Corp : p.Name).ToList();
                             }
                             if (lrId != null)
                             {

@@ -173,8 +173,10 @@ namespace Zalbezo.Client.Components
                 Console.WriteLine("Should filter for CT:: " + cCt.Id);
             }
                         
+            // Back from picking a contact for the item being edited: the drawn timeline is kept.
+            var drawn = ShowD && (IsEditMd || IsNewMd);
             ShowD = true;
-            CanLookup = true;
+            CanLookup = !drawn;
 
             // A preset contact starts a fresh, filtered view, so any earlier selection is dropped.
             if (cCt != null)
@@ -183,7 +185,7 @@ namespace Zalbezo.Client.Components
                 selMd = SelModes.noSel;
                 lstSel.Clear();
             }
-            else
+            else if (!drawn)
             {
                 preCt = null;
             }
@@ -196,6 +198,7 @@ namespace Zalbezo.Client.Components
             StateHasChanged();
 
             await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bftimeln", DotNetObjectReference.Create(this), cCt != null ? "bfcts" : null);
+            if (drawn) return;
 
             // The cascading principal may arrive after Show starts, so this waits at most 30 × 40
             // ms = 1.2 s before giving up.

@@ -162,13 +162,10 @@ namespace Zalbezo.Client.Components
             {
                 if (curItem != null && sid != null)
                 {
-                    if (lstCt != null)
-                    {
-                        selCt = lstCt.FirstOrDefault(p => p.Id == sid);
-                        curItem.ctid = sid;
-                        // Records the contact change on the item that is open in the editor.
-                        OnEdItemChange(EField.ct);
-                    }
+                    selCt = lstCt?.FirstOrDefault(p => p.Id == sid);
+                    curItem.ctid = sid;
+                    // Records the contact change on the item that is open in the editor.
+                    OnEdItemChange(EField.ct);
                     StateHasChanged();
                 }
             }

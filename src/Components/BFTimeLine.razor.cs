@@ -2021,7 +2021,7 @@ namespace Zalbezo.Client.Components
 					BFTLnItem hSel = lstHst != null ? lstHst.First(p => p.Id == lstSel.First()) : null;
 					__builder.OpenElement(1114, "div");
 					__builder.AddAttribute(1115, "class");
-					__builder.AddMarkupContent(1116, "<div><label>Update von:</label><small>Hans Muster</small></div>\r\n\t\t\t\t\t\t\t\t\t");
+					__builder.AddMarkupContent(1116, "<div><label>Update von:</label><small>" + System.Net.WebUtility.HtmlEncode(hSel?.minf?[0]) + "</small></div>\r\n\t\t\t\t\t\t\t\t\t");
 					__builder.OpenElement(1117, "div");
 					__builder.AddMarkupContent(1118, "<label>vom:</label>");
 					__builder.OpenElement(1119, "small");

@@ -32,8 +32,8 @@ public partial class INetConn : ComponentBase, IAsyncDisposable {
 
 
 	protected override async Task OnAfterRenderAsync(bool firstRender) {
-		// Init is tried after every render except the first, until script reports a status.
-		if (!IsInit && !firstRender) {
+		// Init is tried after every render, until script reports a status.
+		if (!IsInit) {
 			Task.Run(async () => {
 				return Init();
 			});

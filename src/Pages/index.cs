@@ -1133,10 +1133,11 @@ namespace Zalbezo.Client.Pages
         {
             if(icm == 1)    // new flae
             {
+                // Needs the parcel from OnMapFlReq in _mdFl and the coordinate in _coord. The
+                // parcel is read first, because OnMapToolCancelClick clears _mdFl.
+                var nft = _mdFl.features[0];
                 OnMapToolCancelClick();
-                // Needs the parcel from OnMapFlReq in _mdFl and the coordinate in _coord.
-                // OnMapToolCancelClick runs first, but it does not clear _mdFl.
-                bfFlaeDlg?.ShowNew(_mdFl.features[0], new float[] { Convert.ToSingle(_coord[0]), Convert.ToSingle(_coord[1]) });
+                bfFlaeDlg?.ShowNew(nft, new float[] { Convert.ToSingle(_coord[0]), Convert.ToSingle(_coord[1]) });
 
                 shwFlPopup = false;
             }

@@ -356,6 +356,7 @@ namespace Zalbezo.Client.Service
                             {
                                 dcObj.Remove("\\");
                                 dcObj.Clear();
+                                lstObj.Clear();
                             }
 
                             foreach (var k in lak)

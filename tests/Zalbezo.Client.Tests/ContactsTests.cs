@@ -1,6 +1,12 @@
+using System.Security.Claims;
+using AngleSharp.Dom;
 using Bunit;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using Zalbezo.Client.Components;
+using Zalbezo.Server;
+using Zalbezo.Shared.BKat;
+using static Zalbezo.Client.Components.BFCts;
 
 namespace Zalbezo.Client.Tests;
 
@@ -20,5 +26,200 @@ public class ContactsTests : StandInContext
 
         Assert.Equal(expected, res);
         Assert.Empty(cut.FindAll(".modal"));
+    }
+
+    IBFDatService Dts => Services.GetRequiredService<IBFDatService>();
+    BFCont? picked, calCt;
+
+    async Task<IRenderedComponent<BFCts>> Open(string sub, CtDlgMd md, ResMd? rs = null, IList<BFCType>? flt = null)
+    {
+        SignIn(sub);
+        var usr = new ClaimsPrincipal(new ClaimsIdentity(Server.Services.GetRequiredService<Accounts>().Find(sub).Claims(), "t"));
+        var cut = Render<BFCts>(p => p.AddCascadingValue(usr).Add(x => x.OnContactSel, c => picked = c).Add(x => x.OnCtCalOpen, c => calCt = c));
+        await cut.InvokeAsync(() => cut.Instance.Show(md, rs, flt));
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".dct .lst li")));
+        return cut;
+    }
+
+    static string Rows(IRenderedComponent<BFCts> c) => string.Join("|", c.FindAll(".dct .lst li").Select(l => l.TextContent));
+    static IElement Hd(IRenderedComponent<BFCts> c, string t) => c.Find($".dct .header button[title={t}]");
+    static void Pick(IRenderedComponent<BFCts> c, string t) => c.FindAll(".dct .lst li").First(l => l.TextContent.Contains(t)).Click();
+    static void Confirm(IRenderedComponent<BFCts> c) => c.FindAll(".dcdlg.show button").Single(b => b.TextContent == "Löschen").Click();
+
+    [Theory]
+    [InlineData("cadmin")]
+    [InlineData("cuser")]
+    public async Task Contacts_list_filters_by_type_and_search(string sub)
+    {
+        var cut = await Open(sub, CtDlgMd.ct);
+        Assert.Contains("Lukas Berger", Rows(cut));
+
+        cut.FindAll("input.ct-flt")[1].Change(true);
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Lukas Berger", Rows(cut)));
+        Assert.Contains("Anna Huber", Rows(cut));
+        Assert.DoesNotContain("Franz Maier", Rows(cut));
+
+        Hd(cut, "Suche").Click();
+        cut.Find(".header.lkm input[type=text]").Input("hub");
+        Assert.All(cut.FindAll(".dct .lst li"), l => Assert.Contains("Huber", l.TextContent));
+    }
+
+    [Fact]
+    public async Task Selected_contact_shows_details_tabs_and_calls_with_a_fallback_banner()
+    {
+        var cut = await Open("cuser", CtDlgMd.ct);
+        Pick(cut, "Gärtnerei Blum");
+        cut.WaitForAssertion(() => Assert.Contains("Gartengasse 3", cut.Find(".ct-det").TextContent));
+        Assert.Equal(["Details", "Notizen", "Objekte"], cut.FindAll(".dtl .nav-link").Select(a => a.TextContent));
+
+        cut.FindAll(".ct-det button").First(b => b.TextContent.Contains("Anrufen")).Click();
+        Assert.Equal(["tel:", "+43 1 5550101"], JSInterop.VerifyInvoke("bfapp.bfCt.onCtLinkClick").Arguments);
+        await cut.InvokeAsync(() => cut.Instance.OnQBtnLinkFailed("tel:", "+43 1 5550101"));
+        Assert.Contains("Fehler bei Ausführung von Anruf!", cut.Find(".dlg-al").TextContent);
+        Assert.NotEmpty(cut.FindAll(".dlg-al .btn-close"));
+
+        // the next timed banner hides itself again (autoHide was left false)
+        Hd(cut, "Bearbeiten").Click();
+        Assert.True(await cut.InvokeAsync(() => cut.Instance.GetIsModal()));
+        Assert.Contains("Bitte erst aktuelle Aktion abschließen!", cut.Find(".dlg-al").TextContent);
+        Assert.Empty(cut.FindAll(".dlg-al .btn-close"));
+    }
+
+    [Theory]
+    [InlineData("cadmin")]
+    [InlineData("cuser")]
+    public async Task New_contact_with_a_person_and_town_lookup_is_refused_without_name_then_saved(string sub)
+    {
+        var cut = await Open(sub, CtDlgMd.ct);
+        var nm = "Neu" + sub;
+        Hd(cut, "Neu").Click();
+        cut.Find(".ct-ed input[placeholder=Vorname]").Change("Tina");
+        Hd(cut, "Sichern").Click();
+        Assert.Equal("The Name field is required.", cut.Find(".validation-message").TextContent);
+
+        cut.Find(".ct-ed input[placeholder=Name]").Change(nm);
+        cut.Find("#edPlz input").Input("25");
+        cut.WaitForAssertion(() => cut.Find("#edPlz .dropdown-item").Click());
+        Assert.Equal("Baden", cut.Find("#edOrt input").GetAttribute("value"));
+        cut.FindAll(".form-collapse a").First(a => a.TextContent.Contains("neu")).Click();
+        cut.Find("#asp1 select").Change("P-1");
+        Hd(cut, "Sichern").Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("Tina " + nm, Rows(cut)));
+        var sv = (await Dts.GetAllCts([BFCType.prn])).Single(c => c.Name == nm);
+        Assert.Equal(("2500", "Baden", "P-1"), (sv.Plz, sv.Ort, sv.asp!.Single().Id));
+    }
+
+    [Fact]
+    public async Task Editing_staff_needs_a_short_name_then_saves_in_place()
+    {
+        var cut = await Open("cadmin", CtDlgMd.ct);
+        Pick(cut, "Sara Wolf");
+        Hd(cut, "Bearbeiten").Click();
+        cut.Find(".ct-ed input[placeholder=Kürzel]").Change("S");
+        Hd(cut, "Sichern").Click();
+        Assert.Equal("Fehlt!", cut.Find(".validation-message").TextContent);
+
+        cut.Find(".ct-ed input[placeholder=Kürzel]").Change("SW");
+        cut.Find(".ct-ed input[placeholder='Straße Nr.']").Change("Hofgasse 2");
+        Hd(cut, "Sichern").Click();
+        cut.WaitForAssertion(() => Assert.Contains("Hofgasse 2", cut.Find(".ct-det").TextContent));
+        Assert.EndsWith("Sara Wolf", Rows(cut));
+    }
+
+    [Fact]
+    public async Task Archived_contact_is_restored_from_the_history()
+    {
+        var c = (await Dts.UpdateCts([new BFCont { Id = "N1", tp = BFCType.prn, Name = "Archivfall" }]))[0];
+        SignIn("cuser");
+        await Dts.DelCts([c.Id]);
+        var cut = await Open("cuser", CtDlgMd.ct);
+        Assert.DoesNotContain("Archivfall", Rows(cut));
+
+        Hd(cut, "Verlauf").Click();
+        cut.WaitForAssertion(() => Assert.Contains("Archivfall", Rows(cut)));
+        Pick(cut, "Archivfall");
+        Hd(cut, "Wiederherstellen").Click();
+        cut.WaitForAssertion(() => Assert.Equal("Kontakte", cut.Find(".header .title").TextContent));
+        Assert.Contains("Archivfall", Rows(cut));
+    }
+
+    [Fact]
+    public async Task Object_is_created_edited_deleted_and_restored()
+    {
+        var cut = await Open("cuser", CtDlgMd.obj);
+        Hd(cut, "Neu").Click();
+        cut.Find(".obj-ed input[placeholder=Straße]").Change("Prüfweg");
+        cut.Find(".obj-ed select").Change("3");
+        Hd(cut, "Sichern").Click();
+        cut.WaitForAssertion(() => Assert.Contains("Prüfweg", Rows(cut)));
+
+        Pick(cut, "Prüfweg");
+        Hd(cut, "Bearbeiten").Click();
+        cut.FindAll(".obj-ed label").First(l => l.TextContent.Contains("Name")).QuerySelector("input")!.Change(true);
+        cut.Find(".obj-ed input[placeholder=Objektname]").Change("Prüfpark");
+        Hd(cut, "Sichern").Click();
+        cut.WaitForAssertion(() => Assert.Contains("Prüfpark", cut.Find(".obj-det").TextContent));
+        Assert.Contains("Park", cut.Find(".obj-det").TextContent);
+
+        Hd(cut, "Bearbeiten").Click();
+        Hd(cut, "Löschen").Click();
+        Confirm(cut);
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Prüfpark", Rows(cut)));
+
+        Hd(cut, "Verlauf").Click();
+        cut.WaitForAssertion(() => Assert.Contains("Prüfpark", Rows(cut)));
+        Pick(cut, "Prüfpark");
+        Hd(cut, "Wiederherstellen").Click();
+        cut.WaitForAssertion(() => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
+        Assert.Contains("Prüfpark", Rows(cut));
+    }
+
+    [Fact]
+    public async Task Notes_of_an_object_are_added_edited_deleted_and_restored()
+    {
+        SignIn("cuser");
+        await Dts.UpdateBFObjs([new BFObj { id = "N1", onm = "AAA Notizobjekt", str = "Weg 1", itp = 1 }]);
+        var cut = await Open("cuser", CtDlgMd.obj);
+        cut.WaitForAssertion(() => Assert.Contains("AAA Notizobjekt", cut.Find(".obj-det").TextContent));
+        cut.FindAll(".dtl .nav-link").Single(a => a.TextContent == "Notizen").Click();
+        IElement Note(string t) => cut.FindAll(".nts-sub li").Single(l => l.TextContent.Contains(t));
+
+        Hd(cut, "Neu").Click();
+        cut.Find(".nts-sub textarea").Change("Erste Notiz");
+        Hd(cut, "Sichern").Click();
+        cut.WaitForAssertion(() => Note("Erste Notiz"));
+        Note("Erste Notiz").Click();
+        Hd(cut, "Bearbeiten").Click();
+        cut.Find(".nts-sub textarea").Change("Erste Notiz geändert");
+        Hd(cut, "Sichern").Click();
+        cut.WaitForAssertion(() => Note("geändert"));
+
+        Note("geändert").Click();
+        Hd(cut, "Löschen").Click();
+        Confirm(cut);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".nts-sub li")));
+
+        Hd(cut, "Verlauf").Click();
+        cut.WaitForAssertion(() => Note("geändert").Click());
+        Hd(cut, "Wiederherstellen").Click();
+        cut.WaitForAssertion(() => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
+        Assert.Contains("Erste Notiz geändert", Note("geändert").TextContent);
+    }
+
+    [Fact]
+    public async Task Calendar_picks_a_contact_in_pick_mode_and_opens_for_the_selected_one()
+    {
+        var cut = await Open("cuser", CtDlgMd.ct, ResMd.cts, new BFCType[2] { BFCType.PrOwn, BFCType.Eig });
+        Assert.DoesNotContain("Lukas Berger", Rows(cut));
+        cut.FindAll("input.ct-flt")[3].Change(true);
+        cut.WaitForAssertion(() => Assert.Contains("Lukas Berger", Rows(cut)));
+
+        Pick(cut, "Franz Maier");
+        Hd(cut, "Kalender").Click();
+        Assert.Equal("P-1", calCt?.Id);
+        Hd(cut, "Auswählen").Click();
+        cut.WaitForAssertion(() => Assert.Equal("P-1", picked?.Id));
+        JSInterop.VerifyInvoke("bfmap.OnMapDropClick");
     }
 }

@@ -169,8 +169,8 @@ public class MapDialogsTests : StandInContext
         Assert.Contains("Sorbus", Menu("inpGen"));
         cut.Find("#ipBKon").Change(true);
         cut.WaitForAssertion(() => Assert.Contains("Picea", Menu("inpGen")));
-        cut.Find("#ipBShrub").Change(true); Console.WriteLine("DBG " + cut.Instance.FltShrub + " " + cut.Instance.FltKonif);
-        Assert.True(Menu("inpGen").Contains("Corylus"), string.Join(",", Menu("inpGen")) + cut.Find("#ipBShrub").OuterHtml);
+        cut.Find("#ipBShrub").Change(true);
+        cut.WaitForAssertion(() => Assert.Contains("Corylus", Menu("inpGen")));
     }
 
     [Fact]

@@ -26,11 +26,18 @@ public class MapTests : StandInContext
         var cut = Render<App>();
         cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["bfmap.InitMap"]));
         var idx = cut.FindComponent<PIndex>();
+        Until(() => idx.FindAll(".mp-ldr.d-none").Count == 1);
         // in the browser bPre is false
         typeof(PIndex).GetProperty("bPre", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(idx.Instance, false);
         idx.Render();
-        if (sub != null) cut.WaitForAssertion(() => Assert.Equal(2, JSInterop.Invocations["bfmap.AddJsonLayer"].Count), TimeSpan.FromSeconds(10));
+        if (sub != null) Until(() => JSInterop.Invocations["bfmap.AddJsonLayer"].Count == 2);
         return idx;
+    }
+
+    static void Until(Func<bool> ok)
+    {
+        for (int i = 0; i < 200 && !ok(); i++) Thread.Sleep(25);
+        Assert.True(ok());
     }
 
     static IElement Row(IRenderedComponent<PIndex> c, string id) => c.FindAll(".layer-men .litm").Single(e => e.QuerySelector("#" + id) != null);
@@ -43,7 +50,6 @@ public class MapTests : StandInContext
         var idx = Open();
         var o = JSInterop.Invocations["bfmap.InitMap"][0].Arguments[1]!;
         Assert.Equal([1649454.2f, 6154651.5f, 12], (float[])o.GetType().GetProperty("vcfg")!.GetValue(o)!);
-        Assert.Empty(idx.FindAll(".mp-ldr:not(.d-none)"));
 
         Row(idx, "most01").Click();
         Assert.Equal(["osm,True", "bsms,False"], Calls("bfmap.ToggleLayer"));

@@ -1,0 +1,146 @@
+using System.Security.Claims;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using Zalbezo.Client.Components;
+using Zalbezo.Client.Service;
+using Zalbezo.Client.Shared;
+
+namespace Zalbezo.Client.Tests;
+
+/// <summary>The app's frame: layout, menu, welcome credits, sign-out, sub pages, online state.</summary>
+public class FrameTests : StandInContext
+{
+    readonly BunitJSInterop js;
+
+    public FrameTests()
+    {
+        js = JSInterop;
+        js.Setup<bool>("window.hasMd", _ => true).SetResult(true);
+        js.Setup<bool>("bfapp.bfCt.hasCVel").SetResult(true);
+    }
+
+    static readonly TimeSpan T = TimeSpan.FromSeconds(10);
+    void Cookie(bool has) => js.Setup<bool>("bfapp.bfCt.hasLandingPgCookie").SetResult(has);
+    NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
+    // the map page in the layout without the router, so a sign-out stays on it
+    IRenderedComponent<RouteView> MapPage() => Render<RouteView>(p => p
+        .Add(x => x.RouteData, new RouteData(typeof(Pages.Index), new Dictionary<string, object?>()))
+        .Add(x => x.DefaultLayout, typeof(MainLayout)));
+    bool Opened(string view) => js.Invocations["bfmap.ToggleContentView"].Any(i => (string?)i.Arguments[0] == view);
+
+    [Fact]
+    public void First_visit_shows_the_welcome_credits_and_Weiter_sets_the_cookie_and_closes_them()
+    {
+        Cookie(false);
+        var cut = Render<App>();
+        var crd = cut.FindComponent<BFCredits>();
+        // the layout shows them from a background task: render again on the test's dispatcher
+        cut.WaitForAssertion(() => { crd.Render(); cut.Find(".crd-ct.wmd"); }, T);
+        cut.Find(".crd-ct button").Click();
+        cut.WaitForAssertion(() => js.VerifyInvoke("bfmap.OnMapDropClick"), T);
+        js.VerifyInvoke("bfapp.bfCt.createLandingPgCookie");
+    }
+
+    [Fact]
+    public void A_returning_visitor_gets_no_welcome_and_a_main_view_history_entry()
+    {
+        Cookie(true);
+        var cut = Render<App>();
+        cut.WaitForAssertion(() => js.VerifyInvoke("history.pushState"), T);
+        Assert.Empty(cut.FindAll(".crd-ct"));
+    }
+
+    [Fact]
+    public void The_layout_signs_out_cnoreg()
+    {
+        Cookie(true);
+        SignIn("cnoreg");
+        MapPage().WaitForAssertion(() => Assert.Contains("authentication/logout", Nav.Uri), T);
+    }
+
+    [Fact]
+    public void A_signed_in_user_stays_signed_in_until_Abmelden()
+    {
+        Cookie(true);
+        SignIn("cuser");
+        var cut = MapPage();
+        cut.WaitForAssertion(() => cut.Find(".bf-user-dropdown"), T);
+        Assert.DoesNotContain("authentication", Nav.Uri);
+        cut.FindAll(".dropdown-item").Single(a => a.TextContent == "Abmelden").Click();
+        Assert.EndsWith("authentication/logout", Nav.Uri);
+    }
+
+    [Fact]
+    public void A_sop_claim_without_a_role_claim_leaves_the_user_signed_in()
+    {
+        Cookie(true);
+        var auth = AddAuthorization();
+        auth.SetAuthorized("x");
+        auth.SetClaims(new Claim("sop", "2"));
+        var cut = MapPage();
+        cut.WaitForAssertion(() => cut.Find(".bf-user-dropdown"), T);
+        Assert.DoesNotContain("authentication", Nav.Uri);
+    }
+
+    [Theory]
+    [InlineData(null, "ClientData", "")]
+    [InlineData("cuser", "ClientData", "ClientData")]
+    [InlineData(null, "no/such/page", "")]
+    public void Sub_pages_for_signed_in_users_and_unknown_routes_land_where_the_layout_says(string? acc, string route, string expected)
+    {
+        Cookie(true);
+        if (acc != null) SignIn(acc);
+        var cut = Render<App>();
+        cut.InvokeAsync(() => Nav.NavigateTo(route));
+        Thread.Sleep(600);
+        cut.WaitForAssertion(() => Assert.Equal(Nav.BaseUri + expected, Nav.Uri), T);
+        if (acc != null) Assert.Contains("Carl User", cut.Find("article").TextContent);
+    }
+
+    [Fact]
+    public void Credits_open_on_About_in_the_layout_overlay_and_its_backdrop_closes_them()
+    {
+        Cookie(true);
+        var cut = Render<App>();
+        cut.InvokeAsync(() => Nav.NavigateTo("About"));
+        cut.WaitForAssertion(() => Assert.Contains("was ist baumfinder", cut.Markup), T);
+        Assert.Empty(cut.FindAll("ul.list-group"));
+        cut.FindAll(".nav-link").Single(a => a.TextContent == "Credits").Click();
+        cut.WaitForAssertion(() => { cut.Find("main > .fs-map .crd-ct"); Assert.True(Opened("bfcredits")); }, T);
+        cut.Find("main > .fs-map > .map-drop").Click();
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("main > .fs-map")), T);
+        js.VerifyInvoke("bfmap.OnMapDropClick");
+    }
+
+    [Fact]
+    public void The_menu_opens_the_main_dialogs_and_the_credits_on_the_map_page()
+    {
+        Cookie(true);
+        SignIn("cuser");
+        var cut = Render<App>();
+        cut.WaitForAssertion(() => Assert.Single(cut.FindComponents<BFCts>()), T);
+        cut.FindAll(".nav-link").Single(a => a.TextContent == "Kontakte").Click();
+        cut.WaitForAssertion(() => Assert.True(Opened("bfcts")), T);
+        cut.FindAll(".nav-link").Single(a => a.TextContent == "Credits").Click();
+        cut.WaitForAssertion(() => Assert.True(Opened("bfcredits")), T);
+        Assert.Empty(cut.FindAll(".crd-ct.wmd"));
+    }
+
+    [Fact]
+    public void Going_offline_shows_the_banner_and_tells_the_data_service()
+    {
+        Cookie(true);
+        js.Setup<string>("getState").SetResult("complete");
+        var cut = Render<App>();
+        cut.WaitForAssertion(() => js.VerifyInvoke("bfapp.NetConn.Init"), T);
+        var net = cut.FindComponent<INetConn>();
+        cut.InvokeAsync(() => net.Instance.OnConnectionStatusChanged(false));
+        cut.WaitForAssertion(() => cut.Find(".map-offl"), T);
+        Assert.False(Services.GetRequiredService<INetInf>().IsOnline);
+        cut.InvokeAsync(() => net.Instance.OnConnectionStatusChanged(true));
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".map-offl")), T);
+        Assert.True(Services.GetRequiredService<INetInf>().IsOnline);
+    }
+}

@@ -1,0 +1,199 @@
+using System.Net.Http.Json;
+using System.Security.Claims;
+using System.Text.Json;
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using Zalbezo.Client.Components;
+using Zalbezo.Shared.BKat;
+
+namespace Zalbezo.Client.Tests;
+
+/// <summary>The calendar timeline (BFTimeLine) and the statistics plot (BFPlot) against the stand-in.</summary>
+public class TimelineTests : StandInContext
+{
+    static readonly DateTime Now = DateTime.Today.AddHours(10);
+
+    IRenderedComponent<BFTimeLine> Open(BFCont? ct = null)
+    {
+        SignIn("cuser");
+        JSInterop.Setup<List<short>>("bfcal.GetBFCIcons").SetResult([1, 2]);
+        JSInterop.Setup<DateTime?>("bfcal.GetCurDt").SetResult(Now.ToUniversalTime());
+        var usr = new ClaimsPrincipal(new ClaimsIdentity([new Claim("name", "Carl User"), new Claim("role", "CUser")], "t", "name", "role"));
+        var cut = Render<BFTimeLine>(p => p.AddCascadingValue(usr));
+        cut.InvokeAsync(() => cut.Instance.Show(ct)).Wait();
+        return cut;
+    }
+
+    string Js(string fn, int arg = 0) => JsonSerializer.Serialize(JSInterop.Invocations[fn].Last().Arguments[arg]);
+
+    async Task<BFTLnItem?> Stored(string id) =>
+        (await Services.GetRequiredService<IHttpClientFactory>().CreateClient("Zalbezo.ServerAPI")
+            .GetFromJsonAsync<List<BFTLnItem>>("api/data/GetCalData3"))!.FirstOrDefault(p => p.Id == id);
+
+    static void Click(IRenderedComponent<BFTimeLine> cut, string sel, string text) =>
+        cut.FindAll(sel).First(e => e.TextContent.Contains(text)).Click();
+
+    static AngleSharp.Dom.IElement Btn<T>(IRenderedComponent<T> cut, string sel, string icon) where T : Microsoft.AspNetCore.Components.IComponent =>
+        cut.FindAll(sel + " button").First(b => b.QuerySelector("." + icon) != null);
+
+    [Fact]
+    public void Opening_draws_the_groups_and_items_of_the_scope_and_the_view_controls_reach_the_timeline()
+    {
+        var cut = Open();
+        Assert.Contains("\"id\":\"G0\"", Js("bfapp.CreateTimeLn", 1));
+        Assert.Contains("\"nam\":\"Baumkontrolle\"", Js("bfapp.CreateTimeLn", 1));
+        Assert.Contains("\"id\":\"E3\"", Js("bfapp.CreateTimeLn"));
+        Assert.DoesNotContain("\"id\":\"E6\"", Js("bfapp.CreateTimeLn"));
+
+        cut.Find("#chk_tln-all").Click();
+        cut.WaitForAssertion(() => Assert.Contains("\"id\":\"E6\"", Js("bfapp.CreateTimeLn")));
+        Click(cut, "#tlzoom a", "Jahr");
+        Assert.Equal(4, Convert.ToInt32(JSInterop.Invocations["bfcal.ZoomTo"].Last().Arguments[0]));
+        cut.Find(".tln-wrp .header .form-group button").Click();
+        cut.Find(".tln-wrp .header input.form-control").Input("pflanz");
+        Assert.Equal("pflanz", JSInterop.Invocations["bfcal.FilterItems"].Last().Arguments[0]?.ToString());
+        Btn(cut, ".tln-head", "bi-file-ruled").Click();
+        Assert.Single(JSInterop.Invocations["bfcal.HideShowGroups"]);
+        cut.Find("input[name=ipopc]").Change("3");
+        Assert.Equal(0.2f, (float)JSInterop.Invocations["bfcal.ChangeItemOpc"].Last().Arguments[0]!, 3);
+        Click(cut, ".dropdown-sub a", ".svg");
+        Assert.Equal(0, JSInterop.Invocations["bfcal.CreateTimelineSvg"].Last().Arguments[0]);
+    }
+
+    [Fact]
+    public async Task A_new_appointment_is_filled_in_step_by_step_refuses_a_bad_date_and_is_stored()
+    {
+        var cut = Open();
+        Click(cut, ".dropdown-sub a", "Termin");
+        cut.Find("#ipg_start input[type=date]").Input("1980-05-05");
+        cut.WaitForAssertion(() => Assert.Contains("Eingabe", cut.Find(".val-sum").TextContent));
+        cut.Find("#ipg_start input[type=date]").Input("2027-03-10");
+        cut.Find("#ipg_start input[type=time]").Input("09:15");
+        cut.Find("#ipg_end input[type=date]").Input("2027-03-10");
+        cut.Find("#ipg_end input[type=time]").Input("11:00");
+        Click(cut, "#ipg_end a", "Dauer (h)");
+        Click(cut, "#ip_tp a", "Spanne");
+        cut.Find(".ed-qbtn button").Click();
+        cut.FindAll(".ed-prio a")[0].Click();
+        cut.Find("#ed_tt input").Change("Kronenpflege");
+        cut.Find("#ip_ico button.bfi-2").Click();
+        cut.FindAll(".pop-right .card button")[1].Click();
+        Click(cut, ".grp-col .form-control a", "KON");
+        cut.FindAll(".pop-right .card button")[0].Click();
+        cut.WaitForAssertion(() => Click(cut, "#ipg_ct .dropdown-item", "Huber"));
+        cut.Find(".ed-qbtn button").Click();
+        cut.Find(".ed-qbtn button").Click();
+
+        cut.WaitForAssertion(() => Assert.StartsWith("E", JSInterop.Invocations["bfcal.OnEditCancel"].Last().Arguments[2]?.ToString()));
+        var it = await Stored(JSInterop.Invocations["bfcal.OnEditCancel"].Last().Arguments[2]!.ToString()!);
+        Assert.Equal(("Kronenpflege", 3 | 8, (2 << 4) | 1, "G1", "K-2", new DateTime(2027, 3, 10, 9, 15, 0), new DateTime(2027, 3, 10, 11, 0, 0)),
+            (it!.stxt, (int)it.pri, (int)it.ctp, it.group, it.ctid, it.start!.Value, it.end!.Value));
+    }
+
+    [Fact]
+    public async Task An_appointment_is_edited_moved_and_saved_then_deleted_after_confirmation()
+    {
+        var cut = Open();
+        await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E2"]));
+        Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
+        cut.Find("#card-tx button").Click();
+        cut.Find("#ed_tt input").Change("Beratung verschoben");
+        var to = Now.AddDays(9);
+        await cut.InvokeAsync(() => cut.Instance.OnItemMoved("E2", "M1", to.ToUniversalTime(), null));
+        cut.Find(".tln-wrp .header .btn-ok").Click();
+        cut.WaitForAssertion(() => Assert.Equal(("Beratung verschoben", to), (Stored("E2").Result!.stxt, Stored("E2").Result!.start!.Value.ToLocalTime())));
+
+        await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E2"]));
+        Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
+        cut.Find(".tln-wrp .header .btn-del").Click();
+        Assert.Contains("wirklich löschen", cut.Find("form .alert").TextContent);
+        cut.Find("form .alert .btn-danger").Click();
+        cut.WaitForAssertion(() => Assert.Null(Stored("E2").Result));
+    }
+
+    [Fact]
+    public async Task An_older_version_and_a_deleted_appointment_are_restored()
+    {
+        var cut = Open();
+        await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E1"]));
+        Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
+        cut.Find("#card-inf button").Click();
+        cut.WaitForAssertion(() => cut.Find("#ip_inf button.btn-secondary:not(.disabled)").Click());
+        Assert.Contains("Carl User", cut.Find(".pgdetails .dti").TextContent);
+        cut.Find(".pgdetails .btn-ok").Click();
+        cut.WaitForAssertion(() => Assert.Equal("Baumkontrolle", Stored("E1").Result!.stxt));
+
+        Click(cut, ".dropdown-sub a", "Archiv");
+        cut.WaitForAssertion(() => Assert.Contains("\"id\":\"E7\"", Js("bfapp.CreateTimeLn")));
+        await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E7"]));
+        cut.Find(".tln-wrp .pgmain .header .btn-ok").Click();
+        cut.WaitForAssertion(() => Assert.Equal("Abgesagter Termin", Stored("E7").Result!.stxt));
+    }
+
+    [Fact]
+    public async Task From_a_contact_the_calendar_is_filtered_and_a_new_item_takes_the_contact_or_the_one_asked_for()
+    {
+        int asked = 0;
+        var cut = Open(new BFCont { Id = "K-2", Name = "Huber" });
+        cut.Render(p => p.Add(x => x.OnSelectContact, (int t) => asked = t));
+        Assert.Contains("\"id\":\"E3\"", Js("bfapp.CreateTimeLn"));
+        Assert.DoesNotContain("\"id\":\"E1\"", Js("bfapp.CreateTimeLn"));
+
+        Click(cut, ".dropdown-sub a", "Termin");
+        Assert.Contains("Huber", cut.Find("#card-ct").TextContent);
+        cut.Find("#card-ct button").Click();
+        Btn(cut, "#ipg_ct", "bi-box-arrow-up-right").Click();
+        Assert.Equal(1, asked);
+        await cut.InvokeAsync(() => cut.Instance.Show());
+        await cut.InvokeAsync(() => cut.Instance.UpdateItemCt("K-1"));
+        Assert.Contains("psm", cut.Find(".tln-wrp").ClassName);
+        cut.Find("#card-tx button").Click();
+        cut.Find("#ed_tt input").Change("Rückruf");
+        cut.Find(".tln-wrp .header .btn-ok").Click();
+        cut.WaitForAssertion(() => Assert.Equal("K-1", Stored(JSInterop.Invocations["bfcal.OnEditCancel"].Last().Arguments[2]!.ToString()!).Result!.ctid));
+    }
+
+    [Fact]
+    public void A_new_item_dragged_in_the_timeline_takes_the_new_time()
+    {
+        var cut = Open();
+        Click(cut, ".dropdown-sub a", "Termin");
+        var id = JsonDocument.Parse(Js("bfcal.AddNewItem")).RootElement.GetProperty("id").GetString()!;
+        cut.InvokeAsync(() => cut.Instance.OnItemMoved(id, "G0", Now.AddDays(2).ToUniversalTime(), null));
+        Assert.Contains(Now.AddDays(2).ToString("yyyy-MM-dd"), cut.Find("#ipg_start input[type=date]").GetAttribute("value"));
+    }
+
+    [Fact]
+    public void A_start_time_after_the_end_is_refused_and_not_kept()
+    {
+        var cut = Open();
+        var d = Now.AddDays(1).ToString("yyyy-MM-dd");
+        Click(cut, ".dropdown-sub a", "Termin");
+        cut.Find("#ipg_end input[type=date]").Input(d);
+        cut.Find("#ipg_end input[type=time]").Input("11:00");
+        cut.Find("#ipg_start input[type=date]").Input(d);
+        cut.Find("#ipg_start input[type=time]").Input("12:00");
+        cut.WaitForAssertion(() => Assert.Contains("Eingabe", cut.Find(".val-sum").TextContent));
+        cut.Find(".ed-qbtn button").Click();
+        Assert.Contains("10:00", cut.Find("#card-dt").TextContent);
+        Assert.DoesNotContain("12:00", cut.Find("#card-dt").TextContent);
+    }
+
+    [Fact]
+    public async Task The_statistics_plot_draws_a_chosen_type_exports_and_closes()
+    {
+        SignIn("cuser");
+        var usr = new ClaimsPrincipal(new ClaimsIdentity([new Claim("role", "CUser")], "t"));
+        var cut = Render<BFPlot>(p => p.AddCascadingValue(usr));
+        await cut.InvokeAsync(() => cut.Instance.Show());
+        Assert.Contains("Stammumfang", JsonSerializer.Serialize(JSInterop.Invocations["bfapp.InitBFPlot"].Last().Arguments[3]));
+        cut.FindAll(".dropdown-item").First(e => e.TextContent.Contains("Baumalter")).Click();
+        Assert.Contains("Jahre", JsonSerializer.Serialize(JSInterop.Invocations["bfapp.InitBFPlot"].Last().Arguments[3]));
+        cut.FindAll(".dropdown-item").First(e => e.TextContent.Trim() == ".svg").Click();
+        cut.FindAll(".dropdown-item").First(e => e.TextContent.Trim() == ".png").Click();
+        Assert.Equal(new object?[] { null, 1 }, JSInterop.Invocations["bfcal.ExportSvg"].Select(i => i.Arguments[0]));
+        Btn(cut, ".plot-ct", "bi-x-lg").Click();
+        Assert.Single(JSInterop.Invocations["bfmap.OnMapDropClick"]);
+    }
+}
