@@ -149,6 +149,7 @@ public class ContactsTests : StandInContext
     {
         var cut = await Open("cuser", CtDlgMd.obj);
         Hd(cut, "Neu").Click();
+        System.IO.File.WriteAllText("/tmp/pw/cts/m1.html", cut.Markup);
         cut.Find(".obj-ed input[placeholder=Straße]").Change("Prüfweg");
         cut.Find(".obj-ed select").Change("3");
         Hd(cut, "Sichern").Click();

@@ -14,14 +14,14 @@ public class TimelineTests : StandInContext
 {
     static readonly DateTime Now = DateTime.Today.AddHours(10);
 
-    IRenderedComponent<BFTimeLine> Open(BFCont? ct = null)
+    async Task<IRenderedComponent<BFTimeLine>> Open(BFCont? ct = null)
     {
         SignIn("cuser");
         JSInterop.Setup<List<short>>("bfcal.GetBFCIcons").SetResult([1, 2]);
         JSInterop.Setup<DateTime?>("bfcal.GetCurDt").SetResult(Now.ToUniversalTime());
         var usr = new ClaimsPrincipal(new ClaimsIdentity([new Claim("name", "Carl User"), new Claim("role", "CUser")], "t", "name", "role"));
         var cut = Render<BFTimeLine>(p => p.AddCascadingValue(usr));
-        cut.InvokeAsync(() => cut.Instance.Show(ct)).Wait();
+        await cut.InvokeAsync(() => cut.Instance.Show(ct));
         return cut;
     }
 
@@ -38,9 +38,9 @@ public class TimelineTests : StandInContext
         cut.FindAll(sel + " button").First(b => b.QuerySelector("." + icon) != null);
 
     [Fact]
-    public void Opening_draws_the_groups_and_items_of_the_scope_and_the_view_controls_reach_the_timeline()
+    public async Task Opening_draws_the_groups_and_items_of_the_scope_and_the_view_controls_reach_the_timeline()
     {
-        var cut = Open();
+        var cut = await Open();
         Assert.Contains("\"id\":\"G0\"", Js("bfapp.CreateTimeLn", 1));
         Assert.Contains("\"nam\":\"Baumkontrolle\"", Js("bfapp.CreateTimeLn", 1));
         Assert.Contains("\"id\":\"E3\"", Js("bfapp.CreateTimeLn"));
@@ -64,7 +64,7 @@ public class TimelineTests : StandInContext
     [Fact]
     public async Task A_new_appointment_is_filled_in_step_by_step_refuses_a_bad_date_and_is_stored()
     {
-        var cut = Open();
+        var cut = await Open();
         Click(cut, ".dropdown-sub a", "Termin");
         cut.Find("#ipg_start input[type=date]").Input("1980-05-05");
         cut.WaitForAssertion(() => Assert.Contains("Eingabe", cut.Find(".val-sum").TextContent));
@@ -94,7 +94,7 @@ public class TimelineTests : StandInContext
     [Fact]
     public async Task An_appointment_is_edited_moved_and_saved_then_deleted_after_confirmation()
     {
-        var cut = Open();
+        var cut = await Open();
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E2"]));
         Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
         cut.Find("#card-tx button").Click();
@@ -115,7 +115,7 @@ public class TimelineTests : StandInContext
     [Fact]
     public async Task An_older_version_and_a_deleted_appointment_are_restored()
     {
-        var cut = Open();
+        var cut = await Open();
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E1"]));
         Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
         cut.Find("#card-inf button").Click();
@@ -135,7 +135,7 @@ public class TimelineTests : StandInContext
     public async Task From_a_contact_the_calendar_is_filtered_and_a_new_item_takes_the_contact_or_the_one_asked_for()
     {
         int asked = 0;
-        var cut = Open(new BFCont { Id = "K-2", Name = "Huber" });
+        var cut = await Open(new BFCont { Id = "K-2", Name = "Huber" });
         cut.Render(p => p.Add(x => x.OnSelectContact, (int t) => asked = t));
         Assert.Contains("\"id\":\"E3\"", Js("bfapp.CreateTimeLn"));
         Assert.DoesNotContain("\"id\":\"E1\"", Js("bfapp.CreateTimeLn"));
@@ -155,19 +155,19 @@ public class TimelineTests : StandInContext
     }
 
     [Fact]
-    public void A_new_item_dragged_in_the_timeline_takes_the_new_time()
+    public async Task A_new_item_dragged_in_the_timeline_takes_the_new_time()
     {
-        var cut = Open();
+        var cut = await Open();
         Click(cut, ".dropdown-sub a", "Termin");
         var id = JsonDocument.Parse(Js("bfcal.AddNewItem")).RootElement.GetProperty("id").GetString()!;
-        cut.InvokeAsync(() => cut.Instance.OnItemMoved(id, "G0", Now.AddDays(2).ToUniversalTime(), null));
+        await cut.InvokeAsync(() => cut.Instance.OnItemMoved(id, "G0", Now.AddDays(2).ToUniversalTime(), null));
         Assert.Contains(Now.AddDays(2).ToString("yyyy-MM-dd"), cut.Find("#ipg_start input[type=date]").GetAttribute("value"));
     }
 
     [Fact]
-    public void A_start_time_after_the_end_is_refused_and_not_kept()
+    public async Task A_start_time_after_the_end_is_refused_and_not_kept()
     {
-        var cut = Open();
+        var cut = await Open();
         var d = Now.AddDays(1).ToString("yyyy-MM-dd");
         Click(cut, ".dropdown-sub a", "Termin");
         cut.Find("#ipg_end input[type=date]").Input(d);
