@@ -1019,7 +1019,8 @@ namespace Zalbezo.Client.Components
 						__builder2.AddAttribute(556, "max", "31-12-2034");
 						__builder2.AddAttribute(557, "lang", "de-de");
 						__builder2.AddAttribute(558, "Value", curItem.start);
-						__builder2.AddAttribute(559, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, (DateTime? value) => curItem.start = value));
+						// The oninput handler sets the checked date with its time; the binding only fills a missing one.
+						__builder2.AddAttribute(559, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, (DateTime? value) => curItem.start ??= value));
 						__builder2.AddAttribute(560, "ValueExpression", (Expression<Func<DateTime?>>)(() => curItem.start));
 						__builder2.CloseComponent();
 						__builder2.CloseElement();
@@ -1108,7 +1109,7 @@ namespace Zalbezo.Client.Components
 							__builder2.AddAttribute(599, "class", "form-control form-control-sm");
 							__builder2.AddAttribute(600, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => OnEndDtInput(e)));
 							__builder2.AddAttribute(601, "Value", curItem.end);
-							__builder2.AddAttribute(602, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, (DateTime? value) => curItem.end = value));
+							__builder2.AddAttribute(602, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, (DateTime? value) => curItem.end ??= value));
 							__builder2.AddAttribute(603, "ValueExpression", (Expression<Func<DateTime?>>)(() => curItem.end));
 							__builder2.CloseComponent();
 						}

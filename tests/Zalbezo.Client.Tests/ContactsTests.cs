@@ -31,18 +31,31 @@ public class ContactsTests : StandInContext
     IBFDatService Dts => Services.GetRequiredService<IBFDatService>();
     BFCont? picked, calCt;
 
+    public ContactsTests() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
+    // lets the fire-and-forget loads and selections BFCts starts after a save finish
+    static Task Settle() => Task.Delay(700);
+
+    static IElement F(IRenderedComponent<BFCts> c, string sel)
+    {
+        c.WaitForAssertion(() => c.Find(sel));
+        return c.Find(sel);
+    }
+
     async Task<IRenderedComponent<BFCts>> Open(string sub, CtDlgMd md, ResMd? rs = null, IList<BFCType>? flt = null)
     {
         SignIn(sub);
         var usr = new ClaimsPrincipal(new ClaimsIdentity(Server.Services.GetRequiredService<Accounts>().Find(sub).Claims(), "t"));
         var cut = Render<BFCts>(p => p.AddCascadingValue(usr).Add(x => x.OnContactSel, c => picked = c).Add(x => x.OnCtCalOpen, c => calCt = c));
         await cut.InvokeAsync(() => cut.Instance.Show(md, rs, flt));
-        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".dct .lst li")));
+        try { cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".dct .lst li"))); }
+        catch (Exception) { throw new Exception("OPENFAIL ctl=" + cut.FindAll(".ctl").FirstOrDefault()?.ClassName + " title=" + cut.FindAll(".title").FirstOrDefault()?.TextContent); }
+        await Settle();
         return cut;
     }
 
-    static string Rows(IRenderedComponent<BFCts> c) => string.Join("|", c.FindAll(".dct .lst li").Select(l => l.TextContent));
-    static IElement Hd(IRenderedComponent<BFCts> c, string t) => c.Find($".dct .header button[title={t}]");
+    static string Rows(IRenderedComponent<BFCts> c) => string.Join("|", c.FindAll(".dct .lst li").Select(l => System.Text.RegularExpressions.Regex.Replace(l.TextContent, @"\s+", " ").Trim()));
+    static IElement Hd(IRenderedComponent<BFCts> c, string t) => c.FindAll($".dct .header button[title={t}]").FirstOrDefault() ?? throw new Exception(t + " missing in " + System.Text.RegularExpressions.Regex.Replace(c.Find(".dct .header").TextContent + "##" + c.Find(".dct").TextContent, @"\s+", " "));
     static void Pick(IRenderedComponent<BFCts> c, string t) => c.FindAll(".dct .lst li").First(l => l.TextContent.Contains(t)).Click();
     static void Confirm(IRenderedComponent<BFCts> c) => c.FindAll(".dcdlg.show button").Single(b => b.TextContent == "Löschen").Click();
 
@@ -60,7 +73,7 @@ public class ContactsTests : StandInContext
         Assert.DoesNotContain("Franz Maier", Rows(cut));
 
         Hd(cut, "Suche").Click();
-        cut.Find(".header.lkm input[type=text]").Input("hub");
+        F(cut, ".header.lkm input[type=text]").Input("hub");
         Assert.All(cut.FindAll(".dct .lst li"), l => Assert.Contains("Huber", l.TextContent));
     }
 
@@ -75,13 +88,13 @@ public class ContactsTests : StandInContext
         cut.FindAll(".ct-det button").First(b => b.TextContent.Contains("Anrufen")).Click();
         Assert.Equal(["tel:", "+43 1 5550101"], JSInterop.VerifyInvoke("bfapp.bfCt.onCtLinkClick").Arguments);
         await cut.InvokeAsync(() => cut.Instance.OnQBtnLinkFailed("tel:", "+43 1 5550101"));
-        Assert.Contains("Fehler bei Ausführung von Anruf!", cut.Find(".dlg-al").TextContent);
+        Assert.Contains("Fehler bei Ausführung von Anruf!", F(cut, ".dlg-al").TextContent);
         Assert.NotEmpty(cut.FindAll(".dlg-al .btn-close"));
 
         // the next timed banner hides itself again (autoHide was left false)
         Hd(cut, "Bearbeiten").Click();
         Assert.True(await cut.InvokeAsync(() => cut.Instance.GetIsModal()));
-        Assert.Contains("Bitte erst aktuelle Aktion abschließen!", cut.Find(".dlg-al").TextContent);
+        Assert.Contains("Bitte erst aktuelle Aktion abschließen!", F(cut, ".dlg-al").TextContent);
         Assert.Empty(cut.FindAll(".dlg-al .btn-close"));
     }
 
@@ -93,16 +106,16 @@ public class ContactsTests : StandInContext
         var cut = await Open(sub, CtDlgMd.ct);
         var nm = "Neu" + sub;
         Hd(cut, "Neu").Click();
-        cut.Find(".ct-ed input[placeholder=Vorname]").Change("Tina");
+        F(cut, ".ct-ed input[placeholder=Vorname]").Change("Tina");
         Hd(cut, "Sichern").Click();
-        Assert.Equal("The Name field is required.", cut.Find(".validation-message").TextContent);
+        Assert.Equal("The Name field is required.", F(cut, ".validation-message").TextContent);
 
-        cut.Find(".ct-ed input[placeholder=Name]").Change(nm);
-        cut.Find("#edPlz input").Input("25");
-        cut.WaitForAssertion(() => cut.Find("#edPlz .dropdown-item").Click());
-        Assert.Equal("Baden", cut.Find("#edOrt input").GetAttribute("value"));
+        F(cut, ".ct-ed input[placeholder=Name]").Change(nm);
+        F(cut, "#edPlz input").Input("25");
+        F(cut, "#edPlz .dropdown-item").Click();
+        Assert.Equal("Baden", F(cut, "#edOrt input").GetAttribute("value"));
         cut.FindAll(".form-collapse a").First(a => a.TextContent.Contains("neu")).Click();
-        cut.Find("#asp1 select").Change("P-1");
+        F(cut, "#asp1 select").Change("P-1");
         Hd(cut, "Sichern").Click();
 
         cut.WaitForAssertion(() => Assert.Contains("Tina " + nm, Rows(cut)));
@@ -116,12 +129,12 @@ public class ContactsTests : StandInContext
         var cut = await Open("cadmin", CtDlgMd.ct);
         Pick(cut, "Sara Wolf");
         Hd(cut, "Bearbeiten").Click();
-        cut.Find(".ct-ed input[placeholder=Kürzel]").Change("S");
+        F(cut, ".ct-ed input[placeholder=Kürzel]").Change("S");
         Hd(cut, "Sichern").Click();
-        Assert.Equal("Fehlt!", cut.Find(".validation-message").TextContent);
+        Assert.Equal("Fehlt!", F(cut, ".validation-message").TextContent);
 
-        cut.Find(".ct-ed input[placeholder=Kürzel]").Change("SW");
-        cut.Find(".ct-ed input[placeholder='Straße Nr.']").Change("Hofgasse 2");
+        F(cut, ".ct-ed input[placeholder=Kürzel]").Change("SW");
+        F(cut, ".ct-ed input[placeholder='Straße Nr.']").Change("Hofgasse 2");
         Hd(cut, "Sichern").Click();
         cut.WaitForAssertion(() => Assert.Contains("Hofgasse 2", cut.Find(".ct-det").TextContent));
         Assert.EndsWith("Sara Wolf", Rows(cut));
@@ -130,14 +143,15 @@ public class ContactsTests : StandInContext
     [Fact]
     public async Task Archived_contact_is_restored_from_the_history()
     {
-        var c = (await Dts.UpdateCts([new BFCont { Id = "N1", tp = BFCType.prn, Name = "Archivfall" }]))[0];
         SignIn("cuser");
+        var c = (await Dts.UpdateCts([new BFCont { Id = "N1", tp = BFCType.prn, Name = "Archivfall" }]))[0];
         await Dts.DelCts([c.Id]);
         var cut = await Open("cuser", CtDlgMd.ct);
         Assert.DoesNotContain("Archivfall", Rows(cut));
 
         Hd(cut, "Verlauf").Click();
         cut.WaitForAssertion(() => Assert.Contains("Archivfall", Rows(cut)));
+        await Settle();
         Pick(cut, "Archivfall");
         Hd(cut, "Wiederherstellen").Click();
         cut.WaitForAssertion(() => Assert.Equal("Kontakte", cut.Find(".header .title").TextContent));
@@ -149,27 +163,30 @@ public class ContactsTests : StandInContext
     {
         var cut = await Open("cuser", CtDlgMd.obj);
         Hd(cut, "Neu").Click();
-        System.IO.File.WriteAllText("/tmp/pw/cts/m1.html", cut.Markup);
-        cut.Find(".obj-ed input[placeholder=Straße]").Change("Prüfweg");
-        cut.Find(".obj-ed select").Change("3");
+        F(cut, ".obj-ed input[placeholder=Straße]").Change("Prüfweg");
+        F(cut, ".obj-ed select").Change("3");
         Hd(cut, "Sichern").Click();
         cut.WaitForAssertion(() => Assert.Contains("Prüfweg", Rows(cut)));
+        await Settle();
 
         Pick(cut, "Prüfweg");
         Hd(cut, "Bearbeiten").Click();
         cut.FindAll(".obj-ed label").First(l => l.TextContent.Contains("Name")).QuerySelector("input")!.Change(true);
-        cut.Find(".obj-ed input[placeholder=Objektname]").Change("Prüfpark");
+        F(cut, ".obj-ed input[placeholder=Objektname]").Change("Prüfpark");
         Hd(cut, "Sichern").Click();
         cut.WaitForAssertion(() => Assert.Contains("Prüfpark", cut.Find(".obj-det").TextContent));
-        Assert.Contains("Park", cut.Find(".obj-det").TextContent);
+        await Settle();
+        Assert.Contains("Park", F(cut, ".obj-det").TextContent);
 
         Hd(cut, "Bearbeiten").Click();
         Hd(cut, "Löschen").Click();
         Confirm(cut);
         cut.WaitForAssertion(() => Assert.DoesNotContain("Prüfpark", Rows(cut)));
+        await Settle();
 
         Hd(cut, "Verlauf").Click();
         cut.WaitForAssertion(() => Assert.Contains("Prüfpark", Rows(cut)));
+        await Settle();
         Pick(cut, "Prüfpark");
         Hd(cut, "Wiederherstellen").Click();
         cut.WaitForAssertion(() => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
@@ -187,22 +204,26 @@ public class ContactsTests : StandInContext
         IElement Note(string t) => cut.FindAll(".nts-sub li").Single(l => l.TextContent.Contains(t));
 
         Hd(cut, "Neu").Click();
-        cut.Find(".nts-sub textarea").Change("Erste Notiz");
+        F(cut, ".nts-sub textarea").Change("Erste Notiz");
         Hd(cut, "Sichern").Click();
         cut.WaitForAssertion(() => Note("Erste Notiz"));
+        await Settle();
         Note("Erste Notiz").Click();
         Hd(cut, "Bearbeiten").Click();
-        cut.Find(".nts-sub textarea").Change("Erste Notiz geändert");
+        F(cut, ".nts-sub textarea").Change("Erste Notiz geändert");
         Hd(cut, "Sichern").Click();
         cut.WaitForAssertion(() => Note("geändert"));
+        await Settle();
 
         Note("geändert").Click();
         Hd(cut, "Löschen").Click();
         Confirm(cut);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".nts-sub li")));
+        await Settle();
 
         Hd(cut, "Verlauf").Click();
-        cut.WaitForAssertion(() => Note("geändert").Click());
+        cut.WaitForAssertion(() => Note("geändert"));
+        Note("geändert").Click();
         Hd(cut, "Wiederherstellen").Click();
         cut.WaitForAssertion(() => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
         Assert.Contains("Erste Notiz geändert", Note("geändert").TextContent);
@@ -215,6 +236,7 @@ public class ContactsTests : StandInContext
         Assert.DoesNotContain("Lukas Berger", Rows(cut));
         cut.FindAll("input.ct-flt")[3].Change(true);
         cut.WaitForAssertion(() => Assert.Contains("Lukas Berger", Rows(cut)));
+        await Settle();
 
         Pick(cut, "Franz Maier");
         Hd(cut, "Kalender").Click();

@@ -8,6 +8,9 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Zalbezo.Server;
 
+// Components wait on background tasks: one test at a time keeps their timing steady.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Zalbezo.Client.Tests;
 
 /// <summary>

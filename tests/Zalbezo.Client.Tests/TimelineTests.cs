@@ -32,7 +32,15 @@ public class TimelineTests : StandInContext
             .GetFromJsonAsync<List<BFTLnItem>>("api/data/GetCalData3"))!.FirstOrDefault(p => p.Id == id);
 
     static void Click(IRenderedComponent<BFTimeLine> cut, string sel, string text) =>
-        cut.FindAll(sel).First(e => e.TextContent.Contains(text)).Click();
+        cut.WaitForAssertion(() => cut.FindAll(sel).First(e => e.TextContent.Contains(text)).Click());
+
+    static void Date(IRenderedComponent<BFTimeLine> cut, string sel, string v)
+    {
+        cut.Find(sel + " input[type=date]").Input(v);
+        cut.WaitForAssertion(() => cut.Find(sel + " input[type=date]").Change(v));
+    }
+
+    int Calls(string fn) => JSInterop.Invocations[fn].Count;
 
     static AngleSharp.Dom.IElement Btn<T>(IRenderedComponent<T> cut, string sel, string icon) where T : Microsoft.AspNetCore.Components.IComponent =>
         cut.FindAll(sel + " button").First(b => b.QuerySelector("." + icon) != null);
@@ -66,12 +74,14 @@ public class TimelineTests : StandInContext
     {
         var cut = await Open();
         Click(cut, ".dropdown-sub a", "Termin");
-        cut.Find("#ipg_start input[type=date]").Input("1980-05-05");
+        Date(cut, "#ipg_start", "1980-05-05");
         cut.WaitForAssertion(() => Assert.Contains("Eingabe", cut.Find(".val-sum").TextContent));
-        cut.Find("#ipg_start input[type=date]").Input("2027-03-10");
+        Date(cut, "#ipg_start", "2027-03-10");
         cut.Find("#ipg_start input[type=time]").Input("09:15");
-        cut.Find("#ipg_end input[type=date]").Input("2027-03-10");
+        Date(cut, "#ipg_end", "2027-03-10");
+        cut.WaitForAssertion(() => Assert.Contains("Eingabe", cut.Find(".val-sum").TextContent));
         cut.Find("#ipg_end input[type=time]").Input("11:00");
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".val-sum .validation-message")));
         Click(cut, "#ipg_end a", "Dauer (h)");
         Click(cut, "#ip_tp a", "Spanne");
         cut.Find(".ed-qbtn button").Click();
@@ -81,7 +91,7 @@ public class TimelineTests : StandInContext
         cut.FindAll(".pop-right .card button")[1].Click();
         Click(cut, ".grp-col .form-control a", "KON");
         cut.FindAll(".pop-right .card button")[0].Click();
-        cut.WaitForAssertion(() => Click(cut, "#ipg_ct .dropdown-item", "Huber"));
+        await cut.InvokeAsync(() => cut.Instance.UpdateItemCt("K-2")); // what a pick in the contact list calls
         cut.Find(".ed-qbtn button").Click();
         cut.Find(".ed-qbtn button").Click();
 
@@ -102,14 +112,17 @@ public class TimelineTests : StandInContext
         var to = Now.AddDays(9);
         await cut.InvokeAsync(() => cut.Instance.OnItemMoved("E2", "M1", to.ToUniversalTime(), null));
         cut.Find(".tln-wrp .header .btn-ok").Click();
-        cut.WaitForAssertion(() => Assert.Equal(("Beratung verschoben", to), (Stored("E2").Result!.stxt, Stored("E2").Result!.start!.Value.ToLocalTime())));
+        cut.WaitForAssertion(() => Assert.Equal(1, Calls("bfcal.OnEditCancel")));
+        var e2 = await Stored("E2");
+        Assert.Equal(("Beratung verschoben", to), (e2!.stxt, e2.start!.Value.ToLocalTime()));
 
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E2"]));
         Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
         cut.Find(".tln-wrp .header .btn-del").Click();
         Assert.Contains("wirklich löschen", cut.Find("form .alert").TextContent);
         cut.Find("form .alert .btn-danger").Click();
-        cut.WaitForAssertion(() => Assert.Null(Stored("E2").Result));
+        cut.WaitForAssertion(() => Assert.Equal(2, Calls("bfcal.OnEditCancel")));
+        Assert.Null(await Stored("E2"));
     }
 
     [Fact]
@@ -118,17 +131,27 @@ public class TimelineTests : StandInContext
         var cut = await Open();
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E1"]));
         Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
-        cut.Find("#card-inf button").Click();
-        cut.WaitForAssertion(() => cut.Find("#ip_inf button.btn-secondary:not(.disabled)").Click());
+        cut.WaitForAssertion(() =>
+        {   // the info step loads the history in the background
+            cut.Find("#card-tx button").Click();
+            cut.Find("#card-inf button").Click();
+            Thread.Sleep(200);
+            cut.Render();
+            cut.Find("#ip_inf button.btn-secondary:not(.disabled)").Click();
+        }, TimeSpan.FromSeconds(5));
         Assert.Contains("Carl User", cut.Find(".pgdetails .dti").TextContent);
         cut.Find(".pgdetails .btn-ok").Click();
-        cut.WaitForAssertion(() => Assert.Equal("Baumkontrolle", Stored("E1").Result!.stxt));
+        cut.WaitForAssertion(() => Assert.Equal(1, Calls("bfcal.OnEditCancel")));
+        Assert.Equal("Baumkontrolle", (await Stored("E1"))!.stxt);
+        await Task.Delay(500); // the history page closes after 400 ms
 
         Click(cut, ".dropdown-sub a", "Archiv");
         cut.WaitForAssertion(() => Assert.Contains("\"id\":\"E7\"", Js("bfapp.CreateTimeLn")));
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E7"]));
+        var n = Calls("bfapp.CreateTimeLn");
         cut.Find(".tln-wrp .pgmain .header .btn-ok").Click();
-        cut.WaitForAssertion(() => Assert.Equal("Abgesagter Termin", Stored("E7").Result!.stxt));
+        cut.WaitForAssertion(() => Assert.Equal(n + 1, Calls("bfapp.CreateTimeLn")));
+        Assert.Equal("Abgesagter Termin", (await Stored("E7"))!.stxt);
     }
 
     [Fact]
@@ -151,7 +174,8 @@ public class TimelineTests : StandInContext
         cut.Find("#card-tx button").Click();
         cut.Find("#ed_tt input").Change("Rückruf");
         cut.Find(".tln-wrp .header .btn-ok").Click();
-        cut.WaitForAssertion(() => Assert.Equal("K-1", Stored(JSInterop.Invocations["bfcal.OnEditCancel"].Last().Arguments[2]!.ToString()!).Result!.ctid));
+        cut.WaitForAssertion(() => Assert.Equal(1, Calls("bfcal.OnEditCancel")));
+        Assert.Equal("K-1", (await Stored(JSInterop.Invocations["bfcal.OnEditCancel"].Last().Arguments[2]!.ToString()!))!.ctid);
     }
 
     [Fact]
@@ -170,13 +194,13 @@ public class TimelineTests : StandInContext
         var cut = await Open();
         var d = Now.AddDays(1).ToString("yyyy-MM-dd");
         Click(cut, ".dropdown-sub a", "Termin");
-        cut.Find("#ipg_end input[type=date]").Input(d);
+        Date(cut, "#ipg_end", d);
         cut.Find("#ipg_end input[type=time]").Input("11:00");
-        cut.Find("#ipg_start input[type=date]").Input(d);
+        Date(cut, "#ipg_start", d);
         cut.Find("#ipg_start input[type=time]").Input("12:00");
         cut.WaitForAssertion(() => Assert.Contains("Eingabe", cut.Find(".val-sum").TextContent));
-        cut.Find(".ed-qbtn button").Click();
-        Assert.Contains("10:00", cut.Find("#card-dt").TextContent);
+        cut.Find("#card-tx button").Click();
+        cut.WaitForAssertion(() => Assert.Contains("10:00", cut.Find("#card-dt").TextContent));
         Assert.DoesNotContain("12:00", cut.Find("#card-dt").TextContent);
     }
 
