@@ -85,6 +85,9 @@ public class RealmData
 
     static readonly Dictionary<string, RealmData> realms = new();
 
+    /// <summary>Drops all data; the next request seeds it anew (each start of the stand-in).</summary>
+    public static void Reset() { lock (realms) realms.Clear(); }
+
     public static RealmData For(ClaimsPrincipal u)
     {
         var role = u.FindFirst("role")?.Value ?? "";

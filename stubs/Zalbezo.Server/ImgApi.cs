@@ -22,8 +22,10 @@ public static class PhotoStore
     public static readonly Dictionary<string, Photo> All = new();
     public static int Last;
 
-    static PhotoStore()
+    /// <summary>Seeds the store anew (each start of the stand-in).</summary>
+    public static void Reset()
     {
+        All.Clear(); Last = 0;
         foreach (var p in Seed.Load<List<Photo>>("photos.json"))
         {
             p.bin = Bmp(p.sz![0], p.sz[1], p.clr!);

@@ -22,11 +22,13 @@ public static class MapStore
 {
     public static readonly Dictionary<string, (string sub, FlaeGCl.Feature ft)> Areas = new();
     public static readonly Dictionary<string, (string sub, TreeGCl.Feature ft)> Trees = new();
-    public static readonly List<Gmd> Gmds;
+    public static List<Gmd> Gmds = new();
     public static int LastFl;
 
-    static MapStore()
+    /// <summary>Seeds the store anew (each start of the stand-in).</summary>
+    public static void Reset()
     {
+        Areas.Clear(); Trees.Clear();
         var s = Seed.Load<MapSeed>("map.json");
         foreach (var (sub, l) in s.areas) foreach (var f in l) Areas[f.id] = (sub, f);
         foreach (var (sub, l) in s.trees) foreach (var f in l) Trees[f.id] = (sub, f);

@@ -16,6 +16,7 @@ public static class StandIn
         builder.Services.AddAuthentication("Bearer").AddScheme<Microsoft.AspNetCore.Authentication.AuthenticationSchemeOptions, TokenAuth>("Bearer", null);
         builder.Services.AddAuthorization();
         var app = builder.Build();
+        MapStore.Reset(); PhotoStore.Reset(); RealmData.Reset();
         app.UseBlazorFrameworkFiles();
         app.UseStaticFiles();
         app.UseRouting();

@@ -47,9 +47,9 @@ public class ContactsTests : StandInContext
         SignIn(sub);
         var usr = new ClaimsPrincipal(new ClaimsIdentity(Server.Services.GetRequiredService<Accounts>().Find(sub).Claims(), "t"));
         var cut = Render<BFCts>(p => p.AddCascadingValue(usr).Add(x => x.OnContactSel, c => picked = c).Add(x => x.OnCtCalOpen, c => calCt = c));
+        await Settle(); // the cache service sets its role in the background; its dictionaries are not thread-safe
         await cut.InvokeAsync(() => cut.Instance.Show(md, rs, flt));
-        try { cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".dct .lst li"))); }
-        catch (Exception) { throw new Exception("OPENFAIL ctl=" + cut.FindAll(".ctl").FirstOrDefault()?.ClassName + " title=" + cut.FindAll(".title").FirstOrDefault()?.TextContent); }
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".dct .lst li")));
         await Settle();
         return cut;
     }

@@ -5,6 +5,7 @@ using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using Zalbezo.Client.Components;
+using Zalbezo.Client.Data;
 using Zalbezo.Shared.BKat;
 
 namespace Zalbezo.Client.Tests;
@@ -105,6 +106,8 @@ public class TimelineTests : StandInContext
     public async Task An_appointment_is_edited_moved_and_saved_then_deleted_after_confirmation()
     {
         var cut = await Open();
+        var tmp = (await Services.GetRequiredService<IBFDatService>().UpdateCalItems([new BFTLnItem { Id = "N-1", stxt = "Wegwerfen", start = Now.AddDays(1), group = "G0" }]))[0].Id;
+        cut.Find("#chk_tln-quart").Click();
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E2"]));
         Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
         cut.Find("#card-tx button").Click();
@@ -116,13 +119,13 @@ public class TimelineTests : StandInContext
         var e2 = await Stored("E2");
         Assert.Equal(("Beratung verschoben", to), (e2!.stxt, e2.start!.Value.ToLocalTime()));
 
-        await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E2"]));
+        await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged([tmp]));
         Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
         cut.Find(".tln-wrp .header .btn-del").Click();
         Assert.Contains("wirklich löschen", cut.Find("form .alert").TextContent);
         cut.Find("form .alert .btn-danger").Click();
         cut.WaitForAssertion(() => Assert.Equal(2, Calls("bfcal.OnEditCancel")));
-        Assert.Null(await Stored("E2"));
+        Assert.Null(await Stored(tmp));
     }
 
     [Fact]
@@ -131,14 +134,9 @@ public class TimelineTests : StandInContext
         var cut = await Open();
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E1"]));
         Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
-        cut.WaitForAssertion(() =>
-        {   // the info step loads the history in the background
-            cut.Find("#card-tx button").Click();
-            cut.Find("#card-inf button").Click();
-            Thread.Sleep(200);
-            cut.Render();
-            cut.Find("#ip_inf button.btn-secondary:not(.disabled)").Click();
-        }, TimeSpan.FromSeconds(5));
+        cut.Find("#card-inf button").Click();
+        for (int i = 0; i < 50 && cut.FindAll("#ip_inf button:not(.disabled)").Count == 0; i++) { await Task.Delay(100); cut.Render(); } // history loads in the background
+        cut.Find("#ip_inf button:not(.disabled)").Click();
         Assert.Contains("Carl User", cut.Find(".pgdetails .dti").TextContent);
         cut.Find(".pgdetails .btn-ok").Click();
         cut.WaitForAssertion(() => Assert.Equal(1, Calls("bfcal.OnEditCancel")));
