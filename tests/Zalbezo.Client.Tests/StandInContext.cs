@@ -65,3 +65,21 @@ public abstract class StandInContext : BunitContext
         if (disposing) Server.DisposeAsync().AsTask().GetAwaiter().GetResult();
     }
 }
+
+/// <summary>
+/// Much of the app's work ends on background tasks with no render after it (JS calls, service
+/// results), so a wait that re-checks only on renders can miss it: this one polls until the timeout.
+/// Found before bunit's own WaitForAssertion, as this namespace is nearer to the tests.
+/// </summary>
+public static class PollingWait
+{
+    public static void WaitForAssertion<T>(this IRenderedComponent<T> cut, Action assertion, TimeSpan? timeout = null) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        var end = DateTime.UtcNow + (timeout ?? TimeSpan.FromSeconds(10));
+        while (true)
+        {
+            try { cut.InvokeAsync(assertion).GetAwaiter().GetResult(); return; }
+            catch (Exception) when (DateTime.UtcNow < end) { Thread.Sleep(25); }
+        }
+    }
+}
