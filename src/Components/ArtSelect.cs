@@ -1,10 +1,14 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Zalbezo.Client.Components.VSnip;
 using Zalbezo.Client.Service;
+using Zalbezo.Shared;
 using Microsoft.JSInterop;
+using System.Net.Http.Json;
+using System.Text.Json;
 using Zalbezo.Shared.BKat;
 
 /**

@@ -1,7 +1,24 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
+using System.Text.Json;
 using Zalbezo.Shared.BKat;
+using Zalbezo.Client.Components;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Primitives;
+using System.Data.SqlTypes;
+using System.Text.Json.Serialization;
 using System;
+using System.Reflection.Metadata;
+using Microsoft.Extensions.Options;
+using static System.Net.WebRequestMethods;
+using Microsoft.AspNetCore.Components.Routing;
+using System.ComponentModel.Design;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
+using System.Net.Http.Json;
+using System.Net.Http;
 
 namespace Zalbezo.Client.Components;
 public partial class BFCts

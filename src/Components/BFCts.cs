@@ -1,10 +1,16 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using Zalbezo.Client.Service;
+using Zalbezo.Shared;
 using Zalbezo.Shared.BKat;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 
 namespace Zalbezo.Client.Components

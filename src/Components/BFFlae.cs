@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using Zalbezo.Shared;
 using Zalbezo.Shared.BKat;
 using Zalbezo.Shared.Gis;
 

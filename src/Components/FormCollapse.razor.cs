@@ -1,4 +1,8 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+using Zalbezo.Client.Shared;
+using Zalbezo.Shared;
 
 namespace Zalbezo.Client.Components;
 

@@ -1,6 +1,9 @@
 using Microsoft.AspNetCore.Components;
 using Zalbezo.Client.Shared;
 using System.Threading.Tasks;
+using Zalbezo.Client.Components;
+using System.ComponentModel.Design;
+using Zalbezo.Client.Pages;
 
 namespace Zalbezo.Client.Components
 {

@@ -3,6 +3,9 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using System.ComponentModel.Design;
+using static System.Net.WebRequestMethods;
+using System.Collections;
 using static Zalbezo.Client.Pages.Index;
 using Zalbezo.Client.Shared;
 

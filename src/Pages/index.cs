@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Linq;
 using Zalbezo.Shared;
 using Zalbezo.Client.Shared;
@@ -17,6 +18,7 @@ using Microsoft.AspNetCore.Components.Authorization;
 using System.Security.Claims;
 using Zalbezo.Shared.BKat;
 using Gis = Zalbezo.Shared.Gis;
+using System.Text.Json.Serialization;
 
 namespace Zalbezo.Client.Pages
 {
