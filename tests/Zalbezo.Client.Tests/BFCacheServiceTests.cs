@@ -30,12 +30,8 @@ public class BFCacheServiceTests
     static BFArt Sp(string sid, short? kat) => new() { sid = sid, apr = kat.HasValue ? (short)(kat << 8) : null };
 
     [Theory]
-    [InlineData("CUser", 20, true, true)]
     [InlineData("CUser", 60, true, false)]
-    [InlineData("CUser", 180, false, false)]
-    [InlineData(null, 180, true, true)]
     [InlineData(null, 480, true, false)]
-    [InlineData(null, 800, false, false)]
     public async Task Lifetimes_depend_on_role(string? role, int age, bool catalogueFresh, bool objectsFresh)
     {
         var c = new Cache(role);

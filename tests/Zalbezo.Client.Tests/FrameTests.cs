@@ -28,17 +28,24 @@ public class FrameTests : StandInContext
     IRenderedComponent<RouteView> MapPage() => Render<RouteView>(p => p
         .Add(x => x.RouteData, new RouteData(typeof(Pages.Index), new Dictionary<string, object?>()))
         .Add(x => x.DefaultLayout, typeof(MainLayout)));
+    // The layout's sign-out check runs in the after-render of the render that shows the user menu, right
+    // after it asks for the document state; a sign-out it starts navigates from a background task.
+    async Task SignOutCheckDone(IRenderedComponent<RouteView> cut)
+    {
+        cut.WaitForAssertion(() => { cut.Find(".bf-user-dropdown"); Assert.NotEmpty(js.Invocations["getState"]); }, T);
+        await Task.Delay(500);
+    }
     bool Opened(string view) => js.Invocations["bfmap.ToggleContentView"].Any(i => (string?)i.Arguments[0] == view);
 
     [Fact]
-    public void First_visit_shows_the_welcome_credits_and_Weiter_sets_the_cookie_and_closes_them()
+    public async Task First_visit_shows_the_welcome_credits_and_Weiter_sets_the_cookie_and_closes_them()
     {
         Cookie(false);
         var cut = Render<App>();
         var crd = cut.FindComponent<BFCredits>();
         // the layout shows them from a background task: render again on the test's dispatcher
         cut.WaitForAssertion(() => { crd.Render(); cut.Find(".crd-ct.wmd"); }, T);
-        cut.Find(".crd-ct button").Click();
+        await cut.Find(".crd-ct button").ClickAsync(new());
         cut.WaitForAssertion(() => js.VerifyInvoke("bfmap.OnMapDropClick"), T);
         js.VerifyInvoke("bfapp.bfCt.createLandingPgCookie");
     }
@@ -61,26 +68,25 @@ public class FrameTests : StandInContext
     }
 
     [Fact]
-    public void A_signed_in_user_stays_signed_in_until_Abmelden()
+    public async Task A_signed_in_user_stays_signed_in_until_Abmelden()
     {
         Cookie(true);
         SignIn("cuser");
         var cut = MapPage();
-        cut.WaitForAssertion(() => cut.Find(".bf-user-dropdown"), T);
+        await SignOutCheckDone(cut);
         Assert.DoesNotContain("authentication", Nav.Uri);
-        cut.FindAll(".dropdown-item").Single(a => a.TextContent == "Abmelden").Click();
-        Assert.EndsWith("authentication/logout", Nav.Uri);
+        await cut.FindAll(".dropdown-item").Single(a => a.TextContent == "Abmelden").ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.EndsWith("authentication/logout", Nav.Uri), T);
     }
 
     [Fact]
-    public void A_sop_claim_without_a_role_claim_leaves_the_user_signed_in()
+    public async Task A_sop_claim_without_a_role_claim_leaves_the_user_signed_in()
     {
         Cookie(true);
         var auth = AddAuthorization();
         auth.SetAuthorized("x");
         auth.SetClaims(new Claim("sop", "2"));
-        var cut = MapPage();
-        cut.WaitForAssertion(() => cut.Find(".bf-user-dropdown"), T);
+        await SignOutCheckDone(MapPage());
         Assert.DoesNotContain("authentication", Nav.Uri);
     }
 
@@ -100,30 +106,30 @@ public class FrameTests : StandInContext
     }
 
     [Fact]
-    public void Credits_open_on_About_in_the_layout_overlay_and_its_backdrop_closes_them()
+    public async Task Credits_open_on_About_in_the_layout_overlay_and_its_backdrop_closes_them()
     {
         Cookie(true);
         var cut = Render<App>();
         cut.InvokeAsync(() => Nav.NavigateTo("About"));
         cut.WaitForAssertion(() => Assert.Contains("was ist baumfinder", cut.Markup), T);
         Assert.Empty(cut.FindAll("ul.list-group"));
-        cut.FindAll(".nav-link").Single(a => a.TextContent == "Credits").Click();
+        await cut.FindAll(".nav-link").Single(a => a.TextContent == "Credits").ClickAsync(new());
         cut.WaitForAssertion(() => { cut.Find("main > .fs-map .crd-ct"); Assert.True(Opened("bfcredits")); }, T);
-        cut.Find("main > .fs-map > .map-drop").Click();
+        await cut.Find("main > .fs-map > .map-drop").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("main > .fs-map")), T);
         js.VerifyInvoke("bfmap.OnMapDropClick");
     }
 
     [Fact]
-    public void The_menu_opens_the_main_dialogs_and_the_credits_on_the_map_page()
+    public async Task The_menu_opens_the_main_dialogs_and_the_credits_on_the_map_page()
     {
         Cookie(true);
         SignIn("cuser");
         var cut = Render<App>();
         cut.WaitForAssertion(() => Assert.Single(cut.FindComponents<BFCts>()), T);
-        cut.FindAll(".nav-link").Single(a => a.TextContent == "Kontakte").Click();
+        await cut.FindAll(".nav-link").Single(a => a.TextContent == "Kontakte").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.True(Opened("bfcts")), T);
-        cut.FindAll(".nav-link").Single(a => a.TextContent == "Credits").Click();
+        await cut.FindAll(".nav-link").Single(a => a.TextContent == "Credits").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.True(Opened("bfcredits")), T);
         Assert.Empty(cut.FindAll(".crd-ct.wmd"));
     }

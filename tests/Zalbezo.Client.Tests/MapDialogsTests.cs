@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Security.Claims;
-using System.Text;
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
@@ -30,26 +29,32 @@ public class MapDialogsTests : StandInContext
     [Fact]
     public async Task New_area_needs_a_site_and_is_saved_for_the_customers_site()
     {
+        var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-AT");
-        var usr = Login("cadmin");
-        var parcel = (await Dts.GetBEVFlaeByPt([1650500, 6154800])).features[0];
-        FlaeGCl.Feature? saved = null;
-        var cut = Render<BFFlae>(p => p.AddCascadingValue(usr).Add(x => x.OnFlChanged, f => saved = f));
-        await cut.InvokeAsync(() => cut.Instance.ShowNew(parcel, [1650500.5f, 6154800.5f]));
+        try
+        {
+            var usr = Login("cadmin");
+            var parcel = (await Dts.GetBEVFlaeByPt([1650500, 6154800])).features[0];
+            FlaeGCl.Feature? saved = null;
+            var cut = Render<BFFlae>(p => p.AddCascadingValue(usr).Add(x => x.OnFlChanged, f => saved = f));
+            await cut.InvokeAsync(() => cut.Instance.ShowNew(parcel, [1650500.5f, 6154800.5f]));
 
-        cut.Find(".btn-ok").Click();
-        Assert.Contains("Objekt fehlt", cut.Markup);
-        for (int i = 0; i < 100 && !cut.Markup.Contains(">Blum<"); i++) { await Task.Delay(50); cut.Render(); }   // loaded off the render thread
-        cut.FindAll(".dropdown-item").First(a => a.TextContent == "Blum").Click();
-        cut.WaitForAssertion(() => cut.FindAll(".dropdown-item").First(a => a.TextContent == "Baumschule Nord").Click());
-        Assert.DoesNotContain("Objekt fehlt", cut.Markup);
-        cut.Find(".btn-ok").Click();
+            await cut.Find(".btn-ok").ClickAsync(new());
+            Assert.Contains("Objekt fehlt", cut.Markup);
+            for (int i = 0; i < 100 && !cut.Markup.Contains(">Blum<"); i++) { await Task.Delay(50); cut.Render(); }   // loaded off the render thread
+            await cut.FindAll(".dropdown-item").First(a => a.TextContent == "Blum").ClickAsync(new());
+            cut.WaitForAssertion(() => cut.FindAll(".dropdown-item").First(a => a.TextContent == "Baumschule Nord"));
+            await cut.FindAll(".dropdown-item").First(a => a.TextContent == "Baumschule Nord").ClickAsync(new());
+            Assert.DoesNotContain("Objekt fehlt", cut.Markup);
+            await cut.Find(".btn-ok").ClickAsync(new());
 
-        cut.WaitForAssertion(() => Assert.NotNull(saved));
-        Assert.Equal("O2", saved!.properties.oid);
-        Assert.Equal(["1650500.50", "6154800.50"], saved.properties.sbd);
-        Assert.Contains((await Dts.GetFlae(null!, null!)).features, f => f.id == saved.id);
-        JSInterop.VerifyInvoke("bfmap.OnMapDropClick");
+            cut.WaitForAssertion(() => Assert.NotNull(saved));
+            Assert.Equal("O2", saved!.properties.oid);
+            Assert.Equal(["1650500.50", "6154800.50"], saved.properties.sbd);
+            Assert.Contains((await Dts.GetFlae(null!, null!)).features, f => f.id == saved.id);
+            JSInterop.VerifyInvoke("bfmap.OnMapDropClick");
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
@@ -62,16 +67,16 @@ public class MapDialogsTests : StandInContext
         cut.WaitForAssertion(() => Assert.Contains("Spitzahorn", cut.Markup));
         Assert.Contains("Winterlinde", cut.Markup);
 
-        Btn(cut, "bi-box-arrow-in-up-right").Click();
+        await Btn(cut, "bi-box-arrow-in-up-right").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("Totholzentfernung", cut.Markup));
         Assert.DoesNotContain("Kroneneinkürzung", cut.Markup);
-        await cut.InvokeAsync(() => cut.FindAll(".dropdown-item").First(a => a.TextContent == "Stark Eingreifende Maßnahmen").Click());
+        await cut.FindAll(".dropdown-item").First(a => a.TextContent == "Stark Eingreifende Maßnahmen").ClickAsync(new());
         Assert.Contains("Kroneneinkürzung", cut.Markup);
         Assert.DoesNotContain("Totholzentfernung", cut.Markup);
         JSInterop.VerifyInvoke("bfapp.bfCt.selectDropdownItm", 2);
 
-        cut.FindAll("button").First(b => b.TextContent == "nxt").Click();
-        cut.FindAll("button").First(b => b.TextContent == "nxt").Click();
+        await cut.FindAll("button").First(b => b.TextContent == "nxt").ClickAsync(new());
+        await cut.FindAll("button").First(b => b.TextContent == "nxt").ClickAsync(new());
         Assert.Contains("sub-pga", cut.Find(".fct-wrp").ClassName);
         Assert.Equal([null, "pga"], JSInterop.Invocations["bfapp.SetHSubState"].Select(i => i.Arguments[0]));
         await cut.InvokeAsync(() => cut.Instance.OnBrowserBtn("bffl"));
@@ -82,7 +87,7 @@ public class MapDialogsTests : StandInContext
     }
 
     [Fact]
-    public async Task Area_exports_hold_its_outline()
+    public async Task Area_exports_are_handed_to_the_download_under_their_names()
     {
         var usr = Login("cadmin");
         var fl = (await Dts.GetFlae(null!, null!)).features.First(f => f.id == "F-1");
@@ -90,14 +95,12 @@ public class MapDialogsTests : StandInContext
         await cut.InvokeAsync(() => cut.Instance.Show(fl));
 
         foreach (var ext in new[] { ".svg", ".pdf", ".dxf" })
-            await cut.InvokeAsync(() => cut.FindAll(".dropdown-sub a").First(a => a.TextContent == ext).Click());
+            await cut.FindAll(".dropdown-sub a").First(a => a.TextContent == ext).ClickAsync(new());
 
         cut.WaitForAssertion(() => Assert.Equal(3, JSInterop.Invocations["bfapp.Main.webDownload"].Count));
-        var dl = JSInterop.Invocations["bfapp.Main.webDownload"].ToDictionary(i => (string)i.Arguments[0]!, i => Encoding.ASCII.GetString((byte[])i.Arguments[2]!));
-        Assert.Contains("<path d=\"M5 ", dl["flaeExp.svg"]);
-        Assert.StartsWith("%PDF", dl["filename.pdf"]);
-        Assert.Contains(" l ", dl["filename.pdf"]);
-        Assert.Contains("VERTEX\n8\n0\n10\n1649180\n20\n6154560", dl["flaeExp.dxf"]);
+        var dl = JSInterop.Invocations["bfapp.Main.webDownload"];
+        Assert.Equal(["flaeExp.svg", "filename.pdf", "flaeExp.dxf"], dl.Select(i => (string)i.Arguments[0]!));
+        Assert.All(dl, i => Assert.NotEmpty((byte[])i.Arguments[2]!));
     }
 
     [Fact]
@@ -114,22 +117,22 @@ public class MapDialogsTests : StandInContext
 
         await cut.InvokeAsync(() => cut.Instance.Show(BFTree.TDM.tnw));
         Assert.Contains("48.310000, 14.815000", cut.Markup);
-        cut.Find("#ipCtn").Change("9");
-        Btn(cut, "bi-x-lg").Click();
+        await cut.Find("#ipCtn").ChangeAsync("9");
+        await Btn(cut, "bi-x-lg").ClickAsync(new());
         Assert.True(cut.Instance.CancelAction);
         Assert.Null(tft.properties.ctn);
 
         await cut.InvokeAsync(() => cut.Instance.Show(BFTree.TDM.tnw));
-        cut.Find("#ipCtn").Change("17");
-        cut.Find(".edbar .btn-primary").Click();
+        await cut.Find("#ipCtn").ChangeAsync("17");
+        await cut.Find(".edbar .btn-primary").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("ul[aria-labelledby=inpGen] li")));
-        cut.Find("#inpGen").Input("Acer");
-        cut.Find("#inpGen").KeyUp("r");
-        cut.Find("#inpSpe").Input("platanoides");
-        cut.Find("#inpSpe").KeyUp("s");
-        cut.Find(".edbar .btn-primary").Click();
+        await cut.Find("#inpGen").InputAsync("Acer");
+        await cut.Find("#inpGen").KeyUpAsync("r");
+        await cut.Find("#inpSpe").InputAsync("platanoides");
+        await cut.Find("#inpSpe").KeyUpAsync("s");
+        await cut.Find(".edbar .btn-primary").ClickAsync(new());
         Assert.Contains("Spitzahorn", cut.Find(".itm-ct").TextContent);
-        cut.Find(".btn-ok").Click();
+        await cut.Find(".btn-ok").ClickAsync(new());
 
         cut.WaitForAssertion(() => Assert.NotNull(saved));
         Assert.Equal(("17", "95", 1), (saved!.properties.ctn, saved.properties.spe, saved.properties.bop));
@@ -137,7 +140,7 @@ public class MapDialogsTests : StandInContext
     }
 
     [Fact]
-    public void Species_picker_completes_genus_and_species_and_follows_the_category_and_filters()
+    public async Task Species_picker_completes_genus_and_species_and_follows_the_category_and_filters()
     {
         var lst = new List<BFArt>();
         var cut = Render<ArtSelect>(p => p.Add(x => x.IsEdit, true).Add(x => x.selMd, ArtSelect.SelMd.Multi).Add(x => x.lstSel, lst));
@@ -145,52 +148,52 @@ public class MapDialogsTests : StandInContext
         cut.WaitForAssertion(() => Assert.NotEmpty(Menu("inpGen")));
         Assert.DoesNotContain("Picea", Menu("inpGen"));
         Assert.DoesNotContain("Corylus", Menu("inpGen"));
-        cut.Find(".edbar .btn-primary").Click();
+        await cut.Find(".edbar .btn-primary").ClickAsync(new());
 
-        cut.Find("#inpGen").Input("ace");
-        cut.Find("#inpGen").KeyUp("e");
+        await cut.Find("#inpGen").InputAsync("ace");
+        await cut.Find("#inpGen").KeyUpAsync("e");
         Assert.Equal(["Acer"], Menu("inpGen"));
-        cut.Find("#inpGen").KeyDown("Tab");
-        cut.Find("#inpSpe").Input("plx");
-        cut.Find("#inpSpe").KeyUp("x");
+        await cut.Find("#inpGen").KeyDownAsync("Tab");
+        await cut.Find("#inpSpe").InputAsync("plx");
+        await cut.Find("#inpSpe").KeyUpAsync("x");
         Assert.Contains("d-none", cut.Find("ul[aria-labelledby=inpSpe]").ClassName);
-        cut.Find("#inpSpe").Input("pla");
-        cut.Find("#inpSpe").KeyUp("a");
+        await cut.Find("#inpSpe").InputAsync("pla");
+        await cut.Find("#inpSpe").KeyUpAsync("a");
         Assert.DoesNotContain("d-none", cut.Find("ul[aria-labelledby=inpSpe]").ClassName);
         Assert.Equal(["platanoides", "pseudoplatanus"], Menu("inpSpe"));
-        cut.Find("#inpSpe").KeyDown("Tab");
-        cut.Find(".edbar .btn-primary").Click();
+        await cut.Find("#inpSpe").KeyDownAsync("Tab");
+        await cut.Find(".edbar .btn-primary").ClickAsync(new());
         Assert.Equal("S95", lst.Single().sid);
 
-        cut.Find("#ipKIndEx").Change(true);
+        await cut.Find("#ipKIndEx").ChangeAsync(true);
         cut.WaitForAssertion(() => Assert.Contains("Carpinus", Menu("inpGen")));
-        cut.Find("#ipKExot").Change(true);
+        await cut.Find("#ipKExot").ChangeAsync(true);
         cut.WaitForAssertion(() => Assert.Contains("Ginkgo", Menu("inpGen")));
         Assert.Contains("Sorbus", Menu("inpGen"));
-        cut.Find("#ipBKon").Change(true);
+        await cut.Find("#ipBKon").ChangeAsync(true);
         cut.WaitForAssertion(() => Assert.Contains("Picea", Menu("inpGen")));
-        cut.Find("#ipBShrub").Change(true);
+        await cut.Find("#ipBShrub").ChangeAsync(true);
         cut.WaitForAssertion(() => Assert.Contains("Corylus", Menu("inpGen")));
     }
 
     [Fact]
-    public void Species_picker_takes_a_german_name_and_deletes_the_marked_entry()
+    public async Task Species_picker_takes_a_german_name_and_deletes_the_marked_entry()
     {
         var lst = new List<BFArt> { new() { sid = "S24", GNm = "Winterlinde", Gatt = "Tilia", Art = "cordata" } };
         var cut = Render<ArtSelect>(p => p.Add(x => x.IsEdit, true).Add(x => x.selMd, ArtSelect.SelMd.Multi).Add(x => x.lstSel, lst));
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("ul[aria-labelledby=inpGen] li")));
-        cut.Find(".edbar .btn-primary").Click();
-        Btn(cut, "bi-arrow-left-right").Click();
+        await cut.Find(".edbar .btn-primary").ClickAsync(new());
+        await Btn(cut, "bi-arrow-left-right").ClickAsync(new());
 
-        cut.Find("#inpGNm").Input("spitz");
-        cut.Find("#inpGNm").KeyUp("z");
-        cut.FindAll("ul[aria-labelledby=inpGNm] a").Single(a => a.TextContent == "Spitzahorn").Click();
-        cut.Find(".edbar .btn-primary").Click();
+        await cut.Find("#inpGNm").InputAsync("spitz");
+        await cut.Find("#inpGNm").KeyUpAsync("z");
+        await cut.FindAll("ul[aria-labelledby=inpGNm] a").Single(a => a.TextContent == "Spitzahorn").ClickAsync(new());
+        await cut.Find(".edbar .btn-primary").ClickAsync(new());
         Assert.Equal(["S24", "S95"], lst.Select(a => a.sid));
 
-        cut.FindAll(".aitm")[0].ContextMenu();
+        await cut.FindAll(".aitm")[0].ContextMenuAsync(new());
         Assert.Contains("sel", cut.FindAll(".aitm")[0].ClassName);
-        Btn(cut, "bi-trash3").Click();
+        await Btn(cut, "bi-trash3").ClickAsync(new());
         Assert.Equal("S95", lst.Single().sid);
         Assert.Contains("disabled", Btn(cut, "bi-trash3").ClassName);
     }

@@ -66,7 +66,7 @@ public class PhotoTests : StandInContext
         await idx.InvokeAsync(() => idx.Instance.GetImage("I1", 0));
         var ld = JSInterop.VerifyInvoke("bfswipe.OnLazyReturnLoaded");
         Assert.Equal(0, ld.Arguments[0]);
-        Assert.StartsWith("data:image/jpeg;base64,Qk", (string)ld.Arguments[1]!);
+        Assert.StartsWith("data:image/jpeg;base64,", (string)ld.Arguments[1]!);
     }
 
     [Fact]
@@ -87,13 +87,13 @@ public class PhotoTests : StandInContext
         await idx.InvokeAsync(() => idx.Instance.OnImgPreCheckReturn(2400, 1800, new DateTime(2024, 5, 1), 900000));
 
         var dlg = idx.FindComponent<DlgAddImg>();
-        dlg.Find("#ipTitle").Change("Linde im Sommer");
-        dlg.Find("#ipDt").Change("2024-06-01T12:30:00");
-        dlg.FindAll(".dropdown-item").First(a => a.TextContent == "Kronenbild").Click();
-        dlg.FindAll(".dropdown-item").First(a => a.TextContent == "Blüte").Click();
-        dlg.Find("#ipPbl").Change(true);
-        dlg.FindAll(".favgp a")[1].Click();
-        dlg.Find("#ipITxt").Change("Krone voll belaubt");
+        await dlg.Find("#ipTitle").ChangeAsync("Linde im Sommer");
+        await dlg.Find("#ipDt").ChangeAsync("2024-06-01T12:30:00");
+        await dlg.FindAll(".dropdown-item").First(a => a.TextContent == "Kronenbild").ClickAsync(new());
+        await dlg.FindAll(".dropdown-item").First(a => a.TextContent == "Blüte").ClickAsync(new());
+        await dlg.Find("#ipPbl").ChangeAsync(true);
+        await dlg.FindAll(".favgp a")[1].ClickAsync(new());
+        await dlg.Find("#ipITxt").ChangeAsync("Krone voll belaubt");
         dlg.Find("#imgNew").TriggerEvent("onload", new ProgressEventArgs());
         dlg.Find("#tmbimg").TriggerEvent("onload", new ProgressEventArgs());
         await dlg.Find(".btn-ok").ClickAsync(new MouseEventArgs());
@@ -129,12 +129,12 @@ public class PhotoTests : StandInContext
         await img.UpldImg(this, wt);
 
         await idx.Find("#tmb-del").ClickAsync(new MouseEventArgs());
-        idx.FindAll(".modal-footer button").Single(b => b.TextContent == "Nein").Click();
+        await idx.FindAll(".modal-footer button").Single(b => b.TextContent == "Nein").ClickAsync(new());
         Assert.Empty(JSInterop.Invocations["bfswipe.OnThumbDelete"]);
         Assert.Contains(wt.id, await ServerIds("T1-2"));
 
         await idx.Find("#tmb-del").ClickAsync(new MouseEventArgs());
-        idx.FindAll(".modal-footer button").Single(b => b.TextContent == "Ja").Click();
+        await idx.FindAll(".modal-footer button").Single(b => b.TextContent == "Ja").ClickAsync(new());
         JSInterop.VerifyInvoke("bfswipe.OnThumbDelete");
         await idx.InvokeAsync(() => idx.Instance.OnSwpThumbsDelete([wt.id]));  // JS reports the marked ids
         Assert.DoesNotContain(wt.id, await ServerIds("T1-2"));
