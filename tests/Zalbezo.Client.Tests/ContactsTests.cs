@@ -41,8 +41,8 @@ public class ContactsTests : StandInContext
 
     static string Rows(IRenderedComponent<BFCts> c) => string.Join("|", c.FindAll(".dct .lst li").Select(l => System.Text.RegularExpressions.Regex.Replace(l.TextContent, @"\s+", " ").Trim()));
     static IElement Hd(IRenderedComponent<BFCts> c, string t) => c.FindAll($".dct .header button[title={t}]").FirstOrDefault() ?? throw new Exception(t + " missing in " + System.Text.RegularExpressions.Regex.Replace(c.Find(".dct .header").TextContent + "##" + c.Find(".dct").TextContent, @"\s+", " "));
-    static void Pick(IRenderedComponent<BFCts> c, string t) => c.FindAll(".dct .lst li").First(l => l.TextContent.Contains(t)).Click();
-    static void Confirm(IRenderedComponent<BFCts> c) => c.FindAll(".dcdlg.show button").Single(b => b.TextContent == "Löschen").Click();
+    static Task Pick(IRenderedComponent<BFCts> c, string t) => c.FindAll(".dct .lst li").First(l => l.TextContent.Contains(t)).ClickAsync(new());
+    static Task Confirm(IRenderedComponent<BFCts> c) => c.FindAll(".dcdlg.show button").Single(b => b.TextContent == "Löschen").ClickAsync(new());
 
     [Theory]
     [InlineData("cadmin")]
@@ -52,13 +52,13 @@ public class ContactsTests : StandInContext
         var cut = await Open(sub, CtDlgMd.ct);
         Assert.Contains("Lukas Berger", Rows(cut));
 
-        cut.FindAll("input.ct-flt")[1].Change(true);
+        await cut.FindAll("input.ct-flt")[1].ChangeAsync(true);
         cut.WaitForAssertion(() => Assert.DoesNotContain("Lukas Berger", Rows(cut)));
         Assert.Contains("Anna Huber", Rows(cut));
         Assert.DoesNotContain("Franz Maier", Rows(cut));
 
-        Hd(cut, "Suche").Click();
-        F(cut, ".header.lkm input[type=text]").Input("hub");
+        await Hd(cut, "Suche").ClickAsync(new());
+        await F(cut, ".header.lkm input[type=text]").InputAsync("hub");
         Assert.All(cut.FindAll(".dct .lst li"), l => Assert.Contains("Huber", l.TextContent));
     }
 
@@ -66,18 +66,18 @@ public class ContactsTests : StandInContext
     public async Task Selected_contact_shows_details_tabs_and_calls_with_a_fallback_banner()
     {
         var cut = await Open("cuser", CtDlgMd.ct);
-        Pick(cut, "Gärtnerei Blum");
+        await Pick(cut, "Gärtnerei Blum");
         cut.WaitForAssertion(() => Assert.Contains("Gartengasse 3", cut.Find(".ct-det").TextContent));
         Assert.Equal(["Details", "Notizen", "Objekte"], cut.FindAll(".dtl .nav-link").Select(a => a.TextContent));
 
-        cut.FindAll(".ct-det button").First(b => b.TextContent.Contains("Anrufen")).Click();
+        await cut.FindAll(".ct-det button").First(b => b.TextContent.Contains("Anrufen")).ClickAsync(new());
         Assert.Equal(["tel:", "+43 1 5550101"], JSInterop.VerifyInvoke("bfapp.bfCt.onCtLinkClick").Arguments);
         await cut.InvokeAsync(() => cut.Instance.OnQBtnLinkFailed("tel:", "+43 1 5550101"));
         Assert.Contains("Fehler bei Ausführung von Anruf!", F(cut, ".dlg-al").TextContent);
         Assert.NotEmpty(cut.FindAll(".dlg-al .btn-close"));
 
         // the next timed banner hides itself again (autoHide was left false)
-        Hd(cut, "Bearbeiten").Click();
+        await Hd(cut, "Bearbeiten").ClickAsync(new());
         Assert.True(await cut.InvokeAsync(() => cut.Instance.GetIsModal()));
         Assert.Contains("Bitte erst aktuelle Aktion abschließen!", F(cut, ".dlg-al").TextContent);
         Assert.Empty(cut.FindAll(".dlg-al .btn-close"));
@@ -90,18 +90,18 @@ public class ContactsTests : StandInContext
     {
         var cut = await Open(sub, CtDlgMd.ct);
         var nm = "Neu" + sub;
-        Hd(cut, "Neu").Click();
-        F(cut, ".ct-ed input[placeholder=Vorname]").Change("Tina");
-        Hd(cut, "Sichern").Click();
+        await Hd(cut, "Neu").ClickAsync(new());
+        await F(cut, ".ct-ed input[placeholder=Vorname]").ChangeAsync("Tina");
+        await Hd(cut, "Sichern").ClickAsync(new());
         Assert.Equal("The Name field is required.", F(cut, ".validation-message").TextContent);
 
-        F(cut, ".ct-ed input[placeholder=Name]").Change(nm);
-        F(cut, "#edPlz input").Input("25");
-        F(cut, "#edPlz .dropdown-item").Click();
+        await F(cut, ".ct-ed input[placeholder=Name]").ChangeAsync(nm);
+        await F(cut, "#edPlz input").InputAsync("25");
+        await F(cut, "#edPlz .dropdown-item").ClickAsync(new());
         Assert.Equal("Baden", F(cut, "#edOrt input").GetAttribute("value"));
-        cut.FindAll(".form-collapse a").First(a => a.TextContent.Contains("neu")).Click();
-        F(cut, "#asp1 select").Change("P-1");
-        Hd(cut, "Sichern").Click();
+        await cut.FindAll(".form-collapse a").First(a => a.TextContent.Contains("neu")).ClickAsync(new());
+        await F(cut, "#asp1 select").ChangeAsync("P-1");
+        await Hd(cut, "Sichern").ClickAsync(new());
 
         cut.WaitForAssertion(() => Assert.Contains("Tina " + nm, Rows(cut)));
         var sv = (await Dts.GetAllCts([BFCType.prn])).Single(c => c.Name == nm);
@@ -112,15 +112,15 @@ public class ContactsTests : StandInContext
     public async Task Editing_staff_needs_a_short_name_then_saves_in_place()
     {
         var cut = await Open("cadmin", CtDlgMd.ct);
-        Pick(cut, "Sara Wolf");
-        Hd(cut, "Bearbeiten").Click();
-        F(cut, ".ct-ed input[placeholder=Kürzel]").Change("S");
-        Hd(cut, "Sichern").Click();
+        await Pick(cut, "Sara Wolf");
+        await Hd(cut, "Bearbeiten").ClickAsync(new());
+        await F(cut, ".ct-ed input[placeholder=Kürzel]").ChangeAsync("S");
+        await Hd(cut, "Sichern").ClickAsync(new());
         Assert.Equal("Fehlt!", F(cut, ".validation-message").TextContent);
 
-        F(cut, ".ct-ed input[placeholder=Kürzel]").Change("SW");
-        F(cut, ".ct-ed input[placeholder='Straße Nr.']").Change("Hofgasse 2");
-        Hd(cut, "Sichern").Click();
+        await F(cut, ".ct-ed input[placeholder=Kürzel]").ChangeAsync("SW");
+        await F(cut, ".ct-ed input[placeholder='Straße Nr.']").ChangeAsync("Hofgasse 2");
+        await Hd(cut, "Sichern").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("Hofgasse 2", cut.Find(".ct-det").TextContent));
         Assert.EndsWith("Sara Wolf", Rows(cut));
     }
@@ -134,11 +134,11 @@ public class ContactsTests : StandInContext
         var cut = await Open("cuser", CtDlgMd.ct);
         Assert.DoesNotContain("Archivfall", Rows(cut));
 
-        Hd(cut, "Verlauf").Click();
+        await Hd(cut, "Verlauf").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("Archivfall", Rows(cut)));
         await Settle();
-        Pick(cut, "Archivfall");
-        Hd(cut, "Wiederherstellen").Click();
+        await Pick(cut, "Archivfall");
+        await Hd(cut, "Wiederherstellen").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal("Kontakte", cut.Find(".header .title").TextContent));
         Assert.Contains("Archivfall", Rows(cut));
     }
@@ -147,33 +147,33 @@ public class ContactsTests : StandInContext
     public async Task Object_is_created_edited_deleted_and_restored()
     {
         var cut = await Open("cuser", CtDlgMd.obj);
-        Hd(cut, "Neu").Click();
-        F(cut, ".obj-ed input[placeholder=Straße]").Change("Prüfweg");
-        F(cut, ".obj-ed select").Change("3");
-        Hd(cut, "Sichern").Click();
+        await Hd(cut, "Neu").ClickAsync(new());
+        await F(cut, ".obj-ed input[placeholder=Straße]").ChangeAsync("Prüfweg");
+        await F(cut, ".obj-ed select").ChangeAsync("3");
+        await Hd(cut, "Sichern").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("Prüfweg", Rows(cut)));
         await Settle();
 
-        Pick(cut, "Prüfweg");
-        Hd(cut, "Bearbeiten").Click();
-        cut.FindAll(".obj-ed label").First(l => l.TextContent.Contains("Name")).QuerySelector("input")!.Change(true);
-        F(cut, ".obj-ed input[placeholder=Objektname]").Change("Prüfpark");
-        Hd(cut, "Sichern").Click();
+        await Pick(cut, "Prüfweg");
+        await Hd(cut, "Bearbeiten").ClickAsync(new());
+        await cut.FindAll(".obj-ed label").First(l => l.TextContent.Contains("Name")).QuerySelector("input")!.ChangeAsync(true);
+        await F(cut, ".obj-ed input[placeholder=Objektname]").ChangeAsync("Prüfpark");
+        await Hd(cut, "Sichern").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("Prüfpark", cut.Find(".obj-det").TextContent));
         await Settle();
         Assert.Contains("Park", F(cut, ".obj-det").TextContent);
 
-        Hd(cut, "Bearbeiten").Click();
-        Hd(cut, "Löschen").Click();
-        Confirm(cut);
+        await Hd(cut, "Bearbeiten").ClickAsync(new());
+        await Hd(cut, "Löschen").ClickAsync(new());
+        await Confirm(cut);
         cut.WaitForAssertion(() => Assert.DoesNotContain("Prüfpark", Rows(cut)));
         await Settle();
 
-        Hd(cut, "Verlauf").Click();
+        await Hd(cut, "Verlauf").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("Prüfpark", Rows(cut)));
         await Settle();
-        Pick(cut, "Prüfpark");
-        Hd(cut, "Wiederherstellen").Click();
+        await Pick(cut, "Prüfpark");
+        await Hd(cut, "Wiederherstellen").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
         Assert.Contains("Prüfpark", Rows(cut));
     }
@@ -185,31 +185,31 @@ public class ContactsTests : StandInContext
         await Dts.UpdateBFObjs([new BFObj { id = "N1", onm = "AAA Notizobjekt", str = "Weg 1", itp = 1 }]);
         var cut = await Open("cuser", CtDlgMd.obj);
         cut.WaitForAssertion(() => Assert.Contains("AAA Notizobjekt", cut.Find(".obj-det").TextContent));
-        cut.FindAll(".dtl .nav-link").Single(a => a.TextContent == "Notizen").Click();
+        await cut.FindAll(".dtl .nav-link").Single(a => a.TextContent == "Notizen").ClickAsync(new());
         IElement Note(string t) => cut.FindAll(".nts-sub li").Single(l => l.TextContent.Contains(t));
 
-        Hd(cut, "Neu").Click();
-        F(cut, ".nts-sub textarea").Change("Erste Notiz");
-        Hd(cut, "Sichern").Click();
+        await Hd(cut, "Neu").ClickAsync(new());
+        await F(cut, ".nts-sub textarea").ChangeAsync("Erste Notiz");
+        await Hd(cut, "Sichern").ClickAsync(new());
         cut.WaitForAssertion(() => Note("Erste Notiz"));
         await Settle();
-        Note("Erste Notiz").Click();
-        Hd(cut, "Bearbeiten").Click();
-        F(cut, ".nts-sub textarea").Change("Erste Notiz geändert");
-        Hd(cut, "Sichern").Click();
+        await Note("Erste Notiz").ClickAsync(new());
+        await Hd(cut, "Bearbeiten").ClickAsync(new());
+        await F(cut, ".nts-sub textarea").ChangeAsync("Erste Notiz geändert");
+        await Hd(cut, "Sichern").ClickAsync(new());
         cut.WaitForAssertion(() => Note("geändert"));
         await Settle();
 
-        Note("geändert").Click();
-        Hd(cut, "Löschen").Click();
-        Confirm(cut);
+        await Note("geändert").ClickAsync(new());
+        await Hd(cut, "Löschen").ClickAsync(new());
+        await Confirm(cut);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".nts-sub li")));
         await Settle();
 
-        Hd(cut, "Verlauf").Click();
+        await Hd(cut, "Verlauf").ClickAsync(new());
         cut.WaitForAssertion(() => Note("geändert"));
-        Note("geändert").Click();
-        Hd(cut, "Wiederherstellen").Click();
+        await Note("geändert").ClickAsync(new());
+        await Hd(cut, "Wiederherstellen").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
         Assert.Contains("Erste Notiz geändert", Note("geändert").TextContent);
     }
@@ -219,14 +219,14 @@ public class ContactsTests : StandInContext
     {
         var cut = await Open("cuser", CtDlgMd.ct, ResMd.cts, new BFCType[2] { BFCType.PrOwn, BFCType.Eig });
         Assert.DoesNotContain("Lukas Berger", Rows(cut));
-        cut.FindAll("input.ct-flt")[3].Change(true);
+        await cut.FindAll("input.ct-flt")[3].ChangeAsync(true);
         cut.WaitForAssertion(() => Assert.Contains("Lukas Berger", Rows(cut)));
         await Settle();
 
-        Pick(cut, "Franz Maier");
-        Hd(cut, "Kalender").Click();
+        await Pick(cut, "Franz Maier");
+        await Hd(cut, "Kalender").ClickAsync(new());
         Assert.Equal("P-1", calCt?.Id);
-        Hd(cut, "Auswählen").Click();
+        await Hd(cut, "Auswählen").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal("P-1", picked?.Id));
         JSInterop.VerifyInvoke("bfmap.OnMapDropClick");
     }

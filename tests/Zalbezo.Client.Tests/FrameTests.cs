@@ -110,7 +110,7 @@ public class FrameTests : StandInContext
     {
         Cookie(true);
         var cut = Render<App>();
-        cut.InvokeAsync(() => Nav.NavigateTo("About"));
+        await cut.InvokeAsync(() => Nav.NavigateTo("About"));
         cut.WaitForAssertion(() => Assert.Contains("was ist baumfinder", cut.Markup), T);
         Assert.Empty(cut.FindAll("ul.list-group"));
         await cut.FindAll(".nav-link").Single(a => a.TextContent == "Credits").ClickAsync(new());

@@ -45,17 +45,17 @@ public class MapTests : StandInContext
     IEnumerable<string> Calls(string fn) => JSInterop.Invocations[fn].Select(i => string.Join(",", i.Arguments.Select(a => a is WMS w ? w.lyr : Convert.ToString(a, System.Globalization.CultureInfo.InvariantCulture))));
 
     [Fact]
-    public void Anonymous_map_opens_at_the_start_view_with_layer_switcher_and_guest_result_box()
+    public async Task Anonymous_map_opens_at_the_start_view_with_layer_switcher_and_guest_result_box()
     {
         var idx = Open();
         var o = JSInterop.Invocations["bfmap.InitMap"][0].Arguments[1]!;
         Assert.Equal([1649454.2f, 6154651.5f, 12], (float[])o.GetType().GetProperty("vcfg")!.GetValue(o)!);
 
-        Row(idx, "most01").Click();
+        await Row(idx, "most01").ClickAsync(new());
         Assert.Equal(["osm,True", "bsms,False"], Calls("bfmap.ToggleLayer"));
-        Row(idx, "most01").QuerySelectorAll("a").Single(a => a.TextContent == "75 %").Click();
+        await Row(idx, "most01").QuerySelectorAll("a").Single(a => a.TextContent == "75 %").ClickAsync(new());
         Assert.Equal(["osm,0.75"], Calls("bfmap.SetLayerOpc"));
-        Row(idx, "mopStL").Click();
+        await Row(idx, "mopStL").ClickAsync(new());
         Assert.Equal("osm,False", Calls("bfmap.ToggleLayer").Last());
         Assert.True(idx.Find("#most00").HasAttribute("disabled"));
 
@@ -65,7 +65,7 @@ public class MapTests : StandInContext
     }
 
     [Fact]
-    public void Cadmin_gets_its_areas_trees_and_custom_wms_layers()
+    public async Task Cadmin_gets_its_areas_trees_and_custom_wms_layers()
     {
         var idx = Open("cadmin");
         var fl = (FlaeGCl)JSInterop.Invocations["bfmap.AddJsonLayer"].Single(i => i.Arguments.Count == 1).Arguments[0]!;
@@ -75,16 +75,16 @@ public class MapTests : StandInContext
         Assert.DoesNotContain(fl.features, f => f.id == "F-3");
 
         idx.WaitForAssertion(() => Assert.Equal("Leitungskataster", idx.Find("label[for=cs0]").TextContent));
-        Row(idx, "cb0").Click();
-        Row(idx, "cs0").Click();
-        Row(idx, "mopStL").Click();
+        await Row(idx, "cb0").ClickAsync(new());
+        await Row(idx, "cs0").ClickAsync(new());
+        await Row(idx, "mopStL").ClickAsync(new());
         Assert.Equal(["cb0,ortho", "cs0,ltg"], Calls("bfmap.ToggleCstLayer"));
         Assert.Equal(["bsmo,False", "bsms,False", "cs0,False"], Calls("bfmap.ToggleLayer"));
 
         JSInterop.Setup<bool>("bfmap.ToggleLayer", i => (string?)i.Arguments[0] == "flv").SetResult(false);
-        Row(idx, "mofl").Click();
+        await Row(idx, "mofl").ClickAsync(new());
         Assert.False(idx.Find("#mofl").HasAttribute("checked"));
-        Row(idx, "mofl").QuerySelectorAll("a").Single(a => a.TextContent == "95 %").Click();
+        await Row(idx, "mofl").QuerySelectorAll("a").Single(a => a.TextContent == "95 %").ClickAsync(new());
         Assert.Equal(["0.95"], Calls("bfmap.SetFlOpc"));
     }
 
@@ -102,7 +102,7 @@ public class MapTests : StandInContext
         idx.WaitForAssertion(() => Assert.DoesNotContain("Baum neu", idx.Find(".map-tool-pop.show").TextContent));
         Assert.Contains("Rotföhre", idx.Find("#map-popup").TextContent);
 
-        Btn(idx, "#map-popup", "bi-x-lg").Click();
+        await Btn(idx, "#map-popup", "bi-x-lg").ClickAsync(new());
         Assert.Single(JSInterop.Invocations["bfmap.CancelSel"]);
         idx.WaitForAssertion(() => Assert.Contains("Fläche anfragen", idx.Find("#map-popup").TextContent));
     }
@@ -112,17 +112,19 @@ public class MapTests : StandInContext
     {
         var idx = Open("cadmin");
         await idx.InvokeAsync(() => idx.Instance.CanShowPopup([1649700, 6154300]));
-        Btn(idx, "#map-popup", "bi-plus-square").Click();
+        await Btn(idx, "#map-popup", "bi-plus-square").ClickAsync(new());
         idx.WaitForAssertion(() => Assert.StartsWith("BEV-", ((FlaeGCl.Feature)JSInterop.VerifyInvoke("bfmap.InsertFeatStart").Arguments[0]!).id));
-        idx.WaitForAssertion(() => Btn(idx, ".map-tool-pop.show", "bi-plus-square").Click());
+        idx.WaitForAssertion(() => Btn(idx, ".map-tool-pop.show", "bi-plus-square"));
+        await Btn(idx, ".map-tool-pop.show", "bi-plus-square").ClickAsync(new());
         idx.WaitForAssertion(() => Assert.Contains("new fl mode", idx.Find(".bffl").TextContent));
 
         await idx.InvokeAsync(() => idx.Instance.CanShowPopup([1650030, 6154160]));
         await idx.InvokeAsync(() => idx.Instance.MapSelChange("F-2", false, false));
-        idx.WaitForAssertion(() => Btn(idx, ".map-tool-pop.show", "bi-crosshair").Click());
+        idx.WaitForAssertion(() => Btn(idx, ".map-tool-pop.show", "bi-crosshair"));
+        await Btn(idx, ".map-tool-pop.show", "bi-crosshair").ClickAsync(new());
         Assert.Equal([1650030.0, 6154160.0], (double[])JSInterop.VerifyInvoke("bfmap.CenterOnPt").Arguments[0]!);
 
-        Btn(idx, ".map-tool-pop.show", "bi-tree").Click();
+        await Btn(idx, ".map-tool-pop.show", "bi-tree").ClickAsync(new());
         idx.WaitForAssertion(() => Assert.Equal("T2-2", ((TreeGCl.Feature)JSInterop.VerifyInvoke("bfmap.AddVFeat").Arguments[0]!).id));
         Assert.Equal(BFTree.TDM.tnw, idx.FindComponent<BFTree>().Instance.CurMD);
         Assert.Contains(Calls("bfmap.ToggleContentView"), v => v.StartsWith("bftr"));
@@ -135,7 +137,8 @@ public class MapTests : StandInContext
         idx.WaitForAssertion(() => Assert.Contains("Eiche neu", idx.Find("#map-popup").TextContent));
 
         await idx.InvokeAsync(() => idx.Instance.MapSelChange("F-1", false, false));
-        idx.WaitForAssertion(() => Btn(idx, ".map-tool-pop.show", "bi-pencil").Click());
+        idx.WaitForAssertion(() => Btn(idx, ".map-tool-pop.show", "bi-pencil"));
+        await Btn(idx, ".map-tool-pop.show", "bi-pencil").ClickAsync(new());
         idx.WaitForAssertion(() => Assert.Equal(2, Calls("bfmap.ToggleContentView").Count(v => v.StartsWith("bffl"))));
     }
 }

@@ -32,13 +32,18 @@ public class TimelineTests : StandInContext
         (await Services.GetRequiredService<IHttpClientFactory>().CreateClient("Zalbezo.ServerAPI")
             .GetFromJsonAsync<List<BFTLnItem>>("api/data/GetCalData3"))!.FirstOrDefault(p => p.Id == id);
 
-    static void Click(IRenderedComponent<BFTimeLine> cut, string sel, string text) =>
-        cut.WaitForAssertion(() => cut.FindAll(sel).First(e => e.TextContent.Contains(text)).Click());
-
-    static void Date(IRenderedComponent<BFTimeLine> cut, string sel, string v)
+    static async Task Click(IRenderedComponent<BFTimeLine> cut, string sel, string text)
     {
-        cut.Find(sel + " input[type=date]").Input(v);
-        cut.WaitForAssertion(() => cut.Find(sel + " input[type=date]").Change(v));
+        cut.WaitForAssertion(() => cut.FindAll(sel).First(e => e.TextContent.Contains(text)));
+        await cut.FindAll(sel).First(e => e.TextContent.Contains(text)).ClickAsync(new());
+    }
+
+    static async Task Date(IRenderedComponent<BFTimeLine> cut, string sel, string v)
+    {
+        // a date typed in the browser fires input and change back to back
+        var input = cut.Find(sel + " input[type=date]").InputAsync(v);
+        await cut.Find(sel + " input[type=date]").ChangeAsync(v);
+        await input;
     }
 
     int Calls(string fn) => JSInterop.Invocations[fn].Count;
@@ -55,18 +60,18 @@ public class TimelineTests : StandInContext
         Assert.Contains("\"id\":\"E3\"", Js("bfapp.CreateTimeLn"));
         Assert.DoesNotContain("\"id\":\"E6\"", Js("bfapp.CreateTimeLn"));
 
-        cut.Find("#chk_tln-all").Click();
+        await cut.Find("#chk_tln-all").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("\"id\":\"E6\"", Js("bfapp.CreateTimeLn")));
-        Click(cut, "#tlzoom a", "Jahr");
+        await Click(cut, "#tlzoom a", "Jahr");
         Assert.Equal(4, Convert.ToInt32(JSInterop.Invocations["bfcal.ZoomTo"].Last().Arguments[0]));
-        cut.Find(".tln-wrp .header .form-group button").Click();
-        cut.Find(".tln-wrp .header input.form-control").Input("pflanz");
+        await cut.Find(".tln-wrp .header .form-group button").ClickAsync(new());
+        await cut.Find(".tln-wrp .header input.form-control").InputAsync("pflanz");
         Assert.Equal("pflanz", JSInterop.Invocations["bfcal.FilterItems"].Last().Arguments[0]?.ToString());
-        Btn(cut, ".tln-head", "bi-file-ruled").Click();
+        await Btn(cut, ".tln-head", "bi-file-ruled").ClickAsync(new());
         Assert.Single(JSInterop.Invocations["bfcal.HideShowGroups"]);
-        cut.Find("input[name=ipopc]").Change("3");
+        await cut.Find("input[name=ipopc]").ChangeAsync("3");
         Assert.Equal(0.2f, (float)JSInterop.Invocations["bfcal.ChangeItemOpc"].Last().Arguments[0]!, 3);
-        Click(cut, ".dropdown-sub a", ".svg");
+        await Click(cut, ".dropdown-sub a", ".svg");
         Assert.Equal(0, JSInterop.Invocations["bfcal.CreateTimelineSvg"].Last().Arguments[0]);
     }
 
@@ -74,27 +79,27 @@ public class TimelineTests : StandInContext
     public async Task A_new_appointment_is_filled_in_step_by_step_refuses_a_bad_date_and_is_stored()
     {
         var cut = await Open();
-        Click(cut, ".dropdown-sub a", "Termin");
-        Date(cut, "#ipg_start", "1980-05-05");
+        await Click(cut, ".dropdown-sub a", "Termin");
+        await Date(cut, "#ipg_start", "1980-05-05");
         cut.WaitForAssertion(() => Assert.Contains("Eingabe", cut.Find(".val-sum").TextContent));
-        Date(cut, "#ipg_start", "2027-03-10");
-        cut.Find("#ipg_start input[type=time]").Input("09:15");
-        Date(cut, "#ipg_end", "2027-03-10");
+        await Date(cut, "#ipg_start", "2027-03-10");
+        await cut.Find("#ipg_start input[type=time]").InputAsync("09:15");
+        await Date(cut, "#ipg_end", "2027-03-10");
         cut.WaitForAssertion(() => Assert.Contains("Eingabe", cut.Find(".val-sum").TextContent));
-        cut.Find("#ipg_end input[type=time]").Input("11:00");
+        await cut.Find("#ipg_end input[type=time]").InputAsync("11:00");
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".val-sum .validation-message")));
-        Click(cut, "#ipg_end a", "Dauer (h)");
-        Click(cut, "#ip_tp a", "Spanne");
-        cut.Find(".ed-qbtn button").Click();
-        cut.FindAll(".ed-prio a")[0].Click();
-        cut.Find("#ed_tt input").Change("Kronenpflege");
-        cut.Find("#ip_ico button.bfi-2").Click();
-        cut.FindAll(".pop-right .card button")[1].Click();
-        Click(cut, ".grp-col .form-control a", "KON");
-        cut.FindAll(".pop-right .card button")[0].Click();
+        await Click(cut, "#ipg_end a", "Dauer (h)");
+        await Click(cut, "#ip_tp a", "Spanne");
+        await cut.Find(".ed-qbtn button").ClickAsync(new());
+        await cut.FindAll(".ed-prio a")[0].ClickAsync(new());
+        await cut.Find("#ed_tt input").ChangeAsync("Kronenpflege");
+        await cut.Find("#ip_ico button.bfi-2").ClickAsync(new());
+        await cut.FindAll(".pop-right .card button")[1].ClickAsync(new());
+        await Click(cut, ".grp-col .form-control a", "KON");
+        await cut.FindAll(".pop-right .card button")[0].ClickAsync(new());
         await cut.InvokeAsync(() => cut.Instance.UpdateItemCt("K-2")); // what a pick in the contact list calls
-        cut.Find(".ed-qbtn button").Click();
-        cut.Find(".ed-qbtn button").Click();
+        await cut.Find(".ed-qbtn button").ClickAsync(new());
+        await cut.Find(".ed-qbtn button").ClickAsync(new());
 
         cut.WaitForAssertion(() => Assert.StartsWith("E", JSInterop.Invocations["bfcal.OnEditCancel"].Last().Arguments[2]?.ToString()));
         var it = await Stored(JSInterop.Invocations["bfcal.OnEditCancel"].Last().Arguments[2]!.ToString()!);
@@ -107,23 +112,23 @@ public class TimelineTests : StandInContext
     {
         var cut = await Open();
         var tmp = (await Services.GetRequiredService<IBFDatService>().UpdateCalItems([new BFTLnItem { Id = "N-1", stxt = "Wegwerfen", start = Now.AddDays(1), group = "G0" }]))[0].Id;
-        cut.Find("#chk_tln-quart").Click();
+        await cut.Find("#chk_tln-quart").ClickAsync(new());
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E2"]));
-        Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
-        cut.Find("#card-tx button").Click();
-        cut.Find("#ed_tt input").Change("Beratung verschoben");
+        await Btn(cut, ".tln-wrp .header", "bi-pencil-fill").ClickAsync(new());
+        await cut.Find("#card-tx button").ClickAsync(new());
+        await cut.Find("#ed_tt input").ChangeAsync("Beratung verschoben");
         var to = Now.AddDays(9);
         await cut.InvokeAsync(() => cut.Instance.OnItemMoved("E2", "M1", to.ToUniversalTime(), null));
-        cut.Find(".tln-wrp .header .btn-ok").Click();
+        await cut.Find(".tln-wrp .header .btn-ok").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal(1, Calls("bfcal.OnEditCancel")));
         var e2 = await Stored("E2");
         Assert.Equal(("Beratung verschoben", to), (e2!.stxt, e2.start!.Value.ToLocalTime()));
 
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged([tmp]));
-        Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
-        cut.Find(".tln-wrp .header .btn-del").Click();
+        await Btn(cut, ".tln-wrp .header", "bi-pencil-fill").ClickAsync(new());
+        await cut.Find(".tln-wrp .header .btn-del").ClickAsync(new());
         Assert.Contains("wirklich löschen", cut.Find("form .alert").TextContent);
-        cut.Find("form .alert .btn-danger").Click();
+        await cut.Find("form .alert .btn-danger").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal(2, Calls("bfcal.OnEditCancel")));
         Assert.Null(await Stored(tmp));
     }
@@ -133,21 +138,21 @@ public class TimelineTests : StandInContext
     {
         var cut = await Open();
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E1"]));
-        Btn(cut, ".tln-wrp .header", "bi-pencil-fill").Click();
-        cut.Find("#card-inf button").Click();
+        await Btn(cut, ".tln-wrp .header", "bi-pencil-fill").ClickAsync(new());
+        await cut.Find("#card-inf button").ClickAsync(new());
         for (int i = 0; i < 50 && cut.FindAll("#ip_inf button:not(.disabled)").Count == 0; i++) { await Task.Delay(100); cut.Render(); } // history loads in the background
-        cut.Find("#ip_inf button:not(.disabled)").Click();
+        await cut.Find("#ip_inf button:not(.disabled)").ClickAsync(new());
         Assert.Contains("Carl User", cut.Find(".pgdetails .dti").TextContent);
-        cut.Find(".pgdetails .btn-ok").Click();
+        await cut.Find(".pgdetails .btn-ok").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal(1, Calls("bfcal.OnEditCancel")));
         Assert.Equal("Baumkontrolle", (await Stored("E1"))!.stxt);
         await Task.Delay(500); // the history page closes after 400 ms
 
-        Click(cut, ".dropdown-sub a", "Archiv");
+        await Click(cut, ".dropdown-sub a", "Archiv");
         cut.WaitForAssertion(() => Assert.Contains("\"id\":\"E7\"", Js("bfapp.CreateTimeLn")));
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E7"]));
         var n = Calls("bfapp.CreateTimeLn");
-        cut.Find(".tln-wrp .pgmain .header .btn-ok").Click();
+        await cut.Find(".tln-wrp .pgmain .header .btn-ok").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal(n + 1, Calls("bfapp.CreateTimeLn")));
         Assert.Equal("Abgesagter Termin", (await Stored("E7"))!.stxt);
     }
@@ -161,17 +166,17 @@ public class TimelineTests : StandInContext
         Assert.Contains("\"id\":\"E3\"", Js("bfapp.CreateTimeLn"));
         Assert.DoesNotContain("\"id\":\"E1\"", Js("bfapp.CreateTimeLn"));
 
-        Click(cut, ".dropdown-sub a", "Termin");
+        await Click(cut, ".dropdown-sub a", "Termin");
         Assert.Contains("Huber", cut.Find("#card-ct").TextContent);
-        cut.Find("#card-ct button").Click();
-        Btn(cut, "#ipg_ct", "bi-box-arrow-up-right").Click();
+        await cut.Find("#card-ct button").ClickAsync(new());
+        await Btn(cut, "#ipg_ct", "bi-box-arrow-up-right").ClickAsync(new());
         Assert.Equal(1, asked);
         await cut.InvokeAsync(() => cut.Instance.Show());
         await cut.InvokeAsync(() => cut.Instance.UpdateItemCt("K-1"));
         Assert.Contains("psm", cut.Find(".tln-wrp").ClassName);
-        cut.Find("#card-tx button").Click();
-        cut.Find("#ed_tt input").Change("Rückruf");
-        cut.Find(".tln-wrp .header .btn-ok").Click();
+        await cut.Find("#card-tx button").ClickAsync(new());
+        await cut.Find("#ed_tt input").ChangeAsync("Rückruf");
+        await cut.Find(".tln-wrp .header .btn-ok").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal(1, Calls("bfcal.OnEditCancel")));
         Assert.Equal("K-1", (await Stored(JSInterop.Invocations["bfcal.OnEditCancel"].Last().Arguments[2]!.ToString()!))!.ctid);
     }
@@ -180,7 +185,7 @@ public class TimelineTests : StandInContext
     public async Task A_new_item_dragged_in_the_timeline_takes_the_new_time()
     {
         var cut = await Open();
-        Click(cut, ".dropdown-sub a", "Termin");
+        await Click(cut, ".dropdown-sub a", "Termin");
         var id = JsonDocument.Parse(Js("bfcal.AddNewItem")).RootElement.GetProperty("id").GetString()!;
         await cut.InvokeAsync(() => cut.Instance.OnItemMoved(id, "G0", Now.AddDays(2).ToUniversalTime(), null));
         Assert.Contains(Now.AddDays(2).ToString("yyyy-MM-dd"), cut.Find("#ipg_start input[type=date]").GetAttribute("value"));
@@ -191,13 +196,13 @@ public class TimelineTests : StandInContext
     {
         var cut = await Open();
         var d = Now.AddDays(1).ToString("yyyy-MM-dd");
-        Click(cut, ".dropdown-sub a", "Termin");
-        Date(cut, "#ipg_end", d);
-        cut.Find("#ipg_end input[type=time]").Input("11:00");
-        Date(cut, "#ipg_start", d);
-        cut.Find("#ipg_start input[type=time]").Input("12:00");
+        await Click(cut, ".dropdown-sub a", "Termin");
+        await Date(cut, "#ipg_end", d);
+        await cut.Find("#ipg_end input[type=time]").InputAsync("11:00");
+        await Date(cut, "#ipg_start", d);
+        await cut.Find("#ipg_start input[type=time]").InputAsync("12:00");
         cut.WaitForAssertion(() => Assert.Contains("Eingabe", cut.Find(".val-sum").TextContent));
-        cut.Find("#card-tx button").Click();
+        await cut.Find("#card-tx button").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("10:00", cut.Find("#card-dt").TextContent));
         Assert.DoesNotContain("12:00", cut.Find("#card-dt").TextContent);
     }
@@ -210,12 +215,12 @@ public class TimelineTests : StandInContext
         var cut = Render<BFPlot>(p => p.AddCascadingValue(usr));
         await cut.InvokeAsync(() => cut.Instance.Show());
         Assert.Contains("Stammumfang", JsonSerializer.Serialize(JSInterop.Invocations["bfapp.InitBFPlot"].Last().Arguments[3]));
-        cut.FindAll(".dropdown-item").First(e => e.TextContent.Contains("Baumalter")).Click();
+        await cut.FindAll(".dropdown-item").First(e => e.TextContent.Contains("Baumalter")).ClickAsync(new());
         Assert.Contains("Jahre", JsonSerializer.Serialize(JSInterop.Invocations["bfapp.InitBFPlot"].Last().Arguments[3]));
-        cut.FindAll(".dropdown-item").First(e => e.TextContent.Trim() == ".svg").Click();
-        cut.FindAll(".dropdown-item").First(e => e.TextContent.Trim() == ".png").Click();
+        await cut.FindAll(".dropdown-item").First(e => e.TextContent.Trim() == ".svg").ClickAsync(new());
+        await cut.FindAll(".dropdown-item").First(e => e.TextContent.Trim() == ".png").ClickAsync(new());
         Assert.Equal(new object?[] { null, 1 }, JSInterop.Invocations["bfcal.ExportSvg"].Select(i => i.Arguments[0]));
-        Btn(cut, ".plot-ct", "bi-x-lg").Click();
+        await Btn(cut, ".plot-ct", "bi-x-lg").ClickAsync(new());
         Assert.Single(JSInterop.Invocations["bfmap.OnMapDropClick"]);
     }
 }
