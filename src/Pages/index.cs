@@ -1292,7 +1292,7 @@ namespace Zalbezo.Client.Pages
                 Task.Run(async () =>
                 { //allow state update before shwing popup
                     await Task.Delay(5);
-                    flPop?.Show(MapToolPop.CMds.initFl);
+                    flPop?.Show(_mdFl != null ? MapToolPop.CMds.initFl : MapToolPop.CMds.selTr);
                 });
             }
             else

@@ -37,13 +37,13 @@ public static class MapStore
     }
 }
 
-/// <summary>Cadastre stand-in: a grid of parcels (corners jittered per grid node, so neighbours share edges).</summary>
+/// <summary>Cadastre stand-in: a grid of parcels, so the parcel found at a point contains it.</summary>
 public static class Cadastre
 {
     const double W = 120, H = 80, R = 6378137;
 
     static int Hash(long i, long j) => (int)((i * 73856093 ^ j * 19349663) & 0x7fffffff);
-    static double[] Node(long i, long j) { int h = Hash(i, j); return [i * W + h % 17 - 8, j * H + h / 17 % 13 - 6]; }
+    static double[] Node(long i, long j) => [i * W, j * H];
 
     public static FlaeGCl.Feature At(double x, double y)
     {

@@ -108,6 +108,15 @@ public class MapTests : StandInContext
     }
 
     [Fact]
+    public async Task The_menus_tool_popup_offers_no_new_area_while_no_parcel_was_requested()
+    {
+        var idx = Open("cadmin");
+        // the menu item calls this through bfmap.ToggleFlaePopup
+        await idx.InvokeAsync(() => idx.Instance.ToggleFlPopup());
+        Assert.DoesNotContain("Fläche anlegen", idx.WaitForElement(".map-tool-pop.show").TextContent);
+    }
+
+    [Fact]
     public async Task Map_click_requests_the_parcel_and_the_tool_popup_creates_centres_adds_a_tree_and_edits()
     {
         var idx = Open("cadmin");
