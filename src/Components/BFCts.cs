@@ -146,6 +146,8 @@ namespace Zalbezo.Client.Components
                             else
                             {
                                 OnHDCancelClick(); //removing archiv mode and edit 
+                                await OnEditCancel();
+                                lstCt = lstCt.Select(p => r.FirstOrDefault(n => n.Id == p.Id) ?? p).OrderBy(p => p.Corp != null ? p.Corp : p.Name).ToList();
                             }
                         }
                         else
@@ -235,6 +237,7 @@ namespace Zalbezo.Client.Components
                             {
                                 await OnHDCancelClick(); //removing archiv mode and edit 
                                 OnEditCancel(true);
+                                lstObj = lstObj.Select(p => r.FirstOrDefault(n => n.id == p.id) ?? p).OrderBy(p => p.onm ?? p.str).ToList();
                             }
                         }
                         else

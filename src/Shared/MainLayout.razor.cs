@@ -559,6 +559,11 @@ namespace Zalbezo.Client.Shared {
       else if (tp == typeof(BFPlot)) {
         hs = "bfplot";
       }
+      // On a sub page the dialog opens on the root, once Index has subscribed (as FirstVisitCheck waits).
+      if (PageType != typeof(Index)) {
+        navMan.NavigateTo("/");
+        while (ShowMainDlgHandler == null) await Task.Delay(20);
+      }
       ShowMainDlgHandler?.Invoke(this, new LocationChangedEventArgs(hs, false));
     }
     /* ---------------- CCC End ------------------------------ */

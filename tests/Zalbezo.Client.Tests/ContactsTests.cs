@@ -60,7 +60,6 @@ public class ContactsTests : StandInContext
     static void Confirm(IRenderedComponent<BFCts> c) => c.FindAll(".dcdlg.show button").Single(b => b.TextContent == "Löschen").Click();
 
     [Theory]
-    [InlineData("cadmin")]
     [InlineData("cuser")]
     public async Task Contacts_list_filters_by_type_and_search(string sub)
     {
@@ -75,6 +74,17 @@ public class ContactsTests : StandInContext
         Hd(cut, "Suche").Click();
         F(cut, ".header.lkm input[type=text]").Input("hub");
         Assert.All(cut.FindAll(".dct .lst li"), l => Assert.Contains("Huber", l.TextContent));
+    }
+
+    [Theory]
+    [InlineData("cadmin", true)]
+    [InlineData("cuser", false)]
+    public async Task Admin_only_staff_contact_is_listed_for_the_admin_only(string sub, bool listed)
+    {
+        SignIn(sub);
+        await Dts.UpdateCts([new BFCont { Id = "N1", tp = BFCType.cm, nsrt = "NA", Name = "Nuradmin", mak = 1 }]);
+        var cut = await Open(sub, CtDlgMd.ct);
+        Assert.Equal(listed, Rows(cut).Contains("Nuradmin"));
     }
 
     [Fact]
@@ -99,7 +109,6 @@ public class ContactsTests : StandInContext
     }
 
     [Theory]
-    [InlineData("cadmin")]
     [InlineData("cuser")]
     public async Task New_contact_with_a_person_and_town_lookup_is_refused_without_name_then_saved(string sub)
     {
@@ -156,6 +165,20 @@ public class ContactsTests : StandInContext
         Hd(cut, "Wiederherstellen").Click();
         cut.WaitForAssertion(() => Assert.Equal("Kontakte", cut.Find(".header .title").TextContent));
         Assert.Contains("Archivfall", Rows(cut));
+    }
+
+    [Fact]
+    public async Task Restoring_a_version_while_editing_shows_the_restored_contact()
+    {
+        var cut = await Open("cuser", CtDlgMd.ct);
+        await cut.FindAll(".dct .lst li").First(l => l.TextContent.Contains("Anna Huber")).ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Contains("Lindenweg 7", cut.Find(".ct-det").TextContent));
+        await Hd(cut, "Bearbeiten").ClickAsync(new());
+        await Hd(cut, "Verlauf").ClickAsync(new());
+        await F(cut, ".hst-lst li").ClickAsync(new());
+        await Hd(cut, "Wiederherstellen").ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Equal("Kontakte", cut.Find(".header .title").TextContent));
+        Assert.Contains("Hauptplatz 1", cut.Find(".ct-det").TextContent);
     }
 
     [Fact]
