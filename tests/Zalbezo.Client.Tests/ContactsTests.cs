@@ -156,7 +156,7 @@ public class ContactsTests : StandInContext
     public async Task Restoring_a_version_while_editing_shows_the_restored_contact()
     {
         var cut = await Open("cuser", CtDlgMd.ct);
-        await cut.FindAll(".dct .lst li").First(l => l.TextContent.Contains("Anna Huber")).ClickAsync(new());
+        await Pick(cut, "Anna Huber");
         cut.WaitForAssertion(() => Assert.Contains("Lindenweg 7", cut.Find(".ct-det").TextContent));
         await Hd(cut, "Bearbeiten").ClickAsync(new());
         await Hd(cut, "Verlauf").ClickAsync(new());
