@@ -46,9 +46,10 @@ public partial class BFTimeLine : ComponentBase
         // a third case when edit mode is also set.
         if (IsNewMd || IsEditMd || IsEditMd && IsArchMd && lstSel.Count > 0)
         {
-            var x = valFields;
+            // Validate() clears the date messages (TimeLnValidation), so a refused date is read before it.
+            var x = edContext?.GetValidationMessages().Any() == true;
             // In archive mode the chosen archived version is saved without form validation.
-            if (Convert.ToBoolean(edContext?.Validate()) || IsArchMd)
+            if (!x && Convert.ToBoolean(edContext?.Validate()) || IsArchMd)
             {
                 Console.WriteLine("Valid");
                 //update values
@@ -81,7 +82,10 @@ public partial class BFTimeLine : ComponentBase
                         // given the id without its first two characters, plus the id the service
                         // assigned.
                         bool isn = csi.StartsWith('N');
-                        _js.InvokeVoidAsync("bfcal.OnEditCancel", new { id = isn ? csi.Substring(2) : csi }, false, isn ? rval.Id : null, true);
+                        // The item is redrawn as stored, so a version restored from the history shows at once.
+                        var sct = rval.ctid is null ? null : (await _dts.GetAllCts(null))?.FirstOrDefault(p => p.Id == rval.ctid);
+                        _js.InvokeVoidAsync("bfcal.OnEditCancel", new { id = isn ? csi.Substring(2) : csi, cont = FmtItmContent(rval.stxt ?? TLSDe[1], sct),
+                            classNames = FmtItmClass(rval.ctp, rval.pri), type = GetItmType(rval.ctp), start = rval.start, end = rval.end, group = rval.group }, false, isn ? rval.Id : null, true);
 
                     }
                 }

@@ -1109,7 +1109,9 @@ namespace Zalbezo.Client.Components
 							__builder2.AddAttribute(599, "class", "form-control form-control-sm");
 							__builder2.AddAttribute(600, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => OnEndDtInput(e)));
 							__builder2.AddAttribute(601, "Value", curItem.end);
-							__builder2.AddAttribute(602, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, (DateTime? value) => curItem.end ??= value));
+							// The oninput handler sets the checked end. The binding fills a missing one only with a date from the
+							// start's day on: a date before it is refused, a same-day date waits for its end time.
+							__builder2.AddAttribute(602, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, (DateTime? value) => curItem.end ??= value >= curItem.start?.Date ? value : null));
 							__builder2.AddAttribute(603, "ValueExpression", (Expression<Func<DateTime?>>)(() => curItem.end));
 							__builder2.CloseComponent();
 						}

@@ -86,13 +86,16 @@ window.bfcal = {
         this.tl.setWindow(d, e);
     },
     UpdateItem(o) { this.items.update(this.itm(o)); },
-    // ends editing: removes the item, or renames a new item to its stored id (nid)
+    // ends editing: removes the item, or renames a new item to its stored id (nid); after a save o also
+    // carries the stored item {cont, classNames, type, start, end, group}, which is drawn; drawn while the
+    // history page hides the timeline, it is measured anew once the timeline shows (its first redraw)
     OnEditCancel(o, rem, nid, hide) {
-        const c = this, i = o.id != null && c.items.get(o.id);
+        const c = this, t = c.tl, i = o.id != null && c.items.get(o.id), d = o.start ? { ...c.itm(o), end: o.end || null } : {};
         c.edId = null;
         if (i && (rem || nid)) c.items.remove(o.id);
-        if (i && !rem && nid) { c.items.add({ ...i, id: nid, editable: false }); c.tl.setSelection([nid]); }
-        else if (i && !rem) c.items.update({ id: o.id, editable: false });
+        if (i && !rem && nid) { c.items.add({ ...i, ...d, id: nid, editable: false }); c.tl.setSelection([nid]); }
+        else if (i && !rem) c.items.update({ ...d, id: o.id, editable: false });
+        if (o.start && !t.dom.root.offsetWidth) t.once('changed', () => t.redraw());
         if (hide) c.hideEmpty();
     },
     HideShowGroups() { this.ngrp = !this.ngrp; this.tl.setGroups(this.ngrp ? null : this.groups); },
@@ -140,9 +143,11 @@ window.bfcal = {
     },
     CreateTimelineSvg(etp) { this.exp('kalender', etp == 1); },
     ExportSvg(png) { this.exp('statistik', png == 1); },
-    // SVG (or PNG) of #visualization with the page's styles, downloaded as a file
+    // SVG (or PNG) of #visualization with the page's styles, downloaded as a file; the copy gets its size in
+    // pixels, as its height var(--bf-cal-box-h) / var(--bf-plot-box-h) is defined by its parent only
     exp(nm, png) {
-        const el = document.getElementById('visualization'), w = el.offsetWidth, h = el.offsetHeight;
+        const v = document.getElementById('visualization'), w = v.offsetWidth, h = v.offsetHeight, el = v.cloneNode(true);
+        el.style.width = w + 'px'; el.style.height = h + 'px';
         let css = '';
         for (const sh of document.styleSheets) { try { for (const r of sh.cssRules) css += r.cssText; } catch { } }
         const url = 'data:image/svg+xml;charset=utf-8,' + encodeURIComponent(`<svg xmlns="http://www.w3.org/2000/svg" width="${w}" height="${h}"><style><![CDATA[${css}]]></style><foreignObject width="100%" height="100%">${new XMLSerializer().serializeToString(el)}</foreignObject></svg>`);
