@@ -211,13 +211,13 @@ public class TimelineTests : StandInContext
     public async Task A_new_item_whose_end_is_before_its_start_is_not_saved()
     {
         var cut = await Open();
-        Click(cut, ".dropdown-sub a", "Termin");
-        Date(cut, "#ipg_start", "2027-03-10");
-        Date(cut, "#ipg_end", "2027-03-08");
+        await Click(cut, ".dropdown-sub a", "Termin");
+        await Date(cut, "#ipg_start", "2027-03-10");
+        await Date(cut, "#ipg_end", "2027-03-08");
         cut.WaitForAssertion(() => Assert.Contains("Eingabe", cut.Find(".val-sum").TextContent));
         await cut.Find("#card-tx button").ClickAsync(new());
         Assert.Empty(cut.FindAll("#card-dt .tln-card-txt div")[1].TextContent); // the date card shows no end
-        await cut.Find("#ed_tt input").ChangeAsync(new() { Value = "Falsches Ende" });
+        await cut.Find("#ed_tt input").ChangeAsync("Falsches Ende");
         await cut.Find(".tln-wrp .header .btn-ok").ClickAsync(new()); // returns once the save would have been done
         Assert.Equal(0, Calls("bfcal.OnEditCancel"));
         Assert.DoesNotContain(await Services.GetRequiredService<IHttpClientFactory>().CreateClient("Zalbezo.ServerAPI")
