@@ -144,6 +144,8 @@ public class MapTests : StandInContext
         await idx.InvokeAsync(() => idx.FindComponent<BFTree>().Instance.OnTreeUpd.InvokeAsync(saved));
         await idx.InvokeAsync(() => idx.Instance.MapSelChange("T2-2", false, false));
         idx.WaitForAssertion(() => Assert.Contains("Eiche neu", idx.Find("#map-popup").TextContent));
+        // the tool popup shows from a background task: the tree's must be done before the next selection's
+        idx.WaitForAssertion(() => Assert.DoesNotContain("Baum neu", idx.Find(".map-tool-pop.show").TextContent));
 
         await idx.InvokeAsync(() => idx.Instance.MapSelChange("F-1", false, false));
         idx.WaitForAssertion(() => Btn(idx, ".map-tool-pop.show", "bi-pencil"));
