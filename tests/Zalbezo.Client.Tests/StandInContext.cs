@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
 using Zalbezo.Server;
 
 // Components wait on background tasks: one test at a time keeps their timing steady.
@@ -28,6 +29,9 @@ public abstract class StandInContext : BunitContext
         Server = StandIn.Build([], b => b.WebHost.UseTestServer());
         Server.StartAsync().GetAwaiter().GetResult();
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // The browser runs JS on one thread, while bunit records calls in plain lists: the components'
+        // background tasks call it one at a time, so no call is lost.
+        Services.AddSingleton<IJSRuntime>(new SerialJS(JSInterop.JSRuntime));
         auth = AddAuthorization();
         Services.AddSingleton<IHttpClientFactory>(new Clients(this));
         Services.AddScoped(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient("Zalbezo.ServerAPI"));
@@ -46,6 +50,12 @@ public abstract class StandInContext : BunitContext
         auth.SetAuthorized(a.name);
         auth.SetRoles(a.role);
         auth.SetClaims(a.Claims().ToArray());
+    }
+
+    class SerialJS(IJSRuntime js) : IJSRuntime
+    {
+        public ValueTask<T> InvokeAsync<T>(string id, object?[]? args) { lock (js) return js.InvokeAsync<T>(id, args); }
+        public ValueTask<T> InvokeAsync<T>(string id, CancellationToken ct, object?[]? args) { lock (js) return js.InvokeAsync<T>(id, ct, args); }
     }
 
     class Clients(StandInContext c) : IHttpClientFactory
