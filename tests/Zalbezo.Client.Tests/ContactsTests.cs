@@ -21,9 +21,14 @@ public class ContactsTests : StandInContext
     // lets the fire-and-forget loads and selections BFCts starts after a save finish
     static Task Settle() => Task.Delay(700);
 
+    // BFCts calls StateHasChanged from its Task.Run tasks too; on the browser's one thread that is
+    // harmless, but here such a call can make one from the dispatcher drop its render (the state is
+    // right, the markup is not), so each check renders the component first
+    static void Wait(IRenderedComponent<BFCts> c, Action check) => c.WaitForAssertion(() => { c.Render(); check(); });
+
     static IElement F(IRenderedComponent<BFCts> c, string sel)
     {
-        c.WaitForAssertion(() => c.Find(sel));
+        Wait(c, () => c.Find(sel));
         return c.Find(sel);
     }
 
@@ -34,7 +39,7 @@ public class ContactsTests : StandInContext
         var cut = Render<BFCts>(p => p.AddCascadingValue(usr).Add(x => x.OnContactSel, c => picked = c).Add(x => x.OnCtCalOpen, c => calCt = c));
         await Settle(); // the cache service sets its role in the background; its dictionaries are not thread-safe
         await cut.InvokeAsync(() => cut.Instance.Show(md, rs, flt));
-        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".dct .lst li")));
+        Wait(cut, () => Assert.NotEmpty(cut.FindAll(".dct .lst li")));
         await Settle();
         return cut;
     }
@@ -52,7 +57,7 @@ public class ContactsTests : StandInContext
         Assert.Contains("Lukas Berger", Rows(cut));
 
         await cut.FindAll("input.ct-flt")[1].ChangeAsync(true);
-        cut.WaitForAssertion(() => Assert.DoesNotContain("Lukas Berger", Rows(cut)));
+        Wait(cut, () => Assert.DoesNotContain("Lukas Berger", Rows(cut)));
         Assert.Contains("Anna Huber", Rows(cut));
         Assert.DoesNotContain("Franz Maier", Rows(cut));
 
@@ -77,7 +82,7 @@ public class ContactsTests : StandInContext
     {
         var cut = await Open("cuser", CtDlgMd.ct);
         await Pick(cut, "Gärtnerei Blum");
-        cut.WaitForAssertion(() => Assert.Contains("Gartengasse 3", cut.Find(".ct-det").TextContent));
+        Wait(cut, () => Assert.Contains("Gartengasse 3", cut.Find(".ct-det").TextContent));
         Assert.Equal(["Details", "Notizen", "Objekte"], cut.FindAll(".dtl .nav-link").Select(a => a.TextContent));
 
         await cut.FindAll(".ct-det button").First(b => b.TextContent.Contains("Anrufen")).ClickAsync(new());
@@ -112,7 +117,7 @@ public class ContactsTests : StandInContext
         await F(cut, "#asp1 select").ChangeAsync("P-1");
         await Hd(cut, "Sichern").ClickAsync(new());
 
-        cut.WaitForAssertion(() => Assert.Contains("Tina " + nm, Rows(cut)));
+        Wait(cut, () => Assert.Contains("Tina " + nm, Rows(cut)));
         var sv = (await Dts.GetAllCts([BFCType.prn])).Single(c => c.Name == nm);
         Assert.Equal(("2500", "Baden", "P-1"), (sv.Plz, sv.Ort, sv.asp!.Single().Id));
     }
@@ -130,7 +135,7 @@ public class ContactsTests : StandInContext
         await F(cut, ".ct-ed input[placeholder=Kürzel]").ChangeAsync("SW");
         await F(cut, ".ct-ed input[placeholder='Straße Nr.']").ChangeAsync("Hofgasse 2");
         await Hd(cut, "Sichern").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Contains("Hofgasse 2", cut.Find(".ct-det").TextContent));
+        Wait(cut, () => Assert.Contains("Hofgasse 2", cut.Find(".ct-det").TextContent));
         Assert.EndsWith("Sara Wolf", Rows(cut));
     }
 
@@ -144,11 +149,11 @@ public class ContactsTests : StandInContext
         Assert.DoesNotContain("Archivfall", Rows(cut));
 
         await Hd(cut, "Verlauf").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Contains("Archivfall", Rows(cut)));
+        Wait(cut, () => Assert.Contains("Archivfall", Rows(cut)));
         await Settle();
         await Pick(cut, "Archivfall");
         await Hd(cut, "Wiederherstellen").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Equal("Kontakte", cut.Find(".header .title").TextContent));
+        Wait(cut, () => Assert.Equal("Kontakte", cut.Find(".header .title").TextContent));
         Assert.Contains("Archivfall", Rows(cut));
     }
 
@@ -157,12 +162,12 @@ public class ContactsTests : StandInContext
     {
         var cut = await Open("cuser", CtDlgMd.ct);
         await Pick(cut, "Anna Huber");
-        cut.WaitForAssertion(() => Assert.Contains("Lindenweg 7", cut.Find(".ct-det").TextContent));
+        Wait(cut, () => Assert.Contains("Lindenweg 7", cut.Find(".ct-det").TextContent));
         await Hd(cut, "Bearbeiten").ClickAsync(new());
         await Hd(cut, "Verlauf").ClickAsync(new());
         await F(cut, ".hst-lst li").ClickAsync(new());
         await Hd(cut, "Wiederherstellen").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Equal("Kontakte", cut.Find(".header .title").TextContent));
+        Wait(cut, () => Assert.Equal("Kontakte", cut.Find(".header .title").TextContent));
         Assert.Contains("Hauptplatz 1", cut.Find(".ct-det").TextContent);
     }
 
@@ -174,7 +179,7 @@ public class ContactsTests : StandInContext
         await F(cut, ".obj-ed input[placeholder=Straße]").ChangeAsync("Prüfweg");
         await F(cut, ".obj-ed select").ChangeAsync("3");
         await Hd(cut, "Sichern").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Contains("Prüfweg", Rows(cut)));
+        Wait(cut, () => Assert.Contains("Prüfweg", Rows(cut)));
         await Settle();
 
         await Pick(cut, "Prüfweg");
@@ -182,22 +187,22 @@ public class ContactsTests : StandInContext
         await cut.FindAll(".obj-ed label").First(l => l.TextContent.Contains("Name")).QuerySelector("input")!.ChangeAsync(true);
         await F(cut, ".obj-ed input[placeholder=Objektname]").ChangeAsync("Prüfpark");
         await Hd(cut, "Sichern").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Contains("Prüfpark", cut.Find(".obj-det").TextContent));
+        Wait(cut, () => Assert.Contains("Prüfpark", cut.Find(".obj-det").TextContent));
         await Settle();
         Assert.Contains("Park", F(cut, ".obj-det").TextContent);
 
         await Hd(cut, "Bearbeiten").ClickAsync(new());
         await Hd(cut, "Löschen").ClickAsync(new());
         await Confirm(cut);
-        cut.WaitForAssertion(() => Assert.DoesNotContain("Prüfpark", Rows(cut)));
+        Wait(cut, () => Assert.DoesNotContain("Prüfpark", Rows(cut)));
         await Settle();
 
         await Hd(cut, "Verlauf").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Contains("Prüfpark", Rows(cut)));
+        Wait(cut, () => Assert.Contains("Prüfpark", Rows(cut)));
         await Settle();
         await Pick(cut, "Prüfpark");
         await Hd(cut, "Wiederherstellen").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
+        Wait(cut, () => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
         Assert.Contains("Prüfpark", Rows(cut));
     }
 
@@ -207,33 +212,33 @@ public class ContactsTests : StandInContext
         SignIn("cuser");
         await Dts.UpdateBFObjs([new BFObj { id = "N1", onm = "AAA Notizobjekt", str = "Weg 1", itp = 1 }]);
         var cut = await Open("cuser", CtDlgMd.obj);
-        cut.WaitForAssertion(() => Assert.Contains("AAA Notizobjekt", cut.Find(".obj-det").TextContent));
+        Wait(cut, () => Assert.Contains("AAA Notizobjekt", cut.Find(".obj-det").TextContent));
         await cut.FindAll(".dtl .nav-link").Single(a => a.TextContent == "Notizen").ClickAsync(new());
         IElement Note(string t) => cut.FindAll(".nts-sub li").Single(l => l.TextContent.Contains(t));
 
         await Hd(cut, "Neu").ClickAsync(new());
         await F(cut, ".nts-sub textarea").ChangeAsync("Erste Notiz");
         await Hd(cut, "Sichern").ClickAsync(new());
-        cut.WaitForAssertion(() => Note("Erste Notiz"));
+        Wait(cut, () => Note("Erste Notiz"));
         await Settle();
         await Note("Erste Notiz").ClickAsync(new());
         await Hd(cut, "Bearbeiten").ClickAsync(new());
         await F(cut, ".nts-sub textarea").ChangeAsync("Erste Notiz geändert");
         await Hd(cut, "Sichern").ClickAsync(new());
-        cut.WaitForAssertion(() => Note("geändert"));
+        Wait(cut, () => Note("geändert"));
         await Settle();
 
         await Note("geändert").ClickAsync(new());
         await Hd(cut, "Löschen").ClickAsync(new());
         await Confirm(cut);
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".nts-sub li")));
+        Wait(cut, () => Assert.Empty(cut.FindAll(".nts-sub li")));
         await Settle();
 
         await Hd(cut, "Verlauf").ClickAsync(new());
-        cut.WaitForAssertion(() => Note("geändert"));
+        Wait(cut, () => Note("geändert"));
         await Note("geändert").ClickAsync(new());
         await Hd(cut, "Wiederherstellen").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
+        Wait(cut, () => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
         Assert.Contains("Erste Notiz geändert", Note("geändert").TextContent);
     }
 
@@ -243,14 +248,14 @@ public class ContactsTests : StandInContext
         var cut = await Open("cuser", CtDlgMd.ct, ResMd.cts, new BFCType[2] { BFCType.PrOwn, BFCType.Eig });
         Assert.DoesNotContain("Lukas Berger", Rows(cut));
         await cut.FindAll("input.ct-flt")[3].ChangeAsync(true);
-        cut.WaitForAssertion(() => Assert.Contains("Lukas Berger", Rows(cut)));
+        Wait(cut, () => Assert.Contains("Lukas Berger", Rows(cut)));
         await Settle();
 
         await Pick(cut, "Franz Maier");
         await Hd(cut, "Kalender").ClickAsync(new());
         Assert.Equal("P-1", calCt?.Id);
         await Hd(cut, "Auswählen").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Equal("P-1", picked?.Id));
+        Wait(cut, () => Assert.Equal("P-1", picked?.Id));
         JSInterop.VerifyInvoke("bfmap.OnMapDropClick");
     }
 }
