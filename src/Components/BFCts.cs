@@ -153,7 +153,7 @@ namespace Zalbezo.Client.Components
                             {
                                 OnHDCancelClick(); //removing archiv mode and edit 
                                 await OnEditCancel();
-                                lstCt = lstCt.Select(p => r.FirstOrDefault(n => n.Id == p.Id) ?? p).OrderBy(p => p.Corp != null ? p.Corp : p.Name).ToList();
+                                await UpdateCtList(ctFilt);
                             }
                         }
                         else

@@ -84,8 +84,9 @@ public partial class BFTimeLine : ComponentBase
                         bool isn = csi.StartsWith('N');
                         // The item is redrawn as stored, so a version restored from the history shows at once.
                         var sct = rval.ctid is null ? null : (await _dts.GetAllCts(null))?.FirstOrDefault(p => p.Id == rval.ctid);
-                        _js.InvokeVoidAsync("bfcal.OnEditCancel", new { id = isn ? csi.Substring(2) : csi, cont = FmtItmContent(rval.stxt ?? TLSDe[1], sct),
-                            classNames = FmtItmClass(rval.ctp, rval.pri), type = GetItmType(rval.ctp), start = rval.start, end = rval.end, group = rval.group }, false, isn ? rval.Id : null, true);
+                        _js.InvokeVoidAsync("bfcal.UpdateItem", new { id = isn ? csi.Substring(2) : csi, cont = FmtItmContent(rval.stxt ?? TLSDe[1], sct),
+                            classNames = FmtItmClass(rval.ctp, rval.pri), type = GetItmType(rval.ctp), start = rval.start, end = rval.end, group = rval.group });
+                        _js.InvokeVoidAsync("bfcal.OnEditCancel", new { id = isn ? csi.Substring(2) : csi }, false, isn ? rval.Id : null, true);
 
                     }
                 }

@@ -85,17 +85,20 @@ window.bfcal = {
         else e.setFullYear(e.getFullYear() + 1);
         this.tl.setWindow(d, e);
     },
-    UpdateItem(o) { this.items.update(this.itm(o)); },
-    // ends editing: removes the item, or renames a new item to its stored id (nid); after a save o also
-    // carries the stored item {cont, classNames, type, start, end, group}, which is drawn; drawn while the
-    // history page hides the timeline, it is measured anew once the timeline shows (its first redraw)
+    // draws the item as given (an end it no longer has is removed); drawn while the history page hides the
+    // timeline, it is measured anew once the timeline shows (its first redraw)
+    UpdateItem(o) {
+        const t = this.tl;
+        this.items.update({ ...this.itm(o), end: o.end || null });
+        if (!t.dom.root.offsetWidth) t.once('changed', () => t.redraw());
+    },
+    // ends editing: removes the item, or renames a new item to its stored id (nid)
     OnEditCancel(o, rem, nid, hide) {
-        const c = this, t = c.tl, i = o.id != null && c.items.get(o.id), d = o.start ? { ...c.itm(o), end: o.end || null } : {};
+        const c = this, i = o.id != null && c.items.get(o.id);
         c.edId = null;
         if (i && (rem || nid)) c.items.remove(o.id);
-        if (i && !rem && nid) { c.items.add({ ...i, ...d, id: nid, editable: false }); c.tl.setSelection([nid]); }
-        else if (i && !rem) c.items.update({ ...d, id: o.id, editable: false });
-        if (o.start && !t.dom.root.offsetWidth) t.once('changed', () => t.redraw());
+        if (i && !rem && nid) { c.items.add({ ...i, id: nid, editable: false }); c.tl.setSelection([nid]); }
+        else if (i && !rem) c.items.update({ id: o.id, editable: false });
         if (hide) c.hideEmpty();
     },
     HideShowGroups() { this.ngrp = !this.ngrp; this.tl.setGroups(this.ngrp ? null : this.groups); },
