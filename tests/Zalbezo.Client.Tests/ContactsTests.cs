@@ -77,6 +77,18 @@ public class ContactsTests : StandInContext
         Assert.Equal(listed, Rows(cut).Contains("Nuradmin"));
     }
 
+    // Verlauf lists the archive; the picked entry is restored and the view returns to its list
+    static async Task RestoreFromHistory(IRenderedComponent<BFCts> cut, string name, string title)
+    {
+        await Hd(cut, "Verlauf").ClickAsync(new());
+        Wait(cut, () => Assert.Contains(name, Rows(cut)));
+        await Settle();
+        await Pick(cut, name);
+        await Hd(cut, "Wiederherstellen").ClickAsync(new());
+        Wait(cut, () => Assert.Equal(title, cut.Find(".header .title").TextContent));
+        Assert.Contains(name, Rows(cut));
+    }
+
     [Fact]
     public async Task Selected_contact_shows_details_tabs_and_calls_with_a_fallback_banner()
     {
@@ -148,13 +160,7 @@ public class ContactsTests : StandInContext
         var cut = await Open("cuser", CtDlgMd.ct);
         Assert.DoesNotContain("Archivfall", Rows(cut));
 
-        await Hd(cut, "Verlauf").ClickAsync(new());
-        Wait(cut, () => Assert.Contains("Archivfall", Rows(cut)));
-        await Settle();
-        await Pick(cut, "Archivfall");
-        await Hd(cut, "Wiederherstellen").ClickAsync(new());
-        Wait(cut, () => Assert.Equal("Kontakte", cut.Find(".header .title").TextContent));
-        Assert.Contains("Archivfall", Rows(cut));
+        await RestoreFromHistory(cut, "Archivfall", "Kontakte");
     }
 
     [Fact]
@@ -197,13 +203,7 @@ public class ContactsTests : StandInContext
         Wait(cut, () => Assert.DoesNotContain("Prüfpark", Rows(cut)));
         await Settle();
 
-        await Hd(cut, "Verlauf").ClickAsync(new());
-        Wait(cut, () => Assert.Contains("Prüfpark", Rows(cut)));
-        await Settle();
-        await Pick(cut, "Prüfpark");
-        await Hd(cut, "Wiederherstellen").ClickAsync(new());
-        Wait(cut, () => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
-        Assert.Contains("Prüfpark", Rows(cut));
+        await RestoreFromHistory(cut, "Prüfpark", "Objekte");
     }
 
     [Fact]
