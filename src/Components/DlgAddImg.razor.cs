@@ -45,6 +45,7 @@ public class DlgAddImg: ComponentBase {
 	protected int? RtVal { get; set; }
 	protected EditContext edCtx { get; set; } = null!;
 	[Inject] IJSRuntime _jsRt { get; set; }
+	DotNetObjectReference<DlgAddImg>? dnRef;
 
 	protected override void BuildRenderTree(RenderTreeBuilder builder)
 	{
@@ -321,18 +322,19 @@ public class DlgAddImg: ComponentBase {
 		oFSz = fsz.GetValueOrDefault();
 		bShow =	true;
 		szBt = null;
+		redSz = null;
 		RtVal = null;
 		img = edImg = new WebThumbEd();
+		// img and edImg are the same object, so the form's fields reach OnDlgResult. The form
+		// renders as soon as img exists, so edCtx is set with it.
+		edCtx = new(img);
 		// The metadata date is taken as UTC-convertible and shown in local time. Without it, the
 		// current time is used.
 		edImg.imgDt = mDt.HasValue? mDt.Value.ToLocalTime(): DateTime.Now;
 		// 512 puts 2 in the high byte, so bPub reads false and the rating starts at 0.
 		edImg.rtp = (short)512;
-		// The dialog view is switched on in JS before edCtx is created. The form renders only
-		// after img exists, so edCtx must be set before the next render.
-		await _jsRt.InvokeVoidAsync("bfmap.ToggleContentView","imgnw",DotNetObjectReference.Create<DlgAddImg>(this));
-		// img and edImg are the same object, so the form's fields reach OnDlgResult.
-		edCtx = new(img);
+		// The dialog view is switched on in JS. A render during this call already finds edCtx.
+		await _jsRt.InvokeVoidAsync("bfmap.ToggleContentView","imgnw",dnRef ??= DotNetObjectReference.Create<DlgAddImg>(this));
 		StateHasChanged();
 		_jsRt.InvokeVoidAsync("bfswipe.CurImgToCanvas");
 		StateHasChanged();
@@ -359,9 +361,8 @@ public class DlgAddImg: ComponentBase {
 		if (sFimg != null) img._fi = sFimg;
 		
 		// The format code comes from the reduced size: 258 for landscape, 514 for portrait or
-		// square. This needs redSz to be set, which happens only after GetImgProps has returned
-		// values.
-		if (redSz[0] > redSz[1]) img.iFmt = 258;
+		// square. Before GetImgProps has returned values, the ratio gives the same orientation.
+		if (redSz != null ? redSz[0] > redSz[1] : rtX > rtY) img.iFmt = 258;
 		else img.iFmt = 514;
 
 		// The thumbnail arrives on its own path through OnThumbLoaded. This waits at most 40 × 20
@@ -438,6 +439,7 @@ public class DlgAddImg: ComponentBase {
 	{
 		Console.WriteLine("Browser Btn " + starg + " sbpg " + ssb);
 		OnHDCancelClick();
+		StateHasChanged();
 	}
 
 	protected class WebThumbEd : WebThumb

@@ -110,6 +110,29 @@ public class PhotoTests : StandInContext
     }
 
     [Fact]
+    public async Task A_photo_confirmed_before_its_preview_loaded_is_saved_as_landscape()
+    {
+        JSInterop.Setup<string>("bfswipe.GetFinalImg", _ => true).SetResult(Webp);
+        var idx = await TreeSelected("T1-1");
+        await idx.InvokeAsync(() => idx.Instance.OnImgPreCheckReturn(2400, 1800, null, 900000));
+        await idx.FindComponent<DlgAddImg>().Find(".btn-ok").ClickAsync(new MouseEventArgs());
+        Assert.Equal(258, ((WebThumb)JSInterop.VerifyInvoke("bfswipe.AddSlide").Arguments[0]!).iFmt);
+    }
+
+    [Fact]
+    public async Task The_photo_form_renders_while_the_dialog_view_is_being_switched_on()
+    {
+        SignIn("cadmin");
+        var idx = Page();
+        var view = JSInterop.SetupVoid("bfmap.ToggleContentView", i => (string?)i.Arguments[0] == "imgnw");
+        var shown = idx.InvokeAsync(() => idx.Instance.OnImgPreCheckReturn(2400, 1800, null, 900000));
+        idx.Render();   // e.g. the map's thumbs arrive meanwhile
+        view.SetVoidResult();
+        await shown;
+        idx.FindComponent<DlgAddImg>().Find("#ipTitle");
+    }
+
+    [Fact]
     public async Task A_16_9_photo_gets_the_format_error()
     {
         SignIn("cadmin");
