@@ -22,7 +22,7 @@ namespace Zalbezo.Client.Components;
 /// removes from it directly, then raises OnSelChanged. In Single mode only lstSel[0] is shown, so a
 /// new pick is inserted at the front.
 /// </summary>
-public class ArtSelect : ComponentBase
+public class ArtSelect : ComponentBase, IDisposable
 {
 	public enum LstMd
 	{
@@ -430,8 +430,8 @@ public class ArtSelect : ComponentBase
 				{
 					// Common names use the same substring and shrub filtering as genera.
 					IEnumerable<BFArt> nsel = inpGNm.Length > 0
-						? flst.Where(p => p.GNm.Contains(inpGNm, StringComparison.CurrentCultureIgnoreCase) && ChkWlfk(p))
-						: flst.Where(p => ChkWlfk(p));
+						? flst.Where(p => p.GNm != null && p.GNm.Contains(inpGNm, StringComparison.CurrentCultureIgnoreCase) && ChkWlfk(p))
+						: flst.Where(p => p.GNm != null && ChkWlfk(p));
 					foreach (string snm in nsel.Select(p => p.GNm).Distinct().OrderBy(p => p).ToList())
 					{
 						RenderDropItem(builder, 159, 5, snm, false);
@@ -628,8 +628,13 @@ public class ArtSelect : ComponentBase
 		{
 			OnKatChanged();
 		}
-		// The handler is attached here and is never removed in this class.
+		// The handler is attached here and removed in Dispose.
 		_net.StateChanged += OnlineChanged;
+	}
+
+	public void Dispose()
+	{
+		_net.StateChanged -= OnlineChanged;
 	}
 
 	// Art/sel item clicked
@@ -689,13 +694,13 @@ public class ArtSelect : ComponentBase
 			{
 				if (LMode == LangMd.ger)
 				{
-					inpGNm = sa.GNm;
+					inpGNm = sa.GNm ?? "";
 					UpdF(5);
 				}
 				else
 				{
 					inpGen = sa.Gatt;
-					inpSpe = sa.Art;
+					inpSpe = sa.Art ?? "";
 					// A species without Art is checked at genus level (1), otherwise at species
 					// level (2).
 					UpdF((sa.Art?.Length > 0) ? 2 : 1);
@@ -772,7 +777,9 @@ public class ArtSelect : ComponentBase
 			BFArt fsel = lstSel.First();
 
 			// The current selection may come from a category that is not loaded. It is added to
-			// flst so later lookups by resId, such as First() above and UpdInputs, can find it.
+			// flst so later lookups by resId, such as First() above and UpdInputs, can find it. Before
+			// the catalogue is there, flst starts with it alone.
+			flst ??= new List<BFArt>();
 			if (flst.FirstOrDefault(p => p.sid == fsel.sid) == null)
 			{
 				flst.Add(fsel);
@@ -782,7 +789,7 @@ public class ArtSelect : ComponentBase
 			{
 				inpGNm = "";
 				inpGen = fsel.Gatt;
-				inpSpe = fsel.Art;
+				inpSpe = fsel.Art ?? "";
 				// A selection without Art is a genus-level entry, so the species input stays
 				// disabled.
 				if (fsel.Art != null)
@@ -790,7 +797,7 @@ public class ArtSelect : ComponentBase
 				else { inpGenValid = false; }
 			} else if (LMode == LangMd.ger)
 			{
-				inpGNm = fsel.GNm;
+				inpGNm = fsel.GNm ?? "";
 				inpGen = "";
 				inpSpe = "";
 			}

@@ -197,4 +197,26 @@ public class MapDialogsTests : StandInContext
         Assert.Equal("S95", lst.Single().sid);
         Assert.Contains("disabled", Btn(cut, "bi-trash3").ClassName);
     }
+
+    [Fact]
+    public async Task Species_picker_opened_on_a_genus_without_common_name_lists_the_common_names()
+    {
+        var lst = new List<BFArt> { new() { sid = "S300", Gatt = "Ulmus", Art = "laevis" } };
+        var cut = Render<ArtSelect>(p => p.Add(x => x.IsEdit, true).Add(x => x.lstSel, lst));
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("ul[aria-labelledby=inpGen] li")));
+        await cut.Find(".edbar .btn-primary").ClickAsync(new());
+        await Btn(cut, "bi-arrow-left-right").ClickAsync(new());
+        await cut.Find("#inpGNm").InputAsync("linde");
+        Assert.Contains("Winterlinde", cut.FindAll("ul[aria-labelledby=inpGNm] li").Select(l => l.TextContent));
+    }
+
+    [Fact]
+    public async Task Species_picker_opens_on_its_selection_while_the_catalogue_cannot_be_loaded()
+    {
+        await Server.StopAsync();   // offline: the catalogue request fails
+        var lst = new List<BFArt> { new() { sid = "S24", GNm = "Winterlinde", Gatt = "Tilia", Art = "cordata" } };
+        var cut = Render<ArtSelect>(p => p.Add(x => x.IsEdit, true).Add(x => x.lstSel, lst));
+        await cut.Find(".edbar .btn-primary").ClickAsync(new());
+        Assert.Equal("Tilia", cut.Find("#inpGen").GetAttribute("value"));
+    }
 }
