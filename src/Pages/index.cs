@@ -304,6 +304,7 @@ namespace Zalbezo.Client.Pages
         protected IList<Gis.FlaeGCl.Feature> selFl = new List<Gis.FlaeGCl.Feature>();
         protected IList<Gis.TreeGCl.Feature> selTFt = new List<Gis.TreeGCl.Feature>();
         protected bool shwFlPopup { get; set; } = false;
+        int flPopSeq;   // counts the tool popup's shows and hides
         protected MapToolPop? flPop { get; set; }
         protected IList<WMS> CstLayers { get; set; } = null;
 
@@ -539,8 +540,9 @@ namespace Zalbezo.Client.Pages
         {
             Console.WriteLine("loc CH Index " + e.Location + " " + o.GetType().ToString());
             // A non-empty path relative to the base URI means the page is being left. The layout
-            // and navigation handlers are removed then, and staying on the root keeps them.
-            if (new Uri(NavMan.BaseUri).MakeRelativeUri(new Uri(e.Location)).ToString().Length > 0)
+            // and navigation handlers are removed then, and staying on the root keeps them, also
+            // with a query or fragment.
+            if (new Uri(NavMan.BaseUri).MakeRelativeUri(new Uri(new Uri(e.Location).GetLeftPart(UriPartial.Path))).ToString().Length > 0)
             {
                 NavMan.LocationChanged -= LocationChanged;
                 _Layout.ShowCreditsHandler -= OpenCredits;
@@ -1300,11 +1302,13 @@ namespace Zalbezo.Client.Pages
             else
             {
                 // Hide runs while the component still exists. The component is removed from the
-                // render tree 980 ms later.
+                // render tree 980 ms later, unless it was shown again meanwhile.
                 flPop?.Hide();
+                int hsq = ++flPopSeq;
                 Task.Run(async () =>
                 { // hide in sequence
                     await Task.Delay(980);
+                    if (hsq != flPopSeq) return;
                     shwFlPopup = false;
                     StateHasChanged();
                 });
@@ -1386,6 +1390,7 @@ namespace Zalbezo.Client.Pages
                     shwFlPopup = true;
                     StateHasChanged();
                 }
+                flPopSeq++;
                 Task.Run(async () =>
                 { //allow state update before shwing popup
                     await Task.Delay(5);

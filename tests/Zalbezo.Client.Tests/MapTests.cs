@@ -1,6 +1,8 @@
 using System.Reflection;
 using AngleSharp.Dom;
 using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using Zalbezo.Client.Components;
 using Zalbezo.Shared;
@@ -151,5 +153,16 @@ public class MapTests : StandInContext
         idx.WaitForAssertion(() => Btn(idx, ".map-tool-pop.show", "bi-pencil"));
         await Btn(idx, ".map-tool-pop.show", "bi-pencil").ClickAsync(new());
         idx.WaitForAssertion(() => Assert.Equal(2, Calls("bfmap.ToggleContentView").Count(v => v.StartsWith("bffl"))));
+    }
+
+    [Fact]
+    public async Task After_a_query_on_the_map_page_the_menu_still_opens_the_credits()
+    {
+        var cut = Render<App>();
+        cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["bfmap.InitMap"]));
+        Services.GetRequiredService<NavigationManager>().NavigateTo("/?oid=O1");
+        var click = cut.FindAll("a.nav-link").First(a => a.TextContent.Contains("Credits")).ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Contains("bfcredits", Calls("bfmap.ToggleContentView")));
+        await click;
     }
 }
