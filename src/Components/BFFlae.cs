@@ -463,6 +463,7 @@ namespace Zalbezo.Client.Components
 		[CascadingParameter] private ClaimsPrincipal? _curUsr { get; set; }
 		[Inject] private IBFDatService _dts { get; set; } = null!;
 		[Inject] private IJSRuntime _js { get; set; } = null!;
+		DotNetObjectReference<BFFlae>? dnRef;
 		[Parameter] public EventCallback<FlaeGCl.Feature> OnFlChanged { get; set; }
 		public bool IsVisible => showDlg;
 		protected string curPg { get; set; } = "";
@@ -1048,7 +1049,7 @@ namespace Zalbezo.Client.Components
 			edFt = ft;
 			// The map script gets a reference to this component, so that it can call OnBrowserBtn
 			// back.
-			await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bffl", DotNetObjectReference.Create(this));
+			await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bffl", dnRef ??= DotNetObjectReference.Create(this));
 			var leTmp = await _dts.GetSpeByKat(SPKat.Flora);
 			// Only the species with sid "S24" or "S95" are kept from the flora list.
 			lstArten = leTmp.Where(p => p.sid == "S24" || p.sid == "S95").ToList();
@@ -1085,16 +1086,16 @@ namespace Zalbezo.Client.Components
 			string? crl = null;
 			if (_curUsr != null)
 			{
-				// Only the first claim of type "role" is read. A user with several roles is judged
-				// by that one alone.
-				var it = _curUsr.Claims.FirstOrDefault(p => p.Type == "role");
+				// A contact role ("C...") is looked for among all the user's role claims; without
+				// one, crl stays null.
+				var it = _curUsr.Claims.FirstOrDefault(p => p.Type == "role" && p.Value.StartsWith("C"));
 				if (it != null)
 				{
 					crl = it.Value;
 				}
 			}
 
-			await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bffl", DotNetObjectReference.Create(this));
+			await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bffl", dnRef ??= DotNetObjectReference.Create(this));
 
 
 			// A role starting with "C" first loads the contacts, and the site list then comes from
