@@ -126,7 +126,7 @@ public class PhotoTests : StandInContext
         var idx = Page();
         var view = JSInterop.SetupVoid("bfmap.ToggleContentView", i => (string?)i.Arguments[0] == "imgnw");
         var shown = idx.InvokeAsync(() => idx.Instance.OnImgPreCheckReturn(2400, 1800, null, 900000));
-        idx.Render();   // e.g. the map's thumbs arrive meanwhile
+        idx.FindComponent<DlgAddImg>().Render();   // a render meanwhile, as the page's renders bring
         view.SetVoidResult();
         await shown;
         idx.FindComponent<DlgAddImg>().Find("#ipTitle");
