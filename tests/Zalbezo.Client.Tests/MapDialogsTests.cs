@@ -87,6 +87,19 @@ public class MapDialogsTests : StandInContext
     }
 
     [Fact]
+    public async Task An_area_opened_after_a_new_one_shows_its_overview()
+    {
+        var usr = Login("cadmin");
+        var parcel = (await Dts.GetBEVFlaeByPt([1650500, 6154800])).features[0];
+        var fl = (await Dts.GetFlae(null!, null!)).features.First(f => f.id == "F-1");
+        var cut = Render<BFFlae>(p => p.AddCascadingValue(usr));
+        await cut.InvokeAsync(() => cut.Instance.ShowNew(parcel, [1650500.5f, 6154800.5f]));
+        await cut.InvokeAsync(() => cut.Instance.Show(fl));
+        Assert.Contains("Flächen-Übersicht", cut.Markup);
+        Assert.Empty(cut.FindAll(".btn-ok"));
+    }
+
+    [Fact]
     public async Task Area_exports_are_handed_to_the_download_under_their_names()
     {
         var usr = Login("cadmin");
