@@ -643,6 +643,7 @@ namespace Zalbezo.Client.Components
                         kid = SelCt != null ? SelCt.Id.Substring(2) : null,
                     };
                     editCtx = new EditContext(edItm);
+                    edMsg = new ValidationMessageStore(editCtx);
                     edMd = EdMds.nw;
                     edOpt = 0;
                 }
@@ -659,6 +660,7 @@ namespace Zalbezo.Client.Components
                     };
                     edOpt = 0;
                     editCtx = new EditContext(edItm);
+                    edMsg = new ValidationMessageStore(editCtx);
                     edMd = EdMds.nw;
                     ctTab = 0;
                     OnItemDetailsToggle(true);
@@ -672,17 +674,17 @@ namespace Zalbezo.Client.Components
         }
         protected async Task OnHDEditClick()
         {
-            // A new contact with no person sub-edits does nothing. The cast assumes edItm is a
-            // BFCont whenever the mode is contacts, and a null edItm throws here.
-            if (curDlgMd == CtDlgMd.ct && ((BFCont)edItm).Id.StartsWith('N') && (AspCtx == null || AspCtx.Count < 1))
+            // A new contact with no person sub-edits does nothing. On the contact's object tab
+            // edItm is an object, which is saved by the object branch below.
+            if (curDlgMd == CtDlgMd.ct && edItm is BFCont nc && nc.Id.StartsWith('N') && (AspCtx == null || AspCtx.Count < 1))
             {
             }
             else
             {
                 if (editCtx != null)
                 {
-                    var itmId = curDlgMd == CtDlgMd.ct ? lstCtSel.Last() : lstObjSel.Last();
-                    if (curDlgMd == CtDlgMd.ct)
+                    var itmId = edItm is BFCont ? lstCtSel.LastOrDefault() : lstObjSel.LastOrDefault();
+                    if (edItm is BFCont)
                     {
                         if (AspCtx != null)
                         {
@@ -727,13 +729,13 @@ namespace Zalbezo.Client.Components
                             if (editCtx.IsModified() && editCtx.Validate())
                             {
                                 ((BFCont)editCtx.Model).Id = itmId;
-                                // edOpt is reset before it is tested, so mak is always set to null
-                                // for company contacts.
-                                edOpt = 0;
+                                // For company contacts the checked option sets mak to 0, otherwise
+                                // null; edOpt is reset after that test.
                                 if (((BFCont)editCtx.Model).tp == BFCType.cm)
                                 {
                                     ((BFCont)editCtx.Model).mak = edOpt == 1 ? (int?)0 : null;
                                 }
+                                edOpt = 0;
                                 var iNCnt = await _dts.UpdateCts(new List<BFCont> { (BFCont)editCtx.Model });
                                 if (iNCnt != null && iNCnt.Count() > 0)
                                 {
@@ -784,7 +786,7 @@ namespace Zalbezo.Client.Components
                             }
                         }
                     }
-                    else if (curDlgMd == CtDlgMd.obj)
+                    else if (edItm is BFObj)
                     {
                         if (ntsCp != null)
                         {
@@ -794,7 +796,8 @@ namespace Zalbezo.Client.Components
                         editCtx.Validate();
                         if (editCtx.IsModified() && editCtx.Validate())
                         {
-                            ((BFObj)editCtx.Model).id = lstObjSel.Last();
+                            // A new object keeps its own id; an edited one takes the selected id.
+                            if (edMd != EdMds.nw) ((BFObj)editCtx.Model).id = itmId;
                             var iNOb = (await _dts.UpdateBFObjs(new List<BFObj> { (BFObj)editCtx.Model }))?.ToList();
                             if (iNOb != null)
                             {

@@ -265,6 +265,7 @@ public partial class BFCts
                     };
 
                     editCtx = new EditContext(((BFObj)edItm));
+                    edMsg = new ValidationMessageStore(editCtx);
                     edOpt = ((BFObj)edItm).onm != null ? (int)EDOpt.ONm : 0;
                     // XOR sets ONr here because edOpt holds at most ONm at this point, e.g. ONm ^
                     // ONr gives 768.
@@ -303,6 +304,7 @@ public partial class BFCts
 
                             };
                             editCtx = new EditContext(((BFObj)edItm));
+                            edMsg = new ValidationMessageStore(editCtx);
 
                             edOpt = ((BFObj)edItm).onm != null ? (int)EDOpt.ONm : 0;
                             edOpt = ((BFObj)edItm).snr != null ? (edOpt ^ (int)EDOpt.ONr) : edOpt;
