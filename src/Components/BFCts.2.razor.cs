@@ -125,9 +125,8 @@ namespace Zalbezo.Client.Components
                 rtn = rtd ? "bfcts" : null,
             };
             // The script receives a .NET reference to this component so it can call back into it.
-            // Only an explicit contacts mode selects "bfcts". A null imd always opens "bfobj",
-            // even if the stored mode is contacts.
-            await _jsRt.InvokeVoidAsync("bfmap.ToggleContentView", imd == CtDlgMd.ct ? "bfcts" : "bfobj", DotNetObjectReference.Create(this), tspCh);
+            // The view follows the mode chosen above, so a null imd opens the stored mode.
+            await _jsRt.InvokeVoidAsync("bfmap.ToggleContentView", iDlgMd == CtDlgMd.ct ? "bfcts" : "bfobj", DotNetObjectReference.Create(this), tspCh);
             StateHasChanged();
             if (rtd && IsSubPg)
             {
