@@ -61,9 +61,9 @@ namespace Zalbezo.Client.Components
 			if (AspCtx != null && edItm != null)
 			{
 				BFCAPers ap = new BFCAPers();
-				// New ids are count plus one; after a deletion this can repeat an id still
-				// present, and deletion removes by id.
-				int aid = ((BFCont)edItm).asp.Count;
+				// New ids are the highest id plus one, so an id still present is never repeated
+				// after a deletion; deletion removes by id.
+				int aid = ((BFCont)edItm).asp.Count > 0 ? ((BFCont)edItm).asp.Max(p => p.id) : 0;
 				Console.WriteLine("New AsPers");
 				ap.id = aid + 1;
 				((BFCont)edItm).asp.Add(ap);
@@ -243,7 +243,7 @@ namespace Zalbezo.Client.Components
 			}
 			// The detail view only opens in single-select mode with at least one selected item in
 			// the current dialog.
-			if (bon && ctSelMd != SelItmMd.Mlt
+			if (bon && (curDlgMd == CtDlgMd.obj ? objSelMd : ctSelMd) != SelItmMd.Mlt
 				&& ((curDlgMd == CtDlgMd.ct && lstCtSel.Count > 0) || (curDlgMd == CtDlgMd.obj && lstObjSel.Count > 0)))
 			{
 				IsSubPg = true;
@@ -396,8 +396,10 @@ namespace Zalbezo.Client.Components
 			{
 				if (!bcs)
 				{
-					if (nGmdInp < 1) gmIns = stx;
-					else plIns = stx;
+					// gmBCl now holds results for this field only, so the other field's prefix
+					// is dropped.
+					if (nGmdInp < 1) { gmIns = stx; plIns = null; }
+					else { plIns = stx; gmIns = null; }
 				}
 				gmBCl = lgd;
 				// Towns match anywhere in the name, postal codes only from the start; for example

@@ -135,6 +135,32 @@ public class ContactsTests : StandInContext
     }
 
     [Fact]
+    public async Task New_contact_persons_keep_distinct_numbers_after_a_removal()
+    {
+        var cut = await Open("cuser", CtDlgMd.ct);
+        await Hd(cut, "Neu").ClickAsync(new());
+        Task Add() => cut.FindAll(".form-collapse a").First(a => a.TextContent.Contains("neu")).ClickAsync(new());
+        await Add();
+        await Add();
+        await cut.FindAll(".form-collapse").First(f => f.TextContent.Contains("Person 1")).QuerySelectorAll("a.dropdown-item").Single().ClickAsync(new());
+        await Add();
+        Assert.Equal(["Person 2", "Person 3"], cut.FindAll("#aspLst .form-collapse a[data-bs-toggle=collapse]").Select(a => a.TextContent));
+    }
+
+    [Fact]
+    public async Task Postal_code_lookup_after_a_town_lookup_asks_again()
+    {
+        var cut = await Open("cuser", CtDlgMd.ct);
+        await Hd(cut, "Neu").ClickAsync(new());
+        await F(cut, "#edPlz input").InputAsync("25");
+        Wait(cut, () => Assert.Contains("Baden", cut.Find("#edPlz .dropdown-item").TextContent));
+        await F(cut, "#edOrt input").InputAsync("Wi");
+        Wait(cut, () => Assert.Contains("Wien", cut.Find("#edOrt .dropdown-item").TextContent));
+        await F(cut, "#edPlz input").InputAsync("250");
+        Wait(cut, () => Assert.Equal("2500 Baden", cut.Find("#edPlz .dropdown-item").TextContent));
+    }
+
+    [Fact]
     public async Task Editing_staff_needs_a_short_name_then_saves_in_place()
     {
         var cut = await Open("cadmin", CtDlgMd.ct);
@@ -207,6 +233,29 @@ public class ContactsTests : StandInContext
     }
 
     [Fact]
+    public async Task New_object_without_a_street_is_not_saved()
+    {
+        var cut = await Open("cuser", CtDlgMd.obj);
+        var n = (await Dts.GetBFObj(null))!.Count;
+        await Hd(cut, "Neu").ClickAsync(new());
+        await Hd(cut, "Sichern").ClickAsync(new());
+        await Settle();
+        Wait(cut, () => Assert.Equal("Objekte - neu", cut.Find(".header .title").TextContent));
+        Assert.Equal(n, (await Dts.GetBFObj(null))!.Count);
+    }
+
+    [Fact]
+    public async Task Object_details_open_on_a_sub_page_after_a_contact_multi_selection()
+    {
+        var cut = await Open("cuser", CtDlgMd.ct);
+        await Pick(cut, "Anna Huber");
+        await cut.FindAll(".dct .lst li").First(l => l.TextContent.Contains("Franz Maier")).ClickAsync(new() { ShiftKey = true });
+        await cut.FindAll(".dropdown-item").First(a => a.TextContent == "Objekte").ClickAsync(new());
+        await F(cut, ".dct.obj .lst li .dtl-tg").ClickAsync(new());
+        Wait(cut, () => cut.Find(".dct.sbpg"));
+    }
+
+    [Fact]
     public async Task Notes_of_an_object_are_added_edited_deleted_and_restored()
     {
         SignIn("cuser");
@@ -240,6 +289,25 @@ public class ContactsTests : StandInContext
         await Hd(cut, "Wiederherstellen").ClickAsync(new());
         Wait(cut, () => Assert.Equal("Objekte", cut.Find(".header .title").TextContent));
         Assert.Contains("Erste Notiz geändert", Note("geändert").TextContent);
+    }
+
+    [Fact]
+    public async Task Contact_history_opens_on_the_notes_tab_while_editing()
+    {
+        var cut = await Open("cuser", CtDlgMd.ct);
+        await Pick(cut, "Anna Huber");
+        await Hd(cut, "Bearbeiten").ClickAsync(new());
+        await cut.FindAll(".dtl .nav-link").Single(a => a.TextContent == "Notizen").ClickAsync(new());
+        await Hd(cut, "Verlauf").ClickAsync(new());
+        Wait(cut, () => Assert.Equal("Archiv - bearbeiten", cut.Find(".header .title").TextContent));
+    }
+
+    [Fact]
+    public async Task Reopening_without_a_mode_shows_the_stored_contacts_view()
+    {
+        var cut = await Open("cuser", CtDlgMd.ct);
+        await cut.InvokeAsync(() => cut.Instance.Show(null, null));
+        Assert.Equal("bfcts", JSInterop.Invocations["bfmap.ToggleContentView"].Last().Arguments[0]);
     }
 
     [Fact]
