@@ -172,10 +172,12 @@ namespace Zalbezo.Client.Components
                 ctFObj = null;
                 bnr = true;
                 // The company contact list is loaded in the background and its result is not
-                // awaited. lstCt can still hold the previous list while the object view shows.
+                // awaited. lstCt can still hold the previous list while the object view shows;
+                // the result is dropped once the contact view has been chosen meanwhile.
                 Task.Run(async () =>
                 {
-                    lstCt = await _dts.GetAllCts(new[] { BFCType.cm });
+                    var lcm = await _dts.GetAllCts(new[] { BFCType.cm });
+                    if (curDlgMd == CtDlgMd.obj) lstCt = lcm;
                 });
             }
 
