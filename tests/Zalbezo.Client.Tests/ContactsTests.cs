@@ -250,8 +250,11 @@ public class ContactsTests : StandInContext
         var cut = await Open("cuser", CtDlgMd.ct);
         await Pick(cut, "Anna Huber");
         await cut.FindAll(".dct .lst li").First(l => l.TextContent.Contains("Franz Maier")).ClickAsync(new() { ShiftKey = true });
+        await Settle();
         await cut.FindAll(".dropdown-item").First(a => a.TextContent == "Objekte").ClickAsync(new());
-        await F(cut, ".dct.obj .lst li .dtl-tg").ClickAsync(new());
+        F(cut, ".dct.obj .lst li.active");
+        await Settle();
+        await F(cut, ".dct.obj .lst li.active .dtl-tg").ClickAsync(new());
         Wait(cut, () => cut.Find(".dct.sbpg"));
     }
 
