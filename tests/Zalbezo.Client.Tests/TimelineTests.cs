@@ -40,9 +40,13 @@ public class TimelineTests : StandInContext
 
     static async Task Date(IRenderedComponent<BFTimeLine> cut, string sel, string v)
     {
-        // a date typed in the browser fires input and change back to back
-        var input = cut.Find(sel + " input[type=date]").InputAsync(v);
-        await cut.Find(sel + " input[type=date]").ChangeAsync(v);
+        // a date typed in the browser fires input and change back to back, with nothing run between them
+        Task input = Task.CompletedTask;
+        await cut.InvokeAsync(() =>
+        {
+            input = cut.Find(sel + " input[type=date]").InputAsync(v);
+            return cut.Find(sel + " input[type=date]").ChangeAsync(v);
+        });
         await input;
     }
 
