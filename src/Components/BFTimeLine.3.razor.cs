@@ -624,8 +624,9 @@ public partial class BFTimeLine : ComponentBase
         // A user with no groups gets their first group on colour 0.
         if (lstGrp is null || (gcc = lstGrp.Where(p => p.usrOwn == spUsr.Id).Count())==0)
         {
-            curGroup = new BFUGroup() { gname = "New", gColC = 0 };
+            curGroup = new BFUGroup() { gname = "New", gColC = 0, usr = new List<string>() };
             IsNewMd = true;
+            selMd = SelModes.grpSel;
             return;
         }
         else
@@ -645,8 +646,9 @@ public partial class BFTimeLine : ComponentBase
 
                 cs[0] = 3;
 
-                curGroup = new BFUGroup() { gname = "New", gColC = (byte)Array.IndexOf(cs, 0) };
+                curGroup = new BFUGroup() { gname = "New", gColC = (byte)Array.IndexOf(cs, (byte)0), usr = new List<string>() };
                 IsNewMd = true;
+                selMd = SelModes.grpSel;
                 return;
             }
         }

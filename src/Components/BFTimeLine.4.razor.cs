@@ -246,9 +246,9 @@ namespace Zalbezo.Client.Components
                     // other pm hours get 12 added. Input with no am/pm keeps its hour as typed.
                     var h = isAM == null ? adr[0] : (isAM == true) ? (comph == 12 ? "0" : adr[0]) : (comph == 12 ? 12 : int.Parse(adr[0]) + 12).ToString();
                     
-                    // Pads both parts to two digits, so "9:5 pm" becomes "21:05". This needs a
-                    // colon in the input, because adr[1] does not exist otherwise.
-                    rstr = h.PadLeft(2, '0') + ":" + adr[1].PadLeft(2, '0');
+                    // Pads both parts to two digits, so "9:5 pm" becomes "21:05". Without a colon
+                    // the minutes are 0, so "9 pm" becomes "21:00".
+                    rstr = h.PadLeft(2, '0') + ":" + (adr.Length > 1 ? adr[1] : "0").PadLeft(2, '0');
                 }
             }
             

@@ -615,9 +615,9 @@ namespace Zalbezo.Client.Components
 								BFCont usrCt = lstCt.FirstOrDefault(p => p.Id == "M-" + mid);
 								__builder.OpenElement(338, "li");
 								__builder.OpenElement(339, "i");
-								__builder.AddContent(340, usrCt.Name);
+								__builder.AddContent(340, usrCt?.Name);
 								__builder.AddContent(341, " ");
-								__builder.AddContent(342, usrCt.VName);
+								__builder.AddContent(342, usrCt?.VName);
 								__builder.CloseElement();
 								__builder.CloseElement();
 							}
@@ -929,7 +929,7 @@ namespace Zalbezo.Client.Components
 						int topicErrs = topicMsgs.Count() + extraMsgs.Count();
 						// An empty title counts as an error even before the validator has produced
 						// a message, so a new item's topic card is flagged from the start.
-						topicErrs += curItem.stxt.Length < 1 ? 1 : 0;
+						topicErrs += (curItem.stxt?.Length ?? 0) < 1 ? 1 : 0;
 						__builder2.OpenElement(506, "div");
 						__builder2.AddAttribute(507, "id", "card-tx");
 						__builder2.AddAttribute(508, "class", "col-auto card tln-card " + (UseSmallCards ? "tln-card-sm" : "") + " " + (topicErrs > 0 ? "valerr" : ""));

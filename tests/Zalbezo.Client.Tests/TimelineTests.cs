@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Security.Claims;
 using System.Text.Json;
 using Bunit;
@@ -226,6 +228,62 @@ public class TimelineTests : StandInContext
         Assert.Equal(0, Calls("bfcal.OnEditCancel"));
         Assert.DoesNotContain(await Services.GetRequiredService<IHttpClientFactory>().CreateClient("Zalbezo.ServerAPI")
             .GetFromJsonAsync<List<BFTLnItem>>("api/data/GetCalData3"), p => p.stxt == "Falsches Ende");
+    }
+
+    [Fact]
+    public async Task An_item_without_a_title_opens_for_editing_on_its_topic()
+    {
+        var cut = await Open();
+        var id = (await Services.GetRequiredService<IBFDatService>().UpdateCalItems([new BFTLnItem { Id = "N-1", stxt = null!, start = Now.AddDays(1), group = "G0" }]))[0].Id;
+        await cut.Find("#chk_tln-quart").ClickAsync(new());
+        await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged([id]));
+        await Btn(cut, ".tln-wrp .header", "bi-pencil-fill").ClickAsync(new());
+        Assert.Single(cut.FindAll("#ed_tt input"));
+        await cut.Find("#card-dt button").ClickAsync(new());
+        Assert.Contains("valerr", cut.Find("#card-tx").ClassName);
+    }
+
+    [Fact]
+    public async Task A_valid_end_time_is_drawn_with_the_new_end()
+    {
+        var cut = await Open();
+        var d = Now.AddDays(1).ToString("yyyy-MM-dd");
+        await Click(cut, ".dropdown-sub a", "Termin");
+        await Date(cut, "#ipg_end", d);
+        await cut.Find("#ipg_end input[type=time]").InputAsync("11:00");
+        Assert.Contains($"\"end\":\"{d}T11:00:00", Js("bfcal.UpdateItem"));
+    }
+
+    [Fact]
+    public async Task A_new_group_takes_the_first_free_colour_of_the_user()
+    {
+        var cut = await Open(); // cuser owns G2 on colour 2
+        await Click(cut, ".dropdown-item", "Gruppe/Partie");
+        var grp = (BFUGroup)typeof(BFTimeLine).GetProperty("curGroup", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(cut.Instance)!;
+        Assert.Equal(1, grp.gColC);
+    }
+
+    [Fact]
+    public async Task A_group_whose_member_was_deleted_still_shows_its_other_members()
+    {
+        var cut = await Open();
+        await Services.GetRequiredService<IBFDatService>().DelCts(["M-2"]); // Wolf is in G2
+        await cut.InvokeAsync(() => cut.Instance.OnGroupSel("G2"));
+        cut.WaitForAssertion(() => { cut.Render(); Assert.Contains("Berger", cut.Find(".gvw ul").TextContent); });
+    }
+
+    [Fact]
+    public async Task A_start_time_without_minutes_in_the_short_time_format_is_shown_as_hh_mm()
+    {
+        var cc = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("en-US") { DateTimeFormat = { ShortTimePattern = "h tt" } };
+        try
+        {
+            var cut = await Open();
+            await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E1"]));
+            cut.WaitForAssertion(() => Assert.Contains("09:00", cut.Find("#vwdt").TextContent));
+        }
+        finally { CultureInfo.CurrentCulture = cc; }
     }
 
     [Fact]
