@@ -76,6 +76,8 @@ namespace Zalbezo.Client.Components
 		protected BFPlotMD pMd {  get; set; }
 
 		protected bool showDlg { get; set; }
+		// The one reference the script calls back through, made on the first Show.
+		private DotNetObjectReference<BFPlot> dnRef;
 
 			// binding to javascript client interop
 		[Inject] private IJSRuntime _js { get; set; }
@@ -266,7 +268,7 @@ namespace Zalbezo.Client.Components
 			// scripts toggle the view and draw into it.
 			StateHasChanged();
 			// The script receives a reference to this component so it can call OnBrowserBtn back.
-			await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bfplot", DotNetObjectReference.Create(this));
+			await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bfplot", dnRef ??= DotNetObjectReference.Create(this));
 			await UpdatePlot();
 		}
 		#endregion
@@ -329,7 +331,7 @@ namespace Zalbezo.Client.Components
 
 		protected async Task OnHDCancelClick()
 		{
-			_js.InvokeVoidAsync("bfmap.OnMapDropClick");
+			await _js.InvokeVoidAsync("bfmap.OnMapDropClick");
 		}
 
 		public void Hide()
@@ -346,7 +348,7 @@ namespace Zalbezo.Client.Components
 			if (ip < 1000)
 				cPlt = PlotTypes.First(p => p.pi == ((int)ckat << 12) + ip);
 			StateHasChanged();
-			UpdatePlot();
+			await UpdatePlot();
 		}
 
 		[JSInvokable]

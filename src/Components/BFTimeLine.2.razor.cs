@@ -197,7 +197,7 @@ namespace Zalbezo.Client.Components
             IsArchMd = false;
             StateHasChanged();
 
-            await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bftimeln", DotNetObjectReference.Create(this), cCt != null ? "bfcts" : null);
+            await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bftimeln", dnRef ??= DotNetObjectReference.Create(this), cCt != null ? "bfcts" : null);
             if (drawn) return;
 
             // The cascading principal may arrive after Show starts, so this waits at most 30 × 40
@@ -233,6 +233,9 @@ namespace Zalbezo.Client.Components
 
             Console.WriteLine("init timeline done");
         }
+
+        // The one reference the script calls back through, made on the first Show.
+        private DotNetObjectReference<BFTimeLine> dnRef;
 
         protected BFCont selUsr
         {

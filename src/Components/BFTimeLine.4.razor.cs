@@ -134,9 +134,9 @@ namespace Zalbezo.Client.Components
         {
             System.Console.WriteLine("UPdateSelCt "+ (ctid !=null ? ctid : lstSel[0]));
             
-            // With no id given, the contact of the first selected item is used. This needs the
-            // selected item to be in lstItm.
-            var cti = (ctid == null && lstSel.Count > 0 )? (lstItm.FirstOrDefault(p => p.Id == lstSel[0])).ctid : ctid;
+            // With no id given, the contact of the first selected item is used. An item that is
+            // not in lstItm gives no contact.
+            var cti = (ctid == null && lstSel.Count > 0 )? (lstItm?.FirstOrDefault(p => p.Id == lstSel[0]))?.ctid : ctid;
             if (cti != null)
             {
                 System.Console.WriteLine("itm "+cti);
@@ -156,7 +156,7 @@ namespace Zalbezo.Client.Components
         }
         public async Task UpdateItemCt(string sid, bool showDlg = false)
         {
-            if (showDlg) await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bftimeln", DotNetObjectReference.Create(this), new { del = true });
+            if (showDlg) await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bftimeln", dnRef ??= DotNetObjectReference.Create(this), new { del = true });
             System.Console.WriteLine("BFTimeLn::UpdateSelContact");
             if (IsEditMd || IsNewMd)
             {

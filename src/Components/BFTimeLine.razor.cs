@@ -909,14 +909,13 @@ namespace Zalbezo.Client.Components
 						__builder2.OpenElement(504, "div");
 						object endText;
 						// Bit 8 of pri switches the end display from an absolute end time to a
-						// duration. The duration is cut to five characters, so "02:30:00" is shown
-						// as "02:30 h".
+						// duration, so 2 h 30 min is shown as "02:30 h" and a day as "1T00:00 h".
 						if (!curItem.end.HasValue)
 							endText = "";
 						else if ((curItem.pri & 8) <= 0)
 							endText = curItem.end;
 						else
-							endText = curItem.end.Value.Subtract(curItem.start.Value).ToString().Substring(0, 5) + " h";
+							endText = FormatTSpan(curItem.end.Value.Subtract(curItem.start.Value)) + " h";
 						__builder2.AddContent(505, endText);
 						__builder2.CloseElement();
 						__builder2.CloseElement();
@@ -1015,8 +1014,8 @@ namespace Zalbezo.Client.Components
 						__builder2.AddAttribute(554, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => OnStartDtInput(e)));
 						// The earliest selectable date is 1 January ten years before the current
 						// year.
-						__builder2.AddAttribute(555, "min", "1-1-" + (DateTime.Now.Year - 10).ToString());
-						__builder2.AddAttribute(556, "max", "31-12-2034");
+						__builder2.AddAttribute(555, "min", (DateTime.Now.Year - 10).ToString() + "-01-01");
+						__builder2.AddAttribute(556, "max", "2034-12-31");
 						__builder2.AddAttribute(557, "lang", "de-de");
 						__builder2.AddAttribute(558, "Value", curItem.start);
 						// The oninput handler sets the checked date with its time; the binding only fills a missing one.
