@@ -134,9 +134,9 @@ namespace Zalbezo.Client.Components
         {
             System.Console.WriteLine("UPdateSelCt "+ (ctid !=null ? ctid : lstSel[0]));
             
-            // With no id given, the contact of the first selected item is used. This needs the
-            // selected item to be in lstItm.
-            var cti = (ctid == null && lstSel.Count > 0 )? (lstItm.FirstOrDefault(p => p.Id == lstSel[0])).ctid : ctid;
+            // With no id given, the contact of the first selected item is used. An item that is
+            // not in lstItm gives no contact.
+            var cti = (ctid == null && lstSel.Count > 0 )? (lstItm?.FirstOrDefault(p => p.Id == lstSel[0]))?.ctid : ctid;
             if (cti != null)
             {
                 System.Console.WriteLine("itm "+cti);
@@ -156,7 +156,7 @@ namespace Zalbezo.Client.Components
         }
         public async Task UpdateItemCt(string sid, bool showDlg = false)
         {
-            if (showDlg) await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bftimeln", DotNetObjectReference.Create(this), new { del = true });
+            if (showDlg) await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bftimeln", dnRef ??= DotNetObjectReference.Create(this), new { del = true });
             System.Console.WriteLine("BFTimeLn::UpdateSelContact");
             if (IsEditMd || IsNewMd)
             {
@@ -246,9 +246,9 @@ namespace Zalbezo.Client.Components
                     // other pm hours get 12 added. Input with no am/pm keeps its hour as typed.
                     var h = isAM == null ? adr[0] : (isAM == true) ? (comph == 12 ? "0" : adr[0]) : (comph == 12 ? 12 : int.Parse(adr[0]) + 12).ToString();
                     
-                    // Pads both parts to two digits, so "9:5 pm" becomes "21:05". This needs a
-                    // colon in the input, because adr[1] does not exist otherwise.
-                    rstr = h.PadLeft(2, '0') + ":" + adr[1].PadLeft(2, '0');
+                    // Pads both parts to two digits, so "9:5 pm" becomes "21:05". Without a colon
+                    // the minutes are 0, so "9 pm" becomes "21:00".
+                    rstr = h.PadLeft(2, '0') + ":" + (adr.Length > 1 ? adr[1] : "0").PadLeft(2, '0');
                 }
             }
             

@@ -615,9 +615,9 @@ namespace Zalbezo.Client.Components
 								BFCont usrCt = lstCt.FirstOrDefault(p => p.Id == "M-" + mid);
 								__builder.OpenElement(338, "li");
 								__builder.OpenElement(339, "i");
-								__builder.AddContent(340, usrCt.Name);
+								__builder.AddContent(340, usrCt?.Name);
 								__builder.AddContent(341, " ");
-								__builder.AddContent(342, usrCt.VName);
+								__builder.AddContent(342, usrCt?.VName);
 								__builder.CloseElement();
 								__builder.CloseElement();
 							}
@@ -909,14 +909,13 @@ namespace Zalbezo.Client.Components
 						__builder2.OpenElement(504, "div");
 						object endText;
 						// Bit 8 of pri switches the end display from an absolute end time to a
-						// duration. The duration is cut to five characters, so "02:30:00" is shown
-						// as "02:30 h".
+						// duration, so 2 h 30 min is shown as "02:30 h" and a day as "1T00:00 h".
 						if (!curItem.end.HasValue)
 							endText = "";
 						else if ((curItem.pri & 8) <= 0)
 							endText = curItem.end;
 						else
-							endText = curItem.end.Value.Subtract(curItem.start.Value).ToString().Substring(0, 5) + " h";
+							endText = FormatTSpan(curItem.end.Value.Subtract(curItem.start.Value)) + " h";
 						__builder2.AddContent(505, endText);
 						__builder2.CloseElement();
 						__builder2.CloseElement();
@@ -929,7 +928,7 @@ namespace Zalbezo.Client.Components
 						int topicErrs = topicMsgs.Count() + extraMsgs.Count();
 						// An empty title counts as an error even before the validator has produced
 						// a message, so a new item's topic card is flagged from the start.
-						topicErrs += curItem.stxt.Length < 1 ? 1 : 0;
+						topicErrs += (curItem.stxt?.Length ?? 0) < 1 ? 1 : 0;
 						__builder2.OpenElement(506, "div");
 						__builder2.AddAttribute(507, "id", "card-tx");
 						__builder2.AddAttribute(508, "class", "col-auto card tln-card " + (UseSmallCards ? "tln-card-sm" : "") + " " + (topicErrs > 0 ? "valerr" : ""));
@@ -1015,8 +1014,8 @@ namespace Zalbezo.Client.Components
 						__builder2.AddAttribute(554, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => OnStartDtInput(e)));
 						// The earliest selectable date is 1 January ten years before the current
 						// year.
-						__builder2.AddAttribute(555, "min", "1-1-" + (DateTime.Now.Year - 10).ToString());
-						__builder2.AddAttribute(556, "max", "31-12-2034");
+						__builder2.AddAttribute(555, "min", (DateTime.Now.Year - 10).ToString() + "-01-01");
+						__builder2.AddAttribute(556, "max", "2034-12-31");
 						__builder2.AddAttribute(557, "lang", "de-de");
 						__builder2.AddAttribute(558, "Value", curItem.start);
 						// The oninput handler sets the checked date with its time; the binding only fills a missing one.
