@@ -240,16 +240,20 @@ if (showHelpLn) {
 		protected async Task Hide(int tout) {
 			// The source cancels itself after tout ms as well, so the delay ends either by timeout
 			// or by an explicit Cancel. Both paths reach finally.
-			srcCancel = new CancellationTokenSource(tout);
+			// A later Show, ShowErr or Hide replaces srcCancel; this countdown then ends without
+			// hiding the banner shown since.
+			var src = srcCancel = new CancellationTokenSource(tout);
             try{
-                await Task.Delay(tout, srcCancel.Token);
+                await Task.Delay(tout, src.Token);
             }catch (Exception){
                 Console.WriteLine("Alert restart");
             }finally{
-                showAlert = false;
-                srcCancel.Dispose();
-                srcCancel =null;
-                StateHasChanged();
+                src.Dispose();
+                if (srcCancel == src) {
+                    showAlert = false;
+                    srcCancel =null;
+                    StateHasChanged();
+                }
             }
 		}
 

@@ -34,4 +34,24 @@ public class LayoutTests : StandInContext
         Assert.Single(cut.FindComponents<DlgAddImg>());
         Assert.Contains("Abmelden", cut.Find(".bf-header").TextContent);
     }
+
+    [Fact]
+    public async Task A_banner_shown_while_a_timed_banner_counts_down_stays()
+    {
+        var cut = Render<DlgAlert>();
+        await cut.InvokeAsync(() => cut.Instance.Show(DlgAlert.MsgType.UnexpErr, 2400));
+        await cut.InvokeAsync(() => cut.Instance.Show(DlgAlert.MsgType.tlmsg004, 2400));
+        await Task.Delay(300);
+        Assert.Contains("Bitte erst", cut.Find(".alert").TextContent);
+    }
+
+    [Fact]
+    public async Task An_error_shown_over_a_timed_banner_stays_for_its_own_time()
+    {
+        var cut = Render<DlgAlert>();
+        await cut.InvokeAsync(() => cut.Instance.Show(DlgAlert.MsgType.UnexpErr, 300));
+        await cut.InvokeAsync(() => cut.Instance.ShowErr("Server nicht erreichbar", 4000));
+        await Task.Delay(800);
+        Assert.Contains("Server nicht erreichbar", cut.Find(".alert").TextContent);
+    }
 }
