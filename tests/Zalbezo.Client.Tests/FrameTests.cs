@@ -60,6 +60,21 @@ public class FrameTests : StandInContext
     }
 
     [Fact]
+    public async Task A_render_while_the_first_visit_check_waits_makes_no_second_history_entry()
+    {
+        var cookie = js.Setup<bool>("bfapp.bfCt.hasLandingPgCookie");
+        var cut = MapPage();
+        var ml = cut.FindComponent<MainLayout>();
+        cut.WaitForAssertion(() => Assert.NotEmpty(js.Invocations["bfapp.bfCt.hasLandingPgCookie"]), T);
+        await ml.InvokeAsync(() => ml.Instance.OnDlgDropClicked());
+        await Task.Delay(500);
+        cookie.SetResult(true);
+        cut.WaitForAssertion(() => Assert.NotEmpty(js.Invocations["history.pushState"]), T);
+        await Task.Delay(500);
+        Assert.Single(js.Invocations["history.pushState"]);
+    }
+
+    [Fact]
     public void The_layout_signs_out_cnoreg()
     {
         Cookie(true);
@@ -132,6 +147,14 @@ public class FrameTests : StandInContext
         await cut.FindAll(".nav-link").Single(a => a.TextContent == "Credits").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.True(Opened("bfcredits")), T);
         Assert.Empty(cut.FindAll(".crd-ct.wmd"));
+    }
+
+    [Fact]
+    public void The_online_state_is_tracked_from_the_first_render()
+    {
+        js.Setup<string>("getState").SetResult("complete");
+        var cut = Render<INetConn>();
+        cut.WaitForAssertion(() => js.VerifyInvoke("bfapp.NetConn.Init"), T);
     }
 
     [Fact]
