@@ -133,20 +133,20 @@ if (dlgMd == DlgImg.dlgWarn) {
 		}
 
 		protected async Task OnDlgCancel() {
+			// bShow is cleared before the result callback is started (not awaited), so a ShowDlg from
+			// the callback keeps the dialog open. Otherwise the re-render after the click removes it.
+			bShow = false;
 			// -1 reports cancel, from the close, cancel or no button.
 			OnDlgResult.InvokeAsync(-1);
-			// The dialog is hidden after the result callback is started but not awaited. The
-			// re-render after the click event removes it.
-			bShow = false;
 		}
 		protected async Task OnDlgDeleteClick() {
+			bShow = false;
 			// 3 reports delete. Parents must compare against these literal values.
 			OnDlgResult.InvokeAsync(3);
-			bShow = false;
 		}
 		protected async Task OnDlgYesClick() {
-			OnDlgResult.InvokeAsync((int)DlgRs.dlgYes);
 			bShow = false;
+			OnDlgResult.InvokeAsync((int)DlgRs.dlgYes);
 		}
 		/// <summary>
 		/// OK only closes the dialog; OnDlgResult is not raised.
