@@ -35,8 +35,8 @@ public partial class INetConn : ComponentBase, IAsyncDisposable {
 	protected override async Task OnAfterRenderAsync(bool firstRender) {
 		// Init is tried after every render, until script reports a status.
 		if (!IsInit) {
-			Task.Run(async () => {
-				return Init();
+			await Task.Run(async () => {
+				await Init();
 			});
 		}
 	}
