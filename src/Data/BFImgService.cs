@@ -140,19 +140,22 @@ namespace Zalbezo.Client.Data
         {
           _cancelTS = new CancellationTokenSource();
           _cancelTS.Token.ThrowIfCancellationRequested();
+          // This download keeps its own source: a newer request cancels it and takes _cancelTS over.
+          var cts = _cancelTS;
+          var ct = cts.Token;
 
           long ttb = Convert.ToInt64(tmb.losz);
           long lbt = 0;
           // The buffer is sized from losz, so a chunk that runs past that length makes BlockCopy
           // throw.
           byte[] btrs = new byte[ttb];
-          // -1 means no error; 0 means request failed, 1 means not found, 2 means an empty chunk,
-          // which stops the loop instead of spinning forever.
+          // -1 means no error; 0 means request failed or a newer request stopped this one, 1 means
+          // not found, 2 means an empty chunk, which stops the loop instead of spinning forever.
           Int16 bErr = -1;
           while (lbt < ttb)
           {
             FileChunk ck = null;
-            ck = await Task.Run(()=>FetchChunk(http, siid, lbt, _cancelTS.Token), _cancelTS.Token);
+            ck = ct.IsCancellationRequested ? null : await Task.Run(()=>FetchChunk(http, siid, lbt, ct));
             if(ck!=null)
             {
               if (ck.Data != null)
@@ -173,7 +176,7 @@ namespace Zalbezo.Client.Data
           {
             if (bErr == 1) Console.WriteLine("Error: image file not found");
             else Console.WriteLine("FAIL: Could not load image");
-            if (_cancelTS != null)
+            if (_cancelTS == cts)
             {
               _cancelTS.Cancel();
               _cancelTS.Dispose();
@@ -182,7 +185,7 @@ namespace Zalbezo.Client.Data
             return null;
           }
           Console.WriteLine("BFImg>> loaded " + tmb.id);
-          if (_cancelTS != null)
+          if (_cancelTS == cts)
           {
             _cancelTS.Dispose();
             _cancelTS = null;

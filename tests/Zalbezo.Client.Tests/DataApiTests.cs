@@ -5,7 +5,7 @@ using Zalbezo.Shared.BKat;
 
 namespace Zalbezo.Client.Tests;
 
-/// <summary>The client's data service against the stand-in: a refused request leaves its error for the caller.</summary>
+/// <summary>The client's data and image services against the stand-in.</summary>
 public class DataApiTests : StandInContext
 {
     [Fact]
@@ -15,5 +15,16 @@ public class DataApiTests : StandInContext
         var d = Services.GetRequiredService<IBFDatService>();
         Assert.Null(await d.DelCts(new[] { "P-1" }));
         Assert.Equal((int)DbErr.CalendarLink, d.GetLastErr().ErrN);
+    }
+
+    [Fact]
+    public async Task A_second_full_image_stops_the_first_download()
+    {
+        SignIn("cadmin");
+        var img = Services.GetRequiredService<IBFImgService>();
+        await img.GetWebThumbsAsync("T1-1");
+        var first = img.GetFullImage(true, "I1");
+        Assert.StartsWith("data:image/jpeg;base64,", await img.GetFullImage(true, "I2"));
+        Assert.Null(await first);
     }
 }
