@@ -110,6 +110,21 @@ namespace Zalbezo.Client.Service
 
 
             }
+            else
+            {
+                // Signed out: the role goes, and nothing loaded for the previous user is served
+                // again.
+                _crl = null;
+                sOpt = null;
+                dclt.Clear();
+                dcCt.Clear();
+                ctNts.Clear();
+                lstCts = new List<BFCont>();
+                lstObj = null;
+                dcObj = null;
+                lstNts = null;
+                lstCal = null;
+            }
             if (this._crl != null)
             {
                 // Signed-in users register Intern and Private as tracked but not loaded. Roles

@@ -14,6 +14,7 @@ public class BFCacheServiceTests
         public override Task<AuthenticationState> GetAuthenticationStateAsync() =>
             Task.FromResult(new AuthenticationState(new ClaimsPrincipal(role == null ? new ClaimsIdentity()
                 : new ClaimsIdentity(new[] { new Claim("role", role), new Claim("sop", "10212") }, "test"))));
+        public void SignOut() { role = null; NotifyAuthenticationStateChanged(GetAuthenticationStateAsync()); }
     }
 
     // Ages the stamps that the cache keeps, to see where each lifetime ends.
@@ -40,6 +41,18 @@ public class BFCacheServiceTests
         c.Age(age);
         Assert.Equal(catalogueFresh, c.CheckData(DatScope.Spec, SPKat.Unknown));
         Assert.Equal(objectsFresh, c.CheckData(DatScope.Obj, null));
+    }
+
+    [Fact]
+    public async Task Signing_out_drops_the_role_and_what_was_loaded()
+    {
+        var a = new Auth("CUser");
+        var c = new BFCacheService(a, null!);
+        await c.UpdateLDt(DatScope.Cts, new List<BFCont> { Ct("K-1", BFCType.Kunde) });
+        Assert.True(c.CheckData(DatScope.Cts, null));
+        a.SignOut();
+        Assert.Null(c.Role);
+        Assert.False(c.CheckData(DatScope.Cts, null));
     }
 
     [Fact]
