@@ -227,7 +227,7 @@ namespace Zalbezo.Client.Service
                         // For roles that start with 'C', object keys are kept whole. For every
                         // other role, only the first character of the key is used. CheckData and
                         // UpdateLDt must build keys the same way or a lookup will never hit.
-                        var cl = this._crl.StartsWith("C");
+                        var cl = this._crl != null && this._crl.StartsWith("C");
 
                         var key = cl ? t : t.First().ToString();
 
@@ -359,7 +359,7 @@ namespace Zalbezo.Client.Service
                         {
                             var lak = (IList<string>)cto;
                             List<BFObj> ltn = (List<BFObj>)dlst;
-                            var cl = this._crl.StartsWith("C");
+                            var cl = this._crl != null && this._crl.StartsWith("C");
 
                             if (lstObj == null)
                             {
@@ -386,9 +386,9 @@ namespace Zalbezo.Client.Service
                                 {
                                     dcObj.Remove(au);
                                     dcObj.Add(au, DateTime.Now);
-                                    // When a key is reloaded, its old objects are dropped first so
-                                    // that AddRange below does not duplicate them.
-                                    lstObj.RemoveAll(p => p.id.Equals(au, StringComparison.CurrentCultureIgnoreCase));
+                                    // When a key is reloaded, its old objects (kid equal to the key)
+                                    // are dropped first so that AddRange below does not duplicate them.
+                                    lstObj.RemoveAll(p => k.Equals(p.kid, StringComparison.CurrentCultureIgnoreCase));
                                 }
                             }
 
@@ -699,7 +699,7 @@ namespace Zalbezo.Client.Service
             else if (scp == DatScope.Obj)
             {
                 
-                    var cl = this._crl.StartsWith("C");
+                    var cl = this._crl != null && this._crl.StartsWith("C");
 
                 IList<string>? sl = (cot != null) ? (IList<string>)cot : null;
 

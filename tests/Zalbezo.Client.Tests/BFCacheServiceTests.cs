@@ -55,6 +55,19 @@ public class BFCacheServiceTests
         Assert.False(c.CheckData(DatScope.Cts, null));
     }
 
+    [Theory]
+    [InlineData("CUser")]
+    [InlineData(null)]
+    public async Task Objects_of_a_customer_loaded_again_replace_the_old_ones(string? role)
+    {
+        var c = new Cache(role);
+        var keys = new List<string> { "17" };
+        await c.UpdateLDt(DatScope.Obj, new List<BFObj> { new() { id = "O1", kid = "17" } }, keys);
+        Assert.True(c.CheckData(DatScope.Obj, keys));
+        await c.UpdateLDt(DatScope.Obj, new List<BFObj> { new() { id = "O1", kid = "17" } }, keys);
+        Assert.Equal(new[] { "O1" }, ((IList<BFObj>)c.Get(DatScope.Obj, keys)).Select(p => p.id));
+    }
+
     [Fact]
     public async Task Contacts_are_filtered_by_type_mask()
     {
