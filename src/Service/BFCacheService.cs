@@ -165,7 +165,7 @@ namespace Zalbezo.Client.Service
                 }
             }
             else if (scp == DatScope.Nts)
-                this.CheckData(DatScope.Nts, null);
+                return this.CheckData(DatScope.Nts, null);
 
             return false;
         }
