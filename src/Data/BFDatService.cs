@@ -890,13 +890,13 @@ namespace Zalbezo.Client.Data
         #endregion
 
         #region MSACH_KATEGORIEN_METHODS
+        private string msNmid;
         /// <summary>
-        /// The cache check ignores nmid. Once any MSCat data is cached, later calls return it
-        /// whatever nmid is passed.
+        /// The cached MSCat data answers only a call with the nmid it was loaded for (msNmid).
         /// </summary>
         public async Task<IList<MSKat>> GetMSKat(string nmid)
         {
-            if (!_bfc.CheckData(DatScope.MSCat))
+            if (!_bfc.CheckData(DatScope.MSCat) || nmid != msNmid)
             {
                 try
                 {
@@ -907,6 +907,7 @@ namespace Zalbezo.Client.Data
                         if (lrs != null)
                         {
                             _bfc.UpdateLDt(DatScope.MSCat, lrs);
+                            msNmid = nmid;
                             return lrs;
                         }
                     }
