@@ -277,6 +277,7 @@ namespace Zalbezo.Client.Data
           lstImg.Add(img);
           if (caller is Pages.Index idx)
             idx.ImgUploadDone(new WebThumb() { id = img.id, imgThumb = ltx.imgThumb });
+          return true;
         }
         else
           Console.WriteLine("Error uploading high-res image");
@@ -286,8 +287,7 @@ namespace Zalbezo.Client.Data
       {
         Console.WriteLine("Unexpected error uploading full image");
       }
-      // Returns false even after a successful upload; success is reported only through the Index
-      // page callback.
+      // Reached only when the upload was refused or threw.
       return false;
     }
 
