@@ -70,11 +70,11 @@ namespace Zalbezo.Client.Data
           // if chunk is still null req timed out -
           if (ck != null)
           {
-            // A chunk with null Data throws here; only a null chunk is handled as an error.
+            // A chunk with null Data throws here; a null or empty chunk is handled as an error.
             Buffer.BlockCopy(ck.Data, 0, btrs, Convert.ToInt32(lbt), ck.Data.Length);
             lbt += ck.Data.Length;
           }
-          if (ck == null)
+          if (ck == null || ck.Data.Length == 0)
           {
             Console.WriteLine("# Error js lazy loading!");
             bErr = true;
