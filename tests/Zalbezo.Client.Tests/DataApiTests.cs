@@ -23,8 +23,10 @@ public class DataApiTests : StandInContext
         SignIn("cadmin");
         var img = Services.GetRequiredService<IBFImgService>();
         await img.GetWebThumbsAsync("T1-1");
-        var first = img.GetFullImage(true, "I1");
-        Assert.StartsWith("data:image/jpeg;base64,", await img.GetFullImage(true, "I2"));
+        // one after the other on the app's one thread, as the viewer asks for them
+        Task<string> first = null!, second = null!;
+        await Renderer.Dispatcher.InvokeAsync(() => { first = img.GetFullImage(true, "I1"); second = img.GetFullImage(true, "I2"); });
+        Assert.StartsWith("data:image/jpeg;base64,", await second);
         Assert.Null(await first);
     }
 }
