@@ -14,6 +14,7 @@ public class BFCacheServiceTests
         public override Task<AuthenticationState> GetAuthenticationStateAsync() =>
             Task.FromResult(new AuthenticationState(new ClaimsPrincipal(role == null ? new ClaimsIdentity()
                 : new ClaimsIdentity(new[] { new Claim("role", role), new Claim("sop", "10212") }, "test"))));
+        public void SignOut() { role = null; NotifyAuthenticationStateChanged(GetAuthenticationStateAsync()); }
     }
 
     // Ages the stamps that the cache keeps, to see where each lifetime ends.
@@ -40,6 +41,31 @@ public class BFCacheServiceTests
         c.Age(age);
         Assert.Equal(catalogueFresh, c.CheckData(DatScope.Spec, SPKat.Unknown));
         Assert.Equal(objectsFresh, c.CheckData(DatScope.Obj, null));
+    }
+
+    [Fact]
+    public async Task Signing_out_drops_the_role_and_what_was_loaded()
+    {
+        var a = new Auth("CUser");
+        var c = new BFCacheService(a, null!);
+        await c.UpdateLDt(DatScope.Cts, new List<BFCont> { Ct("K-1", BFCType.Kunde) });
+        Assert.True(c.CheckData(DatScope.Cts, null));
+        a.SignOut();
+        Assert.Null(c.Role);
+        Assert.False(c.CheckData(DatScope.Cts, null));
+    }
+
+    [Theory]
+    [InlineData("CUser")]
+    [InlineData(null)]
+    public async Task Objects_of_a_customer_loaded_again_replace_the_old_ones(string? role)
+    {
+        var c = new Cache(role);
+        var keys = new List<string> { "17" };
+        await c.UpdateLDt(DatScope.Obj, new List<BFObj> { new() { id = "O1", kid = "17" } }, keys);
+        Assert.True(c.CheckData(DatScope.Obj, keys));
+        await c.UpdateLDt(DatScope.Obj, new List<BFObj> { new() { id = "O1", kid = "17" } }, keys);
+        Assert.Equal(new[] { "O1" }, ((IList<BFObj>)c.Get(DatScope.Obj, keys)).Select(p => p.id));
     }
 
     [Fact]
