@@ -497,10 +497,10 @@ namespace Zalbezo.Client.Pages
             if (await MainLayout.bfst.awaitModule(_js, "bfapp") && !LangCheck[0] && _curUsr != null && _curUsr.Identity.IsAuthenticated)
             {
                 LangCheck[0] = true;
-                var ckldl = await _js.InvokeAsync<string>("bfapp.Main.getLang");
+                var lang = await _js.InvokeAsync<string>("bfapp.Main.getLang");
                 // LangCheck[1] is true when the browser language starts with "de", compared
                 // without case. A null language gives false.
-                LangCheck[1] = (ckldl != null) ? ckldl.StartsWith("de", StringComparison.CurrentCultureIgnoreCase) : false;
+                LangCheck[1] = (lang != null) ? lang.StartsWith("de", StringComparison.CurrentCultureIgnoreCase) : false;
             }
         }
 
@@ -907,25 +907,25 @@ namespace Zalbezo.Client.Pages
             // The ratio is reduced by the greatest common divisor. Example: 4000 x 3000 gives gcd
             // 1000 and a ratio of 4:3. 6000 x 4000 gives 2000 and 3:2. 4000 x 2250 gives 16:9,
             // which is rejected.
-            decimal imgratio = gcd(cx, cy);
+            decimal ratioGcd = gcd(cx, cy);
             bool iratiov = false;
-            if((((cx/imgratio) == 4) && ((cy/imgratio) == 3)) ||
-                (((cx / imgratio) == 3) && ((cy / imgratio) == 4)) ||
-                (((cx / imgratio) == 3) && ((cy / imgratio) == 2)) ||
-                (((cx / imgratio) == 2) && ((cy / imgratio) == 3)))
+            if((((cx/ratioGcd) == 4) && ((cy/ratioGcd) == 3)) ||
+                (((cx / ratioGcd) == 3) && ((cy / ratioGcd) == 4)) ||
+                (((cx / ratioGcd) == 3) && ((cy / ratioGcd) == 2)) ||
+                (((cx / ratioGcd) == 2) && ((cy / ratioGcd) == 3)))
             {
                 iratiov = true;
             }
             else
             {
-                Console.WriteLine("bad image ratio:: " + (cx / imgratio).ToString() + " : " + (cy / imgratio).ToString());
+                Console.WriteLine("bad image ratio:: " + (cx / ratioGcd).ToString() + " : " + (cy / ratioGcd).ToString());
             }
 
             if (imt > 0 & iratiov)
             {
                 // The dialog gets the pixel size and the reduced ratio. Example: {4000,3000} and
                 // {4,3}.
-                await dlgNewImg.Show(new int[] { cx, cy }, new int[] { cx / (int)imgratio, cy / (int)imgratio }, mDt, fsz);
+                await dlgNewImg.Show(new int[] { cx, cy }, new int[] { cx / (int)ratioGcd, cy / (int)ratioGcd }, mDt, fsz);
             }
             else
             {
@@ -943,7 +943,7 @@ namespace Zalbezo.Client.Pages
                 // The image is attached to the first selected tree, so selTFt must not be empty
                 // here.
                 nwt.id = "N01";
-                nwt.tid = Enumerable.First(selTFt).id;
+                nwt.tid = selTFt.First().id;
                 bImgUpl = true;
                 StateHasChanged();
                 string? nid = await _img.CreateNewImg(nwt);
@@ -1022,13 +1022,13 @@ namespace Zalbezo.Client.Pages
             Console.WriteLine("Map Flae Req in Index pg:: " + ((_coord != null) ? _coord[0].ToString() + ", " + _coord[1].ToString() : ""));
             // _coord comes from the last CanShowPopup call. Only the first parcel found at that
             // point starts the insertion.
-            var aa = await _dts.GetBEVFlaeByPt(new float[] { Convert.ToSingle(_coord[0]), Convert.ToSingle(_coord[1]) });
-            if(aa != null)
+            var bevFl = await _dts.GetBEVFlaeByPt(new float[] { Convert.ToSingle(_coord[0]), Convert.ToSingle(_coord[1]) });
+            if(bevFl != null)
             {
-                if(aa.features.Count > 0)
+                if(bevFl.features.Count > 0)
                 {
-                    _mdFl = aa;
-                    await _js.InvokeVoidAsync("bfmap.InsertFeatStart", aa.features[0]);
+                    _mdFl = bevFl;
+                    await _js.InvokeVoidAsync("bfmap.InsertFeatStart", bevFl.features[0]);
                     mpop.SetModFl(_mdFl);
                     ToggleFlPopup();
                 }
@@ -1189,12 +1189,12 @@ namespace Zalbezo.Client.Pages
             else if(icm == 12)  // edit selected flae
             {
                 OnMapToolCancelClick();
-                var vbfl = bfTreeDlg?.IsVisible;
-                if(vbfl.Value)
+                var trDlgVis = bfTreeDlg?.IsVisible;
+                if(trDlgVis.Value)
                 {
                     bfTreeDlg?.Hide();
                 }
-                bfFlaeDlg?.Show(Enumerable.First(selFl));
+                bfFlaeDlg?.Show(selFl.First());
             }
         }
 
@@ -1203,7 +1203,7 @@ namespace Zalbezo.Client.Pages
         {
             // The feature is read before OnMapPopupClose, because that call clears selTFt.
             // Swapping the two lines would make First() throw on the empty list.
-            Gis.TreeGCl.Feature tft = Enumerable.First(selTFt);
+            Gis.TreeGCl.Feature tft = selTFt.First();
             await OnMapPopupClose();
             _js.InvokeVoidAsync("bfmap.SpliceVFt", tft, 1);
         }
@@ -1214,7 +1214,7 @@ namespace Zalbezo.Client.Pages
             bcl.features.Add(ft);
             // Picking a different tree while a new one is pending removes the unsaved placeholder
             // from the map. The selection then holds only the picked tree.
-            if (Enumerable.First(selTFt).id != ft.id)
+            if (selTFt.First().id != ft.id)
             {
                 // addition to active tree selection
                 await CancelTNew();
@@ -1347,7 +1347,7 @@ namespace Zalbezo.Client.Pages
         {
             Console.WriteLine("MapSel change:: " + ((sid != null)?sid:"(nothing)"));
             int itp = -1;
-            Gis.TreeGCl.Feature? so = (selTFt.Count > 0)? Enumerable.First(selTFt): null;
+            Gis.TreeGCl.Feature? prevTr = (selTFt.Count > 0)? selTFt.First(): null;
             // The previous tree selection is kept so that leaving a tree can reload the general
             // thumbs below.
             if (sid != null)
@@ -1367,15 +1367,15 @@ namespace Zalbezo.Client.Pages
                 }
                 else
                 {   // tree
-                    var aa = bcl.features.FirstOrDefault(p =>p.id == sid);
-                    if(aa != null)
+                    var trFt = bcl.features.FirstOrDefault(p =>p.id == sid);
+                    if(trFt != null)
                     {
                         if (!ba)
                         {
                             selTFt.Clear();
                         }
                         selFl.Clear();
-                        selTFt.Add(aa);
+                        selTFt.Add(trFt);
                         itp = 2;
                         IsSwpLoading = true;
                         StateHasChanged();
@@ -1416,7 +1416,7 @@ namespace Zalbezo.Client.Pages
             // a tree. The tree branch has already started its own tree-specific load.
             if(itp < 2)
             {
-                if (so != null)
+                if (prevTr != null)
                 {
                     IsSwpLoading = true;
                     StateHasChanged();
