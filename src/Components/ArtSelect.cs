@@ -876,7 +876,7 @@ public class ArtSelect : ComponentBase, IDisposable
 			// sid "S1", which is always kept. Without FltKonif, the service list is used as is and
 			// the families are not fetched.
 			flst = !FltKonif ? lrs : lrs.Where(p => {
-				BFBFam fm = btl?.FirstOrDefault(q => q.fid == p.bf) ?? null;
+				BFBFam fm = btl?.FirstOrDefault(q => q.fid == p.bf);
 				return !(fm?.bkf ?? false) || p.sid == "S1";
 			}).ToList();
 

@@ -1050,9 +1050,9 @@ namespace Zalbezo.Client.Components
 			// The map script gets a reference to this component, so that it can call OnBrowserBtn
 			// back.
 			await _js.InvokeVoidAsync("bfmap.ToggleContentView", "bffl", dnRef ??= DotNetObjectReference.Create(this));
-			var leTmp = await _dts.GetSpeByKat(SPKat.Flora);
+			var flora = await _dts.GetSpeByKat(SPKat.Flora);
 			// Only the species with sid "S24" or "S95" are kept from the flora list.
-			lstArten = leTmp.Where(p => p.sid == "S24" || p.sid == "S95").ToList();
+			lstArten = flora.Where(p => p.sid == "S24" || p.sid == "S95").ToList();
 			ViewDet = VwDet.Ktr;
 			IsDetVw = true;
 			StateHasChanged();
@@ -1181,7 +1181,7 @@ namespace Zalbezo.Client.Components
 		/// With no mode given, this only re-renders. With a mode, it leaves the detail view, enters
 		/// edit mode and moves one page forward.
 		/// </summary>
-		protected async Task OnEditStart(VwDet? md = default(VwDet?))
+		protected async Task OnEditStart(VwDet? md = null)
 		{
 			if (md != null)
 			{

@@ -19,14 +19,14 @@ public class DlgAddImg: ComponentBase {
 	/// image type.
 	/// </summary>
 	protected Dictionary<short, String> dcPhaeno = new Dictionary<short, String>() {
-		{(short)256,"Blüte"},
-		{(short)512,"Blattaustrieb"},
+		{256,"Blüte"},
+		{512,"Blattaustrieb"},
 	};
 	protected Dictionary<short, String> dcImgT = new Dictionary<short, String>() {
-		{(short)1,"Baumportr"},
-		{(short)2,"Kronenbild"},
-		{(short)3,"Schad-Doku"},
-		{(short)4,"Habitats Erf."},
+		{1,"Baumportr"},
+		{2,"Kronenbild"},
+		{3,"Schad-Doku"},
+		{4,"Habitats Erf."},
 	};
 	[Parameter] public EventCallback<WebThumb> OnDlgResult { get; set; }	
 
@@ -332,9 +332,9 @@ public class DlgAddImg: ComponentBase {
 		// current time is used.
 		edImg.imgDt = mDt.HasValue? mDt.Value.ToLocalTime(): DateTime.Now;
 		// 512 puts 2 in the high byte, so bPub reads false and the rating starts at 0.
-		edImg.rtp = (short)512;
+		edImg.rtp = 512;
 		// The dialog view is switched on in JS. A render during this call already finds edCtx.
-		await _jsRt.InvokeVoidAsync("bfmap.ToggleContentView","imgnw",dnRef ??= DotNetObjectReference.Create<DlgAddImg>(this));
+		await _jsRt.InvokeVoidAsync("bfmap.ToggleContentView","imgnw",dnRef ??= DotNetObjectReference.Create(this));
 		StateHasChanged();
 		_jsRt.InvokeVoidAsync("bfswipe.CurImgToCanvas");
 		StateHasChanged();
@@ -451,8 +451,8 @@ public class DlgAddImg: ComponentBase {
 				// Clearing the flag keeps only the low byte of rtp, which holds the rating.
 				// Setting it adds 256, so with rating 2 rtp becomes 258. Any other high-byte value
 				// reads as not public, and setting the flag replaces it.
-				if (!(value)) rtp = (short)((rtp ?? 0) - (((short)(rtp ?? 0) >> 8) << 8));
-				else rtp = (short)(256 + ((rtp ?? 0) - (((short)(rtp ?? 0) >> 8) << 8)));
+				if (!(value)) rtp = (short)((rtp ?? 0) - (((rtp ?? 0) >> 8) << 8));
+				else rtp = (short)(256 + ((rtp ?? 0) - (((rtp ?? 0) >> 8) << 8)));
 			}
 		}
 		public short iPh {
@@ -463,18 +463,18 @@ public class DlgAddImg: ComponentBase {
 				// When iTp already exists, the new phenology replaces the high byte and the image
 				// type in the low byte is kept. Type 3 plus phenology 256 gives 259.
 				if (iTp.HasValue)
-					iTp = (short)((value) + ((iTp ?? 0) - (((short)(iTp ?? 0)) >> 8 << 8)));
+					iTp = (short)((value) + ((iTp ?? 0) - ((iTp ?? 0) >> 8 << 8)));
 				else
-					iTp = (short)value;
+					iTp = value;
 			}
 		}
 		public short Type {
 			// The image type is the low byte of iTp: iTp minus its high byte. With iTp 515 this
 			// gives 3.
-			get => (short)((iTp ?? 0) - ((((short)(iTp ?? 0)) >> 8) << 8));		
+			get => (short)((iTp ?? 0) - (((iTp ?? 0) >> 8) << 8));		
 			// Keeps the phenology high byte and adds the type. The value must stay below 256, or
 			// it spills into the phenology bits.
-			set => iTp = (short)(((((short)(iTp ?? 0)) >> 8) << 8) + value);
+			set => iTp = (short)((((iTp ?? 0) >> 8) << 8) + value);
 		}
 		
 	}

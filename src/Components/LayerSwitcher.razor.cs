@@ -352,7 +352,7 @@ namespace Zalbezo.Client.Components
 			if (lport.ContainsKey(cs)) lport.Remove(cs);
 			lport.Add(cs, vl);
 
-			await _js.InvokeVoidAsync("bfmap.SetLayerParam", new object[] { cs, pnm, vl });
+			await _js.InvokeVoidAsync("bfmap.SetLayerParam", cs, pnm, vl);
 		}
 
 		protected bool uStL = true;
@@ -419,7 +419,7 @@ namespace Zalbezo.Client.Components
 		protected async Task OnFlaeLayerClick() {
 			// The new state comes from the script's answer rather than being flipped locally, so
 			// the checkbox follows what the map actually did.
-			uFl = await _js.InvokeAsync<bool>("bfmap.ToggleLayer", new object[] { "flv", !uFl });
+			uFl = await _js.InvokeAsync<bool>("bfmap.ToggleLayer", "flv", !uFl);
 		}
 		protected async Task OnFlaeOpcClick(float vl) {
 			_js.InvokeVoidAsync("bfmap.SetFlOpc", vl);
