@@ -326,19 +326,19 @@ namespace Zalbezo.Client.Components
         /// explicit render.
         /// </summary>
         protected async Task UpdMAList() {
-            var isexst = lstMA == null;
+            var firstLoad = lstMA == null;
             lstMA = await _dts.GetAllCts(new[] { BFCType.cm });
-            if (isexst && lstMA != null)
+            if (firstLoad && lstMA != null)
             {
                 StateHasChanged();
             }
         }
         public async Task OnHDCancelClick(bool brk = false)
         {
-            // The command is chosen before CloseEditSave runs, so it reflects the edit state as it
+            // The command is chosen before OnDropDragClick runs, so it reflects the edit state as it
             // was when the button was pressed.
             var cmd = editCtx != null ? "dismiss-edit" : AspCtx != null ? "close-edit" : "dlg-cts-close";
-            await OnDropDragClick1(brk);
+            await OnDropDragClick(brk);
             if (!brk)
             {
                 await _jsRt.InvokeAsync<string>("bfapp.bfCt.HdBtnPress", cmd);
@@ -604,7 +604,7 @@ namespace Zalbezo.Client.Components
         public async Task OnHDCheckClick() {
             resSel = true;
             await _jsRt.InvokeVoidAsync("bfmap.OnMapDropClick", true);
-            await OnDropDragClick1(true);
+            await OnDropDragClick(true);
         }
         /// <summary>
         /// New only starts when no edit is open. Tab 0 creates the record, tab 1 adds a note, and
@@ -689,17 +689,17 @@ namespace Zalbezo.Client.Components
                     {
                         if (AspCtx != null)
                         {
-                            var flag = false;
+                            var anyModified = false;
                             // Each modified person entry is saved in order. The first failed save
                             // stops the loop and leaves the later entries unsaved. Saved entries
                             // get a fresh context, which clears their modified state.
                             for (var i = 0; i < AspCtx.Count; i++)
                             {
-                                var ix = AspCtx[i];
-                                if (ix.IsModified())
+                                var ctx = AspCtx[i];
+                                if (ctx.IsModified())
                                 {
-                                    flag = true;
-                                    var Ret = await _dts.UpdCtAsp((BFCAPers)ix.Model);
+                                    anyModified = true;
+                                    var Ret = await _dts.UpdCtAsp((BFCAPers)ctx.Model);
                                     if (Ret != null)
                                     {
                                         Console.WriteLine("ChkPers OK " + Ret.Id + "::" + Ret.sid + " " + ((long)Ret.pct).ToString("X4"));
@@ -711,7 +711,7 @@ namespace Zalbezo.Client.Components
                                     }
                                 }
                             }
-                            if (flag)
+                            if (anyModified)
                             {
                                 await OnEditCancel();
                             }
@@ -734,7 +734,7 @@ namespace Zalbezo.Client.Components
                                 // null; edOpt is reset after that test.
                                 if (((BFCont)editCtx.Model).tp == BFCType.cm)
                                 {
-                                    ((BFCont)editCtx.Model).mak = edOpt == 1 ? (int?)0 : null;
+                                    ((BFCont)editCtx.Model).mak = edOpt == (int)EDOpt.Corp ? 0 : null;
                                 }
                                 edOpt = 0;
                                 var iNCnt = await _dts.UpdateCts(new List<BFCont> { (BFCont)editCtx.Model });
@@ -762,10 +762,9 @@ namespace Zalbezo.Client.Components
                             {
                                 edMsg.Clear();
                                 var isok = true;
-                                bool isPrn = false;
                                 // The names are checked manually only for person contacts. Each
                                 // name must be 1 to 254 characters.
-                                if ((((BFCont)editCtx.Model).tp == BFCType.prn || isPrn) && ((((BFCont)editCtx.Model).FirstName == null
+                                if ((((BFCont)editCtx.Model).tp == BFCType.prn) && ((((BFCont)editCtx.Model).FirstName == null
                                         || ((BFCont)editCtx.Model).FirstName.Length < 1
                                         || ((BFCont)editCtx.Model).FirstName.Length > 254)
                                     || (((BFCont)editCtx.Model).LastName == null

@@ -232,7 +232,7 @@ namespace Zalbezo.Client.Components
 
 		public async Task OnItemDetailsToggle(bool bon = true, bool fbk = false)
 		{
-			int fsmd = await _jsRt.InvokeAsync<int>($"bfapp.Main.getCurScreenMd");
+			int fsmd = await _jsRt.InvokeAsync<int>("bfapp.Main.getCurScreenMd");
 			Console.WriteLine("ItemDetailsToggle:: smd: " + fsmd);
 			// Going back in browser history triggers OnBrowserBtn, which performs the actual
 			// close.
@@ -478,7 +478,6 @@ namespace Zalbezo.Client.Components
 			// property; reading "sub" otherwise would throw.
 			if (jh.EnumerateObject().Count() > 1)
 			{
-				jh = (JsonElement)ps;
 				jh = jh.GetProperty("sub");
 				ssb = jh.GetString();
 			}
@@ -511,7 +510,7 @@ namespace Zalbezo.Client.Components
 		public async Task OnBrowserBtn(string starg, string ssb = null)
 		{
 			Console.WriteLine("BFCts::OnBrowser Btn - target:" + starg + " sbpg " + ssb);
-			int? imd = await _jsRt.InvokeAsync<int?>($"bfapp.Main.getCurScreenMd");
+			int? imd = await _jsRt.InvokeAsync<int?>("bfapp.Main.getCurScreenMd");
 
 			// With a sub page open and no sub marker in the history entry, Back on Int1 closes the
 			// detail view instead of cancelling the edit.

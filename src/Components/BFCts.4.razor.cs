@@ -69,7 +69,7 @@ public partial class BFCts
     /// Handles the drop/close action; steps run from the most specific state to the most general
     /// and each branch returns, so one call only undoes one layer.
     /// </summary>
-    protected async Task OnDropDragClick1(bool brk)
+    protected async Task OnDropDragClick(bool brk)
     {
         if (ArchMD)
         {
@@ -181,7 +181,7 @@ public partial class BFCts
     /// Starts editing; edits always work on a single item, so a multi-selection is reduced to its
     /// last entry first.
     /// </summary>
-    protected async Task OnEditStartClick1()
+    protected async Task OnEditStartClick()
     {
         if (curDlgMd == CtDlgMd.ct && lstCtSel.Count > 1)
         {
@@ -190,8 +190,8 @@ public partial class BFCts
         }
         else if (curDlgMd == CtDlgMd.obj && lstObjSel.Count > 1)
         {
-            var lst = lstObjSel.Last();
-            lstObjSel.RemoveAll(p => !p.Equals(lst));
+            var last = lstObjSel.Last();
+            lstObjSel.RemoveAll(p => !p.Equals(last));
         }
 
         // Only builds a new edit state when none exists; otherwise it falls through to the notes
@@ -238,7 +238,7 @@ public partial class BFCts
                     AspCtx = new(((BFCont)edItm).asp != null ? ((BFCont)edItm).asp!.Count : 0);
                     foreach (var asp in ((BFCont)edItm).asp)
                         AspCtx.Add(new EditContext(asp));
-                    editCtx = new EditContext(((BFCont)edItm));
+                    editCtx = new EditContext(edItm);
                     edMsg = new ValidationMessageStore(editCtx);
                 }
                 else if (lstObjSel.Count == 1)
@@ -264,7 +264,7 @@ public partial class BFCts
 
                     };
 
-                    editCtx = new EditContext(((BFObj)edItm));
+                    editCtx = new EditContext(edItm);
                     edMsg = new ValidationMessageStore(editCtx);
                     edOpt = ((BFObj)edItm).onm != null ? (int)EDOpt.ONm : 0;
                     // XOR sets ONr here because edOpt holds at most ONm at this point, e.g. ONm ^
@@ -303,7 +303,7 @@ public partial class BFCts
                                 snrt = itm.snrt,
 
                             };
-                            editCtx = new EditContext(((BFObj)edItm));
+                            editCtx = new EditContext(edItm);
                             edMsg = new ValidationMessageStore(editCtx);
 
                             edOpt = ((BFObj)edItm).onm != null ? (int)EDOpt.ONm : 0;

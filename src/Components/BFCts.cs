@@ -54,17 +54,17 @@ namespace Zalbezo.Client.Components
                         {
                             Console.WriteLine("Form (main) data valid");
                         }
-                        int cng = 0;
+                        int invalidCnt = 0;
                         // Every additional person form is validated, not just until the first
                         // failure, so all of them show their messages.
                         foreach (var x in AspCtx)
                         {
-                            if (!x.Validate()) cng++;
+                            if (!x.Validate()) invalidCnt++;
                         }
-                        if (cng < 1) Console.WriteLine("All ASPers edCtx fine");
+                        if (invalidCnt < 1) Console.WriteLine("All ASPers edCtx fine");
                         // Nothing is saved while the main form or any additional person form is
                         // invalid.
-                        if (cng > 0 || isV == false) return;
+                        if (invalidCnt > 0 || isV == false) return;
 
                         var r = await _dts.UpdateCts(new BFCont[] { (BFCont)edItm });
                         if (r != null)
@@ -116,13 +116,13 @@ namespace Zalbezo.Client.Components
                     else
                     {
                         if (hstSel == null) return;
-                        // In archive mode with an item open (edMd > 0) the chosen entry comes from
+                        // In archive mode with an item open (edMd > EdMds.no) the chosen entry comes from
                         // the history list and is written over the current item; with nothing open
                         // it comes from the main list and is restored by id instead.
-                        var bcn = edMd > 0 ? ((IList<BFCont>)lstH).First(p => p.Id == hstSel)
+                        var bcn = edMd > EdMds.no ? ((IList<BFCont>)lstH).First(p => p.Id == hstSel)
                                : (lstCt.FirstOrDefault(p => p.Id == hstSel));
                         IList<BFCont> r = null;
-                        if (edMd > 0)
+                        if (edMd > EdMds.no)
                         {
                             bcn.Id = ((BFCont)edItm).Id;
                             r = await _dts.UpdateCts(new BFCont[] { bcn });
@@ -134,7 +134,7 @@ namespace Zalbezo.Client.Components
                         if (r != null)
                         {
                             string sni = null;
-                            if (edMd <= 0)
+                            if (edMd <= EdMds.no)
                             {
                                 ctFilt = new List<BFCType>();
                                 var cs = r.FirstOrDefault();
@@ -213,11 +213,11 @@ namespace Zalbezo.Client.Components
 
                         Console.WriteLine("Update to (obj) hst itm " + hstSel);
                         // Without a history list the entry is looked up among the current objects.
-                        var ddb = lstH == null ? (IList<BFObj>)lstObj : (IList<BFObj>)lstH;
+                        var ddb = lstH == null ? lstObj : (IList<BFObj>)lstH;
                         var bcn = ddb.FirstOrDefault(p => p.id == hstSel);
                         if (bcn == null) return;
 
-                        if (edMd <= 0)
+                        if (edMd <= EdMds.no)
                         {
                             lstObjSel = new List<string>();
                             // Setting the first character of the id to "R" marks this object
@@ -232,7 +232,7 @@ namespace Zalbezo.Client.Components
                         IList<BFObj> r = await _dts.UpdateBFObjs(new BFObj[] { bcn });
                         if (r != null)
                         {
-                            if (edMd <= 0 && curDlgMd == CtDlgMd.obj)
+                            if (edMd <= EdMds.no && curDlgMd == CtDlgMd.obj)
                             {
                                 await OnHDCancelClick(); //removing archiv mode and edit 
                                 var bfo = r.FirstOrDefault();
@@ -304,7 +304,7 @@ namespace Zalbezo.Client.Components
                         var hn = ((IList<BFNote>)lstH).FirstOrDefault(p => p.Nid == hstSel);
                         if (hn != null)
                         {
-                            if (sbeMd <= 0)
+                            if (sbeMd <= EdMds.no)
                             {
                                 // Prefixing the note id with "R" marks the update as a restore of
                                 // the archived note rather than an edit of the current one.
@@ -321,7 +321,7 @@ namespace Zalbezo.Client.Components
                             {
                                 if (r.Count > 0)
                                 {
-                                    if (sbeMd > 0)
+                                    if (sbeMd > EdMds.no)
                                     {
                                         var cp = lstNotes.FirstOrDefault(p => p.Nid == curNt);
                                         if (cp != null) lstNotes.Remove(cp);
@@ -333,7 +333,7 @@ namespace Zalbezo.Client.Components
                                 lstNotes = lstNotes.OrderBy(p => (p.clc != null ? (p.clc & 1) > 0 : false) && p.dtDone == null).ThenByDescending(p => p.mdt).ToList();
 
                                 OnSubArchMD(1, false);
-                                if (sbeMd > 0) ntsCp.CancelEdit();
+                                if (sbeMd > EdMds.no) ntsCp.CancelEdit();
                             }
                             else
                             {
