@@ -68,10 +68,10 @@ namespace Zalbezo.Client.Components
 		{ 
 			// Shifting right by 12 drops the plot number and gives back the raw enum value, such
 			// as 65536 for TreeCm.
-			get => (BFPKat)((int)cPlt.pi >> 12);
+			get => (BFPKat)(cPlt.pi >> 12);
 			// This selects the first plot type of the category. First throws if the category has
 			// no entry, which is the case for KtmCm.
-			set => cPlt = PlotTypes.First(p => (int)p.pi >> 12 == (int)value);
+			set => cPlt = PlotTypes.First(p => p.pi >> 12 == (int)value);
 		}
 		protected BFPlotMD pMd {  get; set; }
 
@@ -285,7 +285,7 @@ namespace Zalbezo.Client.Components
 		{
 			List<BFPItem> bfps = null;
 			List<XGrp> bfg = null;
-			string strZ = null;
+			string axisTitle = null;
 
 			// Only the girth and age plots have sample data. For any other plot type bfps stays
 			// null, the script is not called, and pMd keeps its previous value.
@@ -306,7 +306,7 @@ namespace Zalbezo.Client.Components
 					new XGrp{id = 2, ltx="Quercus rotundifolia", dtx="Eiche"},
 					new XGrp{id = 3, ltx="Juglans nigra 'Bibergarten'", dtx="Schwarznuss"}
 				};
-				strZ = "Stammumfang";
+				axisTitle = "Stammumfang";
 			}
 			else if (cPlt.pi == ((int)BFPKat.TreeCm << 12 | 2))
 			{
@@ -319,14 +319,14 @@ namespace Zalbezo.Client.Components
 					new BFPItem{id = 5, x=new DateTime(2024,9,26), y=125.5f, group="gp1"},
 					new BFPItem{id = 6, x=new DateTime(2027,10,2), y=128, group="gp1"},
 				};
-				strZ = "Jahre";
+				axisTitle = "Jahre";
 			}
 			// Rendering before the script call applies the new container class and labels before
 			// the chart is drawn.
 			StateHasChanged();
 
 			if (bfps != null)
-				await _js.InvokeVoidAsync("bfapp.InitBFPlot", bfps, bfg, true, new f<string>(strZ));
+				await _js.InvokeVoidAsync("bfapp.InitBFPlot", bfps, bfg, true, new f<string>(axisTitle));
 		}
 
 		protected async Task OnHDCancelClick()

@@ -218,8 +218,7 @@ namespace Zalbezo.Client.Components
 
             if (lstIco == null)
             {
-                List<short> lso = await _js.InvokeAsync<List<short>>("bfcal.GetBFCIcons");
-                lstIco = lso;
+                lstIco = await _js.InvokeAsync<List<short>>("bfcal.GetBFCIcons");
             }
 
             if (lstSel.Count > 0)
@@ -279,7 +278,7 @@ namespace Zalbezo.Client.Components
                 gx.AddRange(lgr.OrderBy(p=>p.nsrt));
 
                 gx.AddRange(
-                    lco.Where(p=>(p.IsCorp.HasValue ? p.IsCorp.Value : false) && p.tp == BFCType.CORP)
+                    lco.Where(p=>p.IsCorp == true && p.tp == BFCType.CORP)
                     .Select(p=>new BFUGroup()
                     {
                         id="M" + p.Id.Substring(2),
@@ -317,10 +316,9 @@ namespace Zalbezo.Client.Components
                     // The role decides which contact types are loaded for the item labels. Without
                     // "CAdmin" or "CUser", items pointing at shared contacts show no contact text.
                     var canSeeAll = _cUsr.IsInRole("CAdmin") || _cUsr.IsInRole("CUser");
-                    IList<BFCont> lco = await _dts.GetAllCts(canSeeAll ?
+                    clst = await _dts.GetAllCts(canSeeAll ?
                         new BFCType[] { BFCType.SHARED, BFCType.PERSONAL } :
                         new BFCType[] { BFCType.PERSONAL });
-                        clst = lco;
                     }
 
                     lstItm = rs;
@@ -332,7 +330,7 @@ namespace Zalbezo.Client.Components
                     classNames = FmtItmClass(p.ctp, p.pri),
                     type = GetItmType(p.ctp),
                     start = p.start.Value,
-                    end = p.end.HasValue? p.end.Value : (DateTime?)null,
+                    end = p.end,
                     group = p.group}
                     ),
                     grs.Select(
@@ -355,7 +353,7 @@ namespace Zalbezo.Client.Components
             {
                 if (IsNewMd || IsEditMd)
                 {
-                    OnEditCancel(IsNewMd ? true : false);
+                    OnEditCancel(IsNewMd);
                 }
             }
             else
@@ -609,11 +607,11 @@ namespace Zalbezo.Client.Components
                 }
                 if (curItem.end.HasValue)
                 {
-                    TimeSpan dif = (TimeSpan)(curItem.end.Value - curItem.start.Value);
+                    TimeSpan dif = curItem.end.Value - curItem.start.Value;
                     // When bit 8 of pri is set, tme holds the length of the item rather than its
                     // end time. For example, 09:00 to 10:30 gives 01:30. Whole days are dropped
                     // because only Hours and Minutes are used.
-                    if ((curItem.pri & 8) > 0)
+                    if ((curItem.pri & (short)EvPrio.allday) > 0)
                     {
                         curItem.tme = new TimeOnly(dif.Hours, dif.Minutes);
                     }

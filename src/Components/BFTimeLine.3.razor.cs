@@ -47,9 +47,9 @@ public partial class BFTimeLine : ComponentBase
         if (IsNewMd || IsEditMd || IsEditMd && IsArchMd && lstSel.Count > 0)
         {
             // Validate() clears the date messages (TimeLnValidation), so a refused date is read before it.
-            var x = edContext?.GetValidationMessages().Any() == true;
+            var hadMessages = edContext?.GetValidationMessages().Any() == true;
             // In archive mode the chosen archived version is saved without form validation.
-            if (!x && Convert.ToBoolean(edContext?.Validate()) || IsArchMd)
+            if (!hadMessages && edContext?.Validate() == true || IsArchMd)
             {
                 Console.WriteLine("Valid");
                 //update values
@@ -162,7 +162,7 @@ public partial class BFTimeLine : ComponentBase
         }
         // Runs only when the span bit (8) in pr differs from the requested IsSp. If it already
         // matches, pr comes back unchanged and tme is not touched.
-        if ((pr & 8) > 0 != IsSp)
+        if ((pr & (short)EvPrio.allday) > 0 != IsSp)
         {
             //adjust end date
             if (curItem.start!.Value < curItem.end!.Value)
@@ -201,7 +201,7 @@ public partial class BFTimeLine : ComponentBase
             }
             // Turning the span flag on just sets bit 8 and leaves the other bits alone. Example:
             // pr 5 gives 13.
-            return (short)(pr ^ 8);
+            return (short)(pr ^ (short)EvPrio.allday);
         }
         return pr;
     }
@@ -218,7 +218,7 @@ public partial class BFTimeLine : ComponentBase
             case EField.pri: curItem!.pri = Convert.ToInt16((curItem.pri >> 3 << 3) ^ (int)(vl ?? 0)); break;
             // ctp holds the type in its low four bits and the icon from bit 4 up. This changes the
             // type and keeps the icon.
-            case EField.typ: curItem!.ctp = GetClCD(Convert.ToInt16(vl), Convert.ToInt16(Convert.ToInt16(curItem.ctp) >> 4)); break;
+            case EField.typ: curItem!.ctp = GetClCD(Convert.ToInt16(vl), Convert.ToInt16(curItem.ctp >> 4)); break;
             // Changes the icon and keeps the low four type bits. A null value leaves ctp
             // unchanged.
             case EField.ico: if (vl is not null) { int stp = (curItem.ctp & 15); curItem.ctp = GetClCD((short)stp, Convert.ToInt16(vl)); } break;//Icon
@@ -283,7 +283,7 @@ public partial class BFTimeLine : ComponentBase
                     {
                         // tVal is false only when the new start lands on the end's own day, which
                         // means the time is to blame.
-                        tVal = curItem.end!.Value.Year!=dt.Year ? true : curItem.end!.Value.Month != dt.Month ? true : curItem.end!.Value.Day != dt.Day ? true : false;
+                        tVal = curItem.end!.Value.Year != dt.Year || curItem.end!.Value.Month != dt.Month || curItem.end!.Value.Day != dt.Day;
                     }
                 }
                 // Start dates are accepted only from year 1990 up to two years past the current
@@ -422,7 +422,7 @@ public partial class BFTimeLine : ComponentBase
                 if (TimeOnly.TryParse(e.Value?.ToString(), out et))
                 {
                     var etV = curItem.end.Value;
-                    bool spP = (curItem.pri & 8) > 0;
+                    bool spP = (curItem.pri & (short)EvPrio.allday) > 0;
                     bool valid = true;
                     // In span mode the typed time is a duration added to start. Otherwise it
                     // replaces the clock time on the end's own day. Example: start 09:00 and input
@@ -488,7 +488,7 @@ public partial class BFTimeLine : ComponentBase
         {
             _js.InvokeVoidAsync("bfcal.SetEndInputValue", new [] 
             { 
-                (curItem!.pri & 8) > 0 ? (object?)(curItem.end == null ? null : (curItem.end-curItem!.start!.Value)) : curItem.end 
+                (curItem!.pri & (short)EvPrio.allday) > 0 ? (object?)(curItem.end == null ? null : (curItem.end-curItem!.start!.Value)) : curItem.end 
             });
         }
         else if(edm == EDModes.eUser)

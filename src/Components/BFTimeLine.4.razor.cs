@@ -152,7 +152,7 @@ namespace Zalbezo.Client.Components
                     return;
                 }
             }
-            selCt = default;
+            selCt = null;
         }
         public async Task UpdateItemCt(string sid, bool showDlg = false)
         {
@@ -290,7 +290,7 @@ namespace Zalbezo.Client.Components
                 System.Console.WriteLine("st "+curItem.start.ToString());
                 if (dtend!=null)
                 {
-                    DateTime ed = ((DateTime)dtend).ToLocalTime();
+                    DateTime ed = dtend.Value.ToLocalTime();
                     curItem.end = ed;
                     // With no start set, the span is measured from the current time.
                     TimeSpan tsp = ed.Subtract(curItem.start??DateTime.Now);
@@ -329,7 +329,7 @@ namespace Zalbezo.Client.Components
                         InpGroupMD = false;
                         UpdateSelUser(gid);
                     }
-                    else selUsr = default;
+                    else selUsr = null;
                 }
                 StateHasChanged();
             }
@@ -414,7 +414,7 @@ namespace Zalbezo.Client.Components
             // Builds the enum name from the code with three-digit padding, so 4 gives "tlmsg004".
             // Unknown codes fall back to the default value of MsgType.
             var alm = "tlmsg" + alc.ToString().PadLeft(3, '0');
-            MsgType mt =MsgType.tlmsg002; System.Enum.TryParse(alm,out mt);
+            System.Enum.TryParse(alm, out MsgType mt);
             Alert?.Show(mt);
         }
 
@@ -445,8 +445,6 @@ namespace Zalbezo.Client.Components
             bool bm = IsEditMd || IsNewMd;
             if (bm && Alert != null)
             {
-                DlgAlert a = Alert;
-                if (a == null) return bm;
                 // Tells the user that the dialog is limited to closing while an edit or a new item
                 // is open.
                 Alert.Show(MsgType.tlmsg004);

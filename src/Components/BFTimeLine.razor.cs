@@ -912,7 +912,7 @@ namespace Zalbezo.Client.Components
 						// duration, so 2 h 30 min is shown as "02:30 h" and a day as "1T00:00 h".
 						if (!curItem.end.HasValue)
 							endText = "";
-						else if ((curItem.pri & 8) <= 0)
+						else if ((curItem.pri & (short)EvPrio.allday) <= 0)
 							endText = curItem.end;
 						else
 							endText = FormatTSpan(curItem.end.Value.Subtract(curItem.start.Value)) + " h";
@@ -1057,7 +1057,7 @@ namespace Zalbezo.Client.Components
 						__builder2.AddAttribute(573, "id", "ipg_end");
 						// "mdur" switches the end group to the duration layout when bit 8 of pri
 						// is set.
-						__builder2.AddAttribute(574, "class", "col-auto " + ((curItem.pri & 8) > 0 ? "mdur" : ""));
+						__builder2.AddAttribute(574, "class", "col-auto " + ((curItem.pri & (short)EvPrio.allday) > 0 ? "mdur" : ""));
 						__builder2.OpenElement(575, "div");
 						__builder2.AddAttribute(576, "class", "input-group input-group-sm");
 						__builder2.OpenElement(577, "div");
@@ -1102,7 +1102,7 @@ namespace Zalbezo.Client.Components
 						}
 						// In duration mode only the time input is shown and it is read as a
 						// length. The end date input applies only to absolute ends.
-						if ((curItem.pri & 8) < 1)
+						if ((curItem.pri & (short)EvPrio.allday) < 1)
 						{
 							__builder2.OpenComponent<InputDate<DateTime?>>(598);
 							__builder2.AddAttribute(599, "class", "form-control form-control-sm");
@@ -1126,7 +1126,7 @@ namespace Zalbezo.Client.Components
 						__builder2.CloseElement();
 						__builder2.OpenElement(610, "div");
 						__builder2.AddAttribute(611, "id", "ip_tp");
-						__builder2.AddAttribute(612, "class", (valMsgCount < 1 ? "fmx" : "") + " grp-col " + ((curItem.pri & 8) > 0 ? "lr" : ""));
+						__builder2.AddAttribute(612, "class", (valMsgCount < 1 ? "fmx" : "") + " grp-col " + ((curItem.pri & (short)EvPrio.allday) > 0 ? "lr" : ""));
 						__builder2.OpenElement(613, "div");
 						__builder2.AddAttribute(614, "class", "btn-group dropup");
 						EField typeField = EField.typ;
@@ -1773,7 +1773,7 @@ namespace Zalbezo.Client.Components
 				object endInfo;
 				if (!citm.end.HasValue)
 					endInfo = "";
-				else if ((citm.pri & 8) <= 0)
+				else if ((citm.pri & (short)EvPrio.allday) <= 0)
 					endInfo = citm.end;
 				else
 					endInfo = FormatTSpan(citm.end.Value.Subtract(citm.start.HasValue ? citm.start.Value : citm.end.Value), false) + "h";
@@ -1905,7 +1905,7 @@ namespace Zalbezo.Client.Components
 			// The default SPGMD value is the options page; SPGMD.hst is the change history.
 			__builder.AddAttribute(1051, "class", subPgMD == SPGMD.hst ? "me-3" : "");
 			__builder.AddContent(1052, "Kalender - ");
-			__builder.AddContent(1053, subPgMD == default(SPGMD) ? "Optionen" : "Verlauf");
+			__builder.AddContent(1053, subPgMD == SPGMD.opt ? "Optionen" : "Verlauf");
 			__builder.CloseElement();
 			if (subPgMD == SPGMD.hst)
 			{
@@ -1937,7 +1937,7 @@ namespace Zalbezo.Client.Components
 				__builder.AddComponentReferenceCapture(1067, value => Alert = (DlgAlert)value);
 				__builder.CloseComponent();
 			}
-			if (subPgMD == default(SPGMD))
+			if (subPgMD == SPGMD.opt)
 			{
 				__builder.OpenElement(1068, "div");
 				__builder.AddAttribute(1069, "class", "d-flex flex-column");

@@ -51,7 +51,7 @@ public class TLnValidationSum : ComponentBase, IDisposable
       // triggers renders.
       if (curCtx != prevCtx)
       {
-        DetatchValidationStateChangedListener();
+        DetachValidationStateChangedListener();
         curCtx.OnValidationStateChanged += _validationStateChangedHandler;
         prevCtx = curCtx;
       }
@@ -64,14 +64,14 @@ public class TLnValidationSum : ComponentBase, IDisposable
       IEnumerable<string> messages =Model == null
               ? curCtx.GetValidationMessages()
               : curCtx.GetValidationMessages(new FieldIdentifier(Model, fieldName: string.Empty));
-      bool bcl = true;
+      bool isFirst = true;
       foreach (var message in messages)
       {
         Console.WriteLine("TLValSum:: "+message);
         // Opens the wrapper only on the first message; later messages add no markup.
-        if(bcl)
+        if(isFirst)
         {
-          bcl = false;
+          isFirst = false;
           builder.OpenElement(0, "div");
           builder.AddMultipleAttributes(1, AdditionalAttributes);
           builder.AddAttribute(2, "class", "validation-errors");
@@ -88,7 +88,7 @@ public class TLnValidationSum : ComponentBase, IDisposable
         }
       }
       // Closes the outer div only if it was opened; with no messages nothing is rendered.
-      if(!bcl) builder.CloseElement();
+      if(!isFirst) builder.CloseElement();
     }
 
     /// <inheritdoc />
@@ -98,11 +98,11 @@ public class TLnValidationSum : ComponentBase, IDisposable
 
     void IDisposable.Dispose()
     {
-      DetatchValidationStateChangedListener();
+      DetachValidationStateChangedListener();
       Dispose(true);
     }
 
-    private void DetatchValidationStateChangedListener()
+    private void DetachValidationStateChangedListener()
     {
       if (prevCtx != null)
       {
