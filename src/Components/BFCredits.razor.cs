@@ -141,7 +141,7 @@ public class BFCredits : ComponentBase
 	/// </summary>
 	public async Task Show(CredMd? cmd = null)
 	{
-		md = cmd == null ? CredMd.crd : (CredMd)cmd;
+		md = cmd ?? CredMd.crd;
 		bShow = true;
 		StateHasChanged();
 
@@ -168,7 +168,7 @@ public class BFCredits : ComponentBase
 			// The landing-page cookie is written only when three things hold: the overlay is in
 			// welcome mode, the checkbox is still checked, and the continue button was pressed.
 			// The help button never writes it, even when the box is checked.
-			if((int)CredMd.wlc == (int)md && SetFtCookie && CredBtn.ok == btn)
+			if(CredMd.wlc == md && SetFtCookie && CredBtn.ok == btn)
 			{
                 await _js.InvokeVoidAsync("bfapp.bfCt.createLandingPgCookie", new object[] { });
             }

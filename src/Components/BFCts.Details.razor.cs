@@ -460,7 +460,7 @@ namespace Zalbezo.Client.Components
 			Console.WriteLine("QB Link Failed to open: " + tg + ct);
 			if( Alert != null)
 				Alert.Show(
-					tg.Substring(0, 1).ToLower() == "t" ? DlgAlert.MsgType.uImTit2Chk : tg.Substring(0,2).ToLower() == "ma" ? DlgAlert.MsgType.uImMess7Chk : DlgAlert.MsgType.uImGeu8Chk,
+					tg.Substring(0, 1).ToLower() == "t" ? DlgAlert.MsgType.CtMsgExLErr002 : tg.Substring(0,2).ToLower() == "ma" ? DlgAlert.MsgType.CtMsgExLErr001 : DlgAlert.MsgType.CtMsgExLErr003,
 					0, false, ct);
 		}
 

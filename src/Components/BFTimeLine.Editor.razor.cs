@@ -653,7 +653,7 @@ public partial class BFTimeLine : ComponentBase
             }
         }
 
-        Alert!.Show(DlgAlert.MsgType.tlDevMsg023, 2000);//group error max cnt
+        Alert!.Show(DlgAlert.MsgType.tlmsg005, 2000);//group error max cnt
     }
     protected async Task OnGroupEditCancel()
     {

@@ -54,7 +54,7 @@ if (alCl == "alert-success"){
             __builder.OpenElement(16, "div");
 // Message text is emitted as raw markup so entries such as the one with <b> render formatted.
 // Anything passed to ShowErr is inserted unencoded as well.
-__builder.AddContent(17, (Microsoft.AspNetCore.Components.MarkupString)sErr);
+__builder.AddContent(17, (Microsoft.AspNetCore.Components.MarkupString)sText);
             __builder.CloseElement();
 
 // The help hint takes precedence. When HlpLn is true, the copy link is not shown even if cpDt was
@@ -108,7 +108,7 @@ if (showHelpLn) {
 		[Parameter] public int Justify { get; set; } = 0;
 		protected string alCl { get; set; } = "";
 		protected string icoCl { get; set; } = "";
-		protected string sErr{ get; set; } = "";
+		protected string sText{ get; set; } = "";
 		[Inject] private IJSRuntime? _js { get; set; }
 
 		protected bool autoHide {get;set;} = true;
@@ -186,7 +186,7 @@ if (showHelpLn) {
             {
                 srcCancel.Cancel();
             }
-            sErr = nd.Value.First();
+            sText = nd.Value.First();
 			if (nd.Value.Count > 1) 
 				icoCl = nd.Value[1];
 			else 
@@ -219,7 +219,7 @@ if (showHelpLn) {
 		/// so values from an earlier Show still apply.
 		/// </summary>
 		public async Task ShowErr(string ErrMsg, int to = 4000, bool shwRght = false){
-            sErr = ErrMsg;
+            sText = ErrMsg;
             icoCl = "bi-x-lg fs-2";
             alCl = "alert-warning";
 			dlgLeft = shwRght;
@@ -295,10 +295,6 @@ if (showHelpLn) {
 			CdtEdDataLoadErr,          
 			CdtMAKatErr001,
 			CdtMAKatUpdSuc,
-			tlDevMsg023 = tlmsg005,
-			uImTit2Chk = CtMsgExLErr002,
-			uImMess7Chk = CtMsgExLErr001,
-			uImGeu8Chk = CtMsgExLErr003,
 		}
 	}
 }

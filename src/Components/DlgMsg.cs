@@ -72,7 +72,7 @@ if (dlgMd == DlgImg.dlgWarn) {
             // Centers the footer only for the single OK button.
             __builder.AddAttribute(31, "class", "modal-footer " + (dBtn == DlgBtn.dlgOk ? "justify-content-center" : ""));
 
-	if (dBtn == DlgBtn.delDelCancel) {
+	if (dBtn == DlgBtn.dlgDelCancel) {
             __builder.OpenElement(32, "button");
             __builder.AddAttribute(33, "type", "button");
             __builder.AddAttribute(34, "class", "btn btn-secondary");
@@ -137,7 +137,7 @@ if (dlgMd == DlgImg.dlgWarn) {
 			// the callback keeps the dialog open. Otherwise the re-render after the click removes it.
 			bShow = false;
 			// -1 reports cancel, from the close, cancel or no button.
-			OnDlgResult.InvokeAsync(-1);
+			OnDlgResult.InvokeAsync((int)DlgRs.dlgNo);
 		}
 		protected async Task OnDlgDeleteClick() {
 			bShow = false;
@@ -158,7 +158,7 @@ if (dlgMd == DlgImg.dlgWarn) {
 		public enum DlgBtn {
 			dlgOk,
 			dlgYesNo,
-			delDelCancel,
+			dlgDelCancel,
 		}
 
 		public enum DlgRs {
