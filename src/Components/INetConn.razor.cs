@@ -42,10 +42,10 @@ public partial class INetConn : ComponentBase, IAsyncDisposable {
 	}
 
 	protected async Task Init() {
-		var b=await MainLayout.bfst.awaitModule(_js, "bfapp");
-		var s = await _js.InvokeAsync<string>("getState");
+		var bfappLoaded=await MainLayout.JSModules.awaitModule(_js, "bfapp");
+		var docState = await _js.InvokeAsync<string>("getState");
 		// Registration happens only once the module has loaded and getState returns "complete".
-		if (b && !IsInit && s == "complete") {
+		if (bfappLoaded && !IsInit && docState == "complete") {
 			_js.InvokeVoidAsync("bfapp.NetConn.Init", DotNetObjectReference.Create(this));
 		}
 	}

@@ -9,7 +9,7 @@ using System.Security.Claims;
 using System.Threading.Tasks;
 namespace Zalbezo.Client.Pages
 {
-    [RouteAttribute("/About")]
+    [Route("/About")]
     public partial class About
     {
         [Inject]
@@ -18,25 +18,25 @@ namespace Zalbezo.Client.Pages
         private IJSRuntime JSRuntime { get; set; }
         protected ClaimsPrincipal User { get; set; }
         protected override async Task OnAfterRenderAsync(bool firstRender) { }
-        private string smd = "";
+        private string usmText = "";
         protected override async Task OnParametersSetAsync()
         {
             var authS = await authState.GetAuthenticationStateAsync();
             // User stays null until this await completes, which is why the markup checks it before
             // listing claims.
             User = authS.User;
-            var tstClm = User.Claims.FirstOrDefault(p => p.Type == "sop");
-            if (tstClm != null && tstClm.Value.Length > 0)
+            var sopClaim = User.Claims.FirstOrDefault(p => p.Type == "sop");
+            if (sopClaim != null && sopClaim.Value.Length > 0)
             {
-                int uTyp = 0;
+                int sopVal = 0;
                 // The "sop" claim is read as hexadecimal, so "1A" gives 26; an unparsable value
-                // leaves smd empty and no usage model is shown.
-                if (Int32.TryParse(tstClm.Value, System.Globalization.NumberStyles.HexNumber, null, out uTyp))
+                // leaves usmText empty and no usage model is shown.
+                if (Int32.TryParse(sopClaim.Value, System.Globalization.NumberStyles.HexNumber, null, out sopVal))
                 {
-                    var bfOpt = new Zalbezo.Shared.BFCSOpt(uTyp);
+                    var bfOpt = new Zalbezo.Shared.BFCSOpt(sopVal);
                     if (bfOpt.usm == Zalbezo.Shared.BFCSOpt.UsM.UsmRennorelBasic)
                     {
-                        smd = "medium usage model (#2)";
+                        usmText = "medium usage model (#2)";
                     }
                 }
             }

@@ -3,14 +3,11 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 namespace Zalbezo.Client.Pages
 {
-    [RouteAttribute("/authentication/{action}")]
+    [Route("/authentication/{action}")]
     public partial class Authentication
     {
         [Parameter]
         public string Action { get; set; }
-        public Authentication()
-        {
-        }
         private ErrorBoundary ErrBound { get; set; }
 
         protected override void OnParametersSet()

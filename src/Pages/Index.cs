@@ -494,7 +494,7 @@ namespace Zalbezo.Client.Pages
 
         protected async Task RunLangCheck()
         {
-            if (await MainLayout.bfst.awaitModule(_js, "bfapp") && !LangCheck[0] && _curUsr != null && _curUsr.Identity.IsAuthenticated)
+            if (await MainLayout.JSModules.awaitModule(_js, "bfapp") && !LangCheck[0] && _curUsr != null && _curUsr.Identity.IsAuthenticated)
             {
                 LangCheck[0] = true;
                 var lang = await _js.InvokeAsync<string>("bfapp.Main.getLang");
@@ -511,7 +511,7 @@ namespace Zalbezo.Client.Pages
 
         protected async Task InitMap(float[] vwc)
         {
-            await MainLayout.bfst.awaitModule(_js, "bfmap");
+            await MainLayout.JSModules.awaitModule(_js, "bfmap");
             await _js.InvokeVoidAsync("bfmap.InitMap", DotNetObjectReference.Create(this), new { vcfg=vwc, uc=UseClustering });
             mapInit = true;
             await InvokeAsync(StateHasChanged);
@@ -779,7 +779,7 @@ namespace Zalbezo.Client.Pages
                 bThumbsLoad = false;
                 return;
             }
-            if(!await MainLayout.bfst.awaitModule(_js, "bfswipe"))
+            if(!await MainLayout.JSModules.awaitModule(_js, "bfswipe"))
             {
                 Console.WriteLine("IDX:: Problem loading bfswipe.js module");
             }

@@ -451,40 +451,38 @@ namespace Zalbezo.Client.Shared {
     protected async Task FirstVisitCheck() {
       if (fvRun) return;
       fvRun = true;
-      bool jsrt = await bfst.awaitModule(_js, "bfmap");
-      if ((IsFirstVisit == null) && jsrt) {
-        await bfst.awaitModule(_js, "bfapp");
+      bool bfmapLoaded = await JSModules.awaitModule(_js, "bfmap");
+      if ((IsFirstVisit == null) && bfmapLoaded) {
+        await JSModules.awaitModule(_js, "bfapp");
         bool hasLandCk = await _js.InvokeAsync<bool>("bfapp.bfCt.hasLandingPgCookie");
         IsFirstVisit = !hasLandCk;
-        object hsto = await _js.InvokeAsync<object>("bfapp.bfCt.getCurHistState");
-        string hrs = null;
-        if (hsto != null) {
+        object histState = await _js.InvokeAsync<object>("bfapp.bfCt.getCurHistState");
+        string histView = null;
+        if (histState != null) {
           // The history state is expected to be a JSON object with a string "cur" property. Any
           // other shape makes GetProperty or GetString throw.
-          JsonElement s1 = (JsonElement)hsto;
-          s1 = s1.GetProperty("cur");
-          hrs = s1.GetString();
+          histView = ((JsonElement)histState).GetProperty("cur").GetString();
         }
         // A returning visitor whose history still says "bfimgvw" is treated as being on the main
         // view, and the history entry is rewritten to match.
-        if (hrs == "bfimgvw" && !(bool)IsFirstVisit) {
+        if (histView == "bfimgvw" && !(bool)IsFirstVisit) {
           _ = _js.InvokeVoidAsync("history.replaceState", new { cur = "bfmn" }, "", ""); /*back from later occured external fullscreen media mode */
-          hrs = "bfmn";
+          histView = "bfmn";
         }
         Console.WriteLine("IS First visit check " + IsFirstVisit);
         // Only first-time visitors on the main view, the credits view or with no history state see
         // the welcome credits.
-        if (((bool)IsFirstVisit) && (hrs == null || hrs == "bfmn" || hrs == "bfcredits")) {
+        if (((bool)IsFirstVisit) && (histView == null || histView == "bfmn" || histView == "bfcredits")) {
           _ = ShowCredits(BFCredits.CredMd.wlc);
         }
-        else if (hrs == "bffl" || hrs == "bfcts" || hrs == "bftimeln" || hrs == "bfplot" || hrs == "bfobj") { // else other MainPage dialog
+        else if (histView == "bffl" || histView == "bfcts" || histView == "bftimeln" || histView == "bfplot" || histView == "bfobj") { // else other MainPage dialog
                                                                                                              // cause of ... the MainPageDialog get value -> forward ...
                                                                                                              // any MainPageDialog does link presel data
           while (ShowMainDlgHandler == null) await Task.Delay(20);
-          ShowMainDlgHandler?.Invoke(this, new LocationChangedEventArgs(hrs, false));
+          ShowMainDlgHandler?.Invoke(this, new LocationChangedEventArgs(histView, false));
           _ = Task.Run(async () => {
             // The sidebar is opened 2.5 seconds after the dialog, outside the caller's flow.
-            await Task.Delay((int)2500);
+            await Task.Delay(2500);
             _ = _js.InvokeVoidAsync("bfapp.ToggleBfSidebar", true);
           } );
         }
@@ -532,14 +530,14 @@ namespace Zalbezo.Client.Shared {
         ShowCreditsHandler?.Invoke(this, new LocationChangedEventArgs(md.ToString(), false));
       }
       else if ((PageType == typeof(About)) || (PageType == typeof(ClientData))) {
-        CurDlgType = Type.GetType("Zalbezo.Client.Components.BFCredits");
+        CurDlgType = typeof(BFCredits);
         this.StateHasChanged();
-        bool lr = false;
+        bool cvReady = false;
         // The dialog instance exists only after the render caused by StateHasChanged. Polling
         // hasCVel every 20 ms waits for its content view before Show is called.
-        while (!lr) {
+        while (!cvReady) {
           await Task.Delay(20);
-          lr = await _js.InvokeAsync<bool>("bfapp.bfCt.hasCVel");
+          cvReady = await _js.InvokeAsync<bool>("bfapp.bfCt.hasCVel");
         }
         ((BFCredits)curDlgRef?.Instance).Show(md);
       }
@@ -568,25 +566,25 @@ namespace Zalbezo.Client.Shared {
     }
     /* ---------------- CCC End ------------------------------ */
     /* ---------------------------------------------------- */
-    public static class bfst { /* BFSpinnerTest */
+    public static class JSModules {
       /// <summary>
       /// Polls every 300 ms for a named JS module and logs only on the first miss. It gives up with
       /// false after 251 delays, about 75 seconds, and returns true as soon as the module is
       /// present.
       /// </summary>
-      public static async Task<bool> awaitModule(IJSRuntime _js, string smd) {
-        bool bmd = false;
-        int ict = 0;
-        while (!bmd) {
-          bmd = await _js.InvokeAsync<bool>("window.hasMd", smd);
-          if (!bmd) {
-            if (ict < 1) { Console.WriteLine("waiting for " + smd + ".js module"); }
-            else if (ict > 250) break;
+      public static async Task<bool> awaitModule(IJSRuntime _js, string moduleName) {
+        bool loaded = false;
+        int tries = 0;
+        while (!loaded) {
+          loaded = await _js.InvokeAsync<bool>("window.hasMd", moduleName);
+          if (!loaded) {
+            if (tries < 1) { Console.WriteLine("waiting for " + moduleName + ".js module"); }
+            else if (tries > 250) break;
             await Task.Delay(300);
-            ict++;
+            tries++;
           }
         }
-        return bmd;
+        return loaded;
       }
     }
   }
