@@ -132,7 +132,7 @@ public class BFUGroup
 }
 
 /// <summary>Species category, the high byte of BFArt.apr; Unknown = whole catalogue.</summary>
-public enum SPKat { Unknown = 0, Follaceous = 1, Flora = Follaceous, IndEx = 2, Rare = 4, Mister = Rare, Exotic = 8, Madam = Exotic }
+public enum SPKat { Unknown = 0, Follaceous = 1, Flora = Follaceous, IndEx = 2, Rare = 4, Exotic = 8 }
 
 public class BFArt
 {
@@ -172,4 +172,4 @@ public class MAKat { }
 
 public class WebUser { }
 
-public enum DispMode { Int1 = 1 }
+public enum DispMode { SinglePane = 1 }

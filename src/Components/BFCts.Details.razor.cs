@@ -481,16 +481,16 @@ namespace Zalbezo.Client.Components
 				jh = jh.GetProperty("sub");
 				ssb = jh.GetString();
 			}
-			// A detail sub page is only kept on the Int1 screen mode; on any other size the sub
+			// A detail sub page is only kept on the single-pane screen mode; on any other size the sub
 			// marker is cleared and the history entry is replaced with the list route.
-			if (ssb != null && imd != (int)DispMode.Int1)
+			if (ssb != null && imd != (int)DispMode.SinglePane)
 			{
 				IsSubPg = false;
 				await _jsRt.InvokeVoidAsync("bfapp.bfCt.setHistSub", null);
 				_ = _jsRt.InvokeVoidAsync("bfapp.bfCt.replaceHist", curDlgMd == CtDlgMd.ct ? "bfcts" : "bfobj");
 				StateHasChanged();
 			}
-			else if (!IsSubPg && imd == (int)DispMode.Int1)
+			else if (!IsSubPg && imd == (int)DispMode.SinglePane)
 			{
 				if (edMd > EdMds.no || sbeMd > EdMds.no) OnItemDetailsToggle(true);
 			}
@@ -512,13 +512,13 @@ namespace Zalbezo.Client.Components
 			Console.WriteLine("BFCts::OnBrowser Btn - target:" + starg + " sbpg " + ssb);
 			int? imd = await _jsRt.InvokeAsync<int?>("bfapp.Main.getCurScreenMd");
 
-			// With a sub page open and no sub marker in the history entry, Back on Int1 closes the
+			// With a sub page open and no sub marker in the history entry, Back on the single-pane layout closes the
 			// detail view instead of cancelling the edit.
 			if (IsSubPg && ssb == null)
 			{
 				if (imd != null)
 				{
-					if (imd == (int)DispMode.Int1)
+					if (imd == (int)DispMode.SinglePane)
 					{
 						OnItemDetailsToggle(!IsSubPg);
 						return;
@@ -528,7 +528,7 @@ namespace Zalbezo.Client.Components
 			}
 			else if(ssb != null)
 			{
-				if (imd == (int)DispMode.Int1) OnItemDetailsToggle(!IsSubPg);
+				if (imd == (int)DispMode.SinglePane) OnItemDetailsToggle(!IsSubPg);
 				else _ = _jsRt.InvokeVoidAsync("bfapp.bfCt.setHistSub", null);
 				return;
 			}

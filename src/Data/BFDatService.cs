@@ -558,10 +558,9 @@ namespace Zalbezo.Client.Data
             {
                 try
                 {
-                    int tscp = (int)scp;
                     // The scope's integer value is appended directly to the path, so scope 2
                     // requests "GetCalData2".
-                    var response = await _http.GetAsync($"api/data/GetCalData{tscp}");
+                    var response = await _http.GetAsync($"api/data/GetCalData{(int)scp}");
                     if (response.IsSuccessStatusCode)
                     {
                         var lrsd = await response.Content.ReadFromJsonAsync<IList<BFTLnItem>>();
@@ -696,8 +695,7 @@ namespace Zalbezo.Client.Data
                 var response = await _http.GetAsync("api/data/GmdATByNm" + tx);
                 if (response.IsSuccessStatusCode)
                 {
-                    var lrs = await response.Content.ReadFromJsonAsync<IEnumerable<Gmd>>();
-                    return lrs;
+                    return await response.Content.ReadFromJsonAsync<IEnumerable<Gmd>>();
                 }
             }
             catch (Exception)
@@ -765,7 +763,7 @@ namespace Zalbezo.Client.Data
                             // Categories 0 and 1 return the list exactly as received. Higher
                             // values return what the cache holds for that category after the
                             // update, which may differ from the raw response.
-                            return (int)kt < 2 ? lrs : (IList<BFArt>)_bfc.Get(DatScope.Spec, kt);
+                            return kt < SPKat.IndEx ? lrs : (IList<BFArt>)_bfc.Get(DatScope.Spec, kt);
                         }
                         else
                         {
@@ -830,8 +828,7 @@ namespace Zalbezo.Client.Data
                 var response = await _http.GetAsync("api/data/GetCstSpe");
                 if (response.IsSuccessStatusCode)
                 {
-                    var lrs = (IList<BFArt>)await response.Content.ReadFromJsonAsync<IList<BFArt>>();
-                    return lrs;
+                    return await response.Content.ReadFromJsonAsync<IList<BFArt>>();
                 }
             }
             catch (Exception)
@@ -848,8 +845,7 @@ namespace Zalbezo.Client.Data
                 var response = await _http.PostAsJsonAsync("api/data/UpdCstSpe", lst);
                 if (response.IsSuccessStatusCode)
                 {
-                    var lrs = (IList<BFArt>)await response.Content.ReadFromJsonAsync<IList<BFArt>>();
-                    return lrs;
+                    return await response.Content.ReadFromJsonAsync<IList<BFArt>>();
                 }
             }
             catch (Exception)
@@ -866,8 +862,7 @@ namespace Zalbezo.Client.Data
                 var response = await _http.GetAsync("api/data/GetCstCvs");
                 if (response.IsSuccessStatusCode)
                 {
-                    var lrs = (IList<BFCtv>)await response.Content.ReadFromJsonAsync<IList<BFCtv>>();
-                    return lrs;
+                    return await response.Content.ReadFromJsonAsync<IList<BFCtv>>();
                 }
             }
             catch (Exception)
@@ -958,8 +953,7 @@ namespace Zalbezo.Client.Data
                 var response = await _http.PostAsJsonAsync("api/data/UpdWebUser", ls);
                 if (response.IsSuccessStatusCode)
                 {
-                    var lrs = await response.Content.ReadFromJsonAsync<IList<WebUser>>();
-                    return lrs;
+                    return await response.Content.ReadFromJsonAsync<IList<WebUser>>();
                 }
             }
             catch (Exception)

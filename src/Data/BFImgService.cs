@@ -144,7 +144,7 @@ namespace Zalbezo.Client.Data
           var cts = _cancelTS;
           var ct = cts.Token;
 
-          long ttb = Convert.ToInt64(tmb.losz);
+          long ttb = tmb.losz.Value;
           long lbt = 0;
           // The buffer is sized from losz, so a chunk that runs past that length makes BlockCopy
           // throw.
@@ -154,8 +154,7 @@ namespace Zalbezo.Client.Data
           Int16 bErr = -1;
           while (lbt < ttb)
           {
-            FileChunk ck = null;
-            ck = ct.IsCancellationRequested ? null : await Task.Run(()=>FetchChunk(http, siid, lbt, ct));
+            FileChunk ck = ct.IsCancellationRequested ? null : await Task.Run(()=>FetchChunk(http, siid, lbt, ct));
             if(ck!=null)
             {
               if (ck.Data != null)
@@ -201,10 +200,9 @@ namespace Zalbezo.Client.Data
     {
       try
       {
-        HttpResponseMessage response;
         // There is no separator between the route and siid, so siid must supply its own leading
         // part of the path.
-        response = await http.GetAsync("api/img/GetChunk" + siid + "/" + offs);
+        HttpResponseMessage response = await http.GetAsync("api/img/GetChunk" + siid + "/" + offs);
         
         if (response.IsSuccessStatusCode)
           return await response.Content.ReadFromJsonAsync<FileChunk>();

@@ -57,16 +57,15 @@ namespace Zalbezo.Client.Data
       var rsl = await GetJSFileSize(sfile);
       Console.WriteLine("rsl " + rsl);
       // A size of -1 on error or 0 for an empty file skips the download.
-      if (Convert.ToInt64(rsl) > 0)
+      if (rsl > 0)
       {
-        long ttb = Convert.ToInt64(rsl);
+        long ttb = rsl;
         long lbt = 0;
         byte[] btrs = new byte[ttb];
         bool bErr = false;
         while (lbt < ttb)
         {
-          FileChunk ck = null;
-          ck = await GetJSLazyFile(sfile, lbt);
+          FileChunk ck = await GetJSLazyFile(sfile, lbt);
           // if chunk is still null req timed out -
           if (ck != null)
           {
@@ -100,9 +99,8 @@ namespace Zalbezo.Client.Data
     {
       try
       {
-        HttpResponseMessage response;
         // The file name is appended directly to the route without a separator.
-        response = await httpNA.GetAsync("api/lazyjs/GetLength" + sfile);
+        HttpResponseMessage response = await httpNA.GetAsync("api/lazyjs/GetLength" + sfile);
         if (response.IsSuccessStatusCode)
         {
           var rsl = await response.Content.ReadAsStringAsync();
@@ -116,8 +114,7 @@ namespace Zalbezo.Client.Data
     {
       try
       {
-        HttpResponseMessage response;
-        response = await httpNA.GetAsync("api/lazyjs/GetChunk" + sfile + "/" + offset);
+        HttpResponseMessage response = await httpNA.GetAsync("api/lazyjs/GetChunk" + sfile + "/" + offset);
         if (response.IsSuccessStatusCode)
           return await response.Content.ReadFromJsonAsync<FileChunk>();
       }

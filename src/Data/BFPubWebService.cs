@@ -32,8 +32,7 @@ namespace Zalbezo.Client.Data
     {
       try
       {
-        HttpResponseMessage response;
-        response = await _httpNA.GetAsync("api/img/GetChunk" + sfile + "/" + offset);
+        HttpResponseMessage response = await _httpNA.GetAsync("api/img/GetChunk" + sfile + "/" + offset);
         if (response.IsSuccessStatusCode)
           return await response.Content.ReadFromJsonAsync<FileChunk>();
       }
@@ -45,8 +44,7 @@ namespace Zalbezo.Client.Data
     {
       try
       {
-        HttpResponseMessage response;
-        response = await _httpNA.GetAsync("api/lazyjs/GetLength" + sfile);
+        HttpResponseMessage response = await _httpNA.GetAsync("api/lazyjs/GetLength" + sfile);
         if (response.IsSuccessStatusCode)
         {
           var rsl = await response.Content.ReadAsStringAsync();
@@ -61,8 +59,7 @@ namespace Zalbezo.Client.Data
     {
       try
       {
-        HttpResponseMessage response;
-        response = await _httpNA.GetAsync("api/lazyjs/GetChunk" + sfile + "/" + offset);
+        HttpResponseMessage response = await _httpNA.GetAsync("api/lazyjs/GetChunk" + sfile + "/" + offset);
         if (response.IsSuccessStatusCode)
           return await response.Content.ReadFromJsonAsync<FileChunk>();
       }
@@ -76,9 +73,7 @@ namespace Zalbezo.Client.Data
     {
       try
       {
-        HttpResponseMessage response;
-        
-        response = await _httpNA.GetAsync("api/pdt/GmdATByNm" + stx);
+        HttpResponseMessage response = await _httpNA.GetAsync("api/pdt/GmdATByNm" + stx);
         if (response.IsSuccessStatusCode)
           return await response.Content.ReadFromJsonAsync<IEnumerable<Gmd>>();
       }
@@ -93,8 +88,7 @@ namespace Zalbezo.Client.Data
       {
         try
         {
-          HttpResponseMessage response;
-          response = await _httpNA.GetAsync("api/pdt/GetBotFam");
+          HttpResponseMessage response = await _httpNA.GetAsync("api/pdt/GetBotFam");
           if (response.IsSuccessStatusCode)
           {
             IList<BFBFam> drs = await response.Content.ReadFromJsonAsync<IList<BFBFam>>();
@@ -138,7 +132,7 @@ namespace Zalbezo.Client.Data
             // Awaited, because categories 2 and above are read back from the cache right after.
             await _bfc.UpdateLDt(DatScope.Spec, drs,kt);
             //return the requested list again (incl pg-reqs>0
-              return (int)kt < 2 ? drs : (IList<BFArt>)_bfc.Get(DatScope.Spec, kt);
+              return kt < SPKat.IndEx ? drs : (IList<BFArt>)_bfc.Get(DatScope.Spec, kt);
           }
           else
             Console.WriteLine("JSON_ERROR:: GetSpecByKat");
@@ -159,8 +153,7 @@ namespace Zalbezo.Client.Data
         try
         {
           
-          HttpResponseMessage response;
-          response = await _httpNA.GetAsync("api/pdt/GetCvBySp" + sid);
+          HttpResponseMessage response = await _httpNA.GetAsync("api/pdt/GetCvBySp" + sid);
           if (response.IsSuccessStatusCode)
           {
             IList<BFCtv> drs = await response.Content.ReadFromJsonAsync<IList<BFCtv>>();

@@ -196,9 +196,9 @@ namespace Zalbezo.Client.Service
                         // non-null stamp younger than ltHighPri. A requested type with no entry in
                         // dcCt throws KeyNotFoundException.
                         if (msk.Count > 2 && t == BFCType.Clinic ) //Clinik     pvt inc
-                            all = dcCt[t]!=null? (dcCt[t]!.Value.AddMinutes(ltHighPri) > DateTime.Now) ? true : false : false ;
+                            all = dcCt[t] != null && dcCt[t]!.Value.AddMinutes(ltHighPri) > DateTime.Now;
                         else
-                            all = dcCt[t] != null ? (dcCt[t]!.Value.AddMinutes(ltHighPri) > DateTime.Now) ? true : false : false;
+                            all = dcCt[t] != null && dcCt[t]!.Value.AddMinutes(ltHighPri) > DateTime.Now;
                             
                         if (!all)
                             break;
@@ -231,7 +231,7 @@ namespace Zalbezo.Client.Service
 
                         var key = cl ? t : t.First().ToString();
 
-                        all = dcObj.ContainsKey(key) ? (dcObj[key].AddMinutes(this.ltHighPri) > DateTime.Now) ? true : false : false;
+                        all = dcObj.ContainsKey(key) && dcObj[key].AddMinutes(this.ltHighPri) > DateTime.Now;
 
                         if (!all)
                             break;
@@ -270,18 +270,18 @@ namespace Zalbezo.Client.Service
 
                 }
 
-                var ctid = (SPKat)cot;
+                var kat = (SPKat)cot;
 
-                if (dcSpec.ContainsKey(ctid) && (dcSpec[ctid].AddMinutes(ltNormPri) > DateTime.Now))
+                if (dcSpec.ContainsKey(kat) && (dcSpec[kat].AddMinutes(ltNormPri) > DateTime.Now))
                     return true;
 
                 return false;
             }
             else if (scp == DatScope.Ctv)
             {
-                var ctid = (cot != null) ? Convert.ToString(cot) : "0";
+                var aid = (cot != null) ? Convert.ToString(cot) : "0";
 
-                if (dcSorte.ContainsKey(ctid) && (dcSorte[ctid].AddMinutes(ltNormPri) > DateTime.Now))
+                if (dcSorte.ContainsKey(aid) && (dcSorte[aid].AddMinutes(ltNormPri) > DateTime.Now))
                     return true;
 
                 return false;
@@ -478,7 +478,7 @@ namespace Zalbezo.Client.Service
                             // Category c is stored in the high byte of apr, as c * 256. Bits that
                             // fall in the low byte never cause a removal. Example: category 2
                             // tests against mask 512. Species without apr come with category 1.
-                            lstSpec.RemoveAll(p => ((p.apr & (Int16)((Int32)ct * 256)) > (Int32)0) || (!p.apr.HasValue && ct == SPKat.Follaceous));
+                            lstSpec.RemoveAll(p => ((p.apr & ((int)ct * 256)) > 0) || (!p.apr.HasValue && ct == SPKat.Follaceous));
                         }
 
                         if (dcSpec.ContainsKey(ct))
@@ -489,17 +489,17 @@ namespace Zalbezo.Client.Service
                         // The whole-catalogue stamp (Unknown) has no slot.
                         foreach (var so in dcSpec.Where(p => p.Key != SPKat.Unknown))
                         {
-                            // Mister and Madam go to slots 2 and 3; every other category goes to
+                            // Rare and Exotic go to slots 2 and 3; every other category goes to
                             // its value minus one. Any other category whose value is above 4 makes
                             // cha[n] go out of range and throws.
-                            n = (so.Key == SPKat.Mister) ? 2 : ((so.Key == SPKat.Madam) ? 3 : (int)so.Key -1);
+                            n = (so.Key == SPKat.Rare) ? 2 : ((so.Key == SPKat.Exotic) ? 3 : (int)so.Key -1);
                             if (so.Value.AddMinutes(ltNormPri) > DateTime.Now)
                                 cha[n] = true;
 
                         }
                         var msx = cha.Where(p => p).Count();
 
-                        n=(ct == SPKat.Mister) ? 2 : ((ct == SPKat.Madam) ? 3 : (int)ct -1);
+                        n=(ct == SPKat.Rare) ? 2 : ((ct == SPKat.Exotic) ? 3 : (int)ct -1);
 
                         // If three other categories are still fresh and the one being added would
                         // be the fourth, the per-category stamps are collapsed into a single
@@ -666,7 +666,7 @@ namespace Zalbezo.Client.Service
         {
             if (scp == DatScope.Nts && this.lstNts!=null)
             {
-                return ((List<BFNote>)lstNts).Where(p => p.jid == (string)cot);
+                return lstNts.Where(p => p.jid == (string)cot);
             }
             else if (scp == DatScope.Cts)
             {
@@ -688,12 +688,12 @@ namespace Zalbezo.Client.Service
                     // The mask is the sum of the enum values, so it only works as a bit mask while
                     // Intern, Private and Clinic are 1, 2 and 4. A duplicated type in cot adds its
                     // value twice and changes the mask.
-                    var filt = ((IList<BFCont>)this.lstCts).Where(p => ((((mu & 1) == 1) && p.tp == BFCType.Intern)
+                    var filt = this.lstCts.Where(p => ((((mu & 1) == 1) && p.tp == BFCType.Intern)
                         || (((mu & 2) == 2) && p.tp == BFCType.Private)
                         || (((mu & 4) == 4) && p.tp == BFCType.Clinic))).ToList();
                     return filt;
                 }
-                return ((IList<BFCont>)this.lstCts);
+                return this.lstCts;
             }
 
             else if (scp == DatScope.Obj)
@@ -706,7 +706,7 @@ namespace Zalbezo.Client.Service
                 // Only 'C' roles filter by kid. Other roles get the whole object list even when
                 // ids are passed.
                 if (cot != null)
-                    return (cl) ? (((IList<BFObj>)this.lstObj).Where(p => (p.kid != null) ? sl.Contains(p.kid) : false).ToList()) : this.lstObj;
+                    return cl ? this.lstObj.Where(p => p.kid != null && sl.Contains(p.kid)).ToList() : this.lstObj;
 
                 return this.lstObj;
 
@@ -720,22 +720,22 @@ namespace Zalbezo.Client.Service
                     // Items with no apr are always included. Otherwise an item is kept when its
                     // high byte is at or below the requested category. Example: apr 0x0203 has
                     // high byte 2 and is kept for category 2 or higher.
-                    return (((List<BFArt>)this.lstSpec).Where(p => (!p.apr.HasValue) || (p.apr.Value >> 8) <= (int)ct)).ToList();
+                    return this.lstSpec.Where(p => (!p.apr.HasValue) || (p.apr.Value >> 8) <= (int)ct).ToList();
                 }
 
-                    return ((List<BFArt>)this.lstSpec);
+                    return this.lstSpec;
                 
 
             }
             else if (scp == DatScope.Ctv)
             {
-                var ctid = (cot != null) ? Convert.ToString(cot) : "0";
-                if (ctid != "0")
+                var aid = (cot != null) ? Convert.ToString(cot) : "0";
+                if (aid != "0")
                 {
-                    return (((List<BFCtv>)this.lstCtv).Where(p => p.aid == ctid)).ToList();
+                    return this.lstCtv.Where(p => p.aid == aid).ToList();
                 }
 
-                return ((List<BFCtv>)this.lstCtv);
+                return this.lstCtv;
             }
 
             return null;

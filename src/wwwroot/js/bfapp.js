@@ -15,7 +15,7 @@ window.getState = function () { return document.readyState; };
 
   a.Main = Object.assign(a.Main || {}, {
     getLang: function () { return navigator.language; },
-    // 1 (DispMode.Int1) = single-pane phone layout
+    // 1 (DispMode.SinglePane) = single-pane phone layout
     getCurScreenMd: function () { return matchMedia('(max-width:768.5px),(max-width:1080px) and (max-height:599.5px)').matches ? 1 : 0; },
     webDownload: function (fn, mime, data) {
       var l = document.createElement('a');
