@@ -3,13 +3,13 @@ using System.Text.Json.Serialization;
 
 namespace Zalbezo.Shared.BKat;
 
-/// <summary>Contact type, bit flags; the other names are aliases of the three kinds.</summary>
+/// <summary>Contact type, bit flags: customer (K-n), private contact (P-n), staff (M-n).</summary>
 [Flags]
 public enum BFCType
 {
-    Intern = 1, Kunde = Intern, Customer = Intern, KeyPoint = Intern, Eig = Intern, SHARED = Intern, Company = Intern,
-    Private = 2, prn = Private, Person = Private, PERSONAL = Private, Contact = Private, PrOwn = Private,
-    Clinic = 4, Mitarbeiter = Clinic, Employee = Clinic, cm = Clinic, CORP = Clinic, Gmmb = Clinic, Self = Clinic
+    Customer = 1,
+    Private = 2,
+    Employee = 4
 }
 
 /// <summary>Contact: K-n customer, P-n private contact, M-n staff; new ones start with N.</summary>

@@ -176,7 +176,7 @@ namespace Zalbezo.Client.Components
                 // the result is dropped once the contact view has been chosen meanwhile.
                 Task.Run(async () =>
                 {
-                    var lcm = await _dts.GetAllCts(new[] { BFCType.cm });
+                    var lcm = await _dts.GetAllCts(new[] { BFCType.Employee });
                     if (curDlgMd == CtDlgMd.obj) lstCt = lcm;
                 });
             }
@@ -234,7 +234,7 @@ namespace Zalbezo.Client.Components
             {
                 // Company contacts with mak == 1 are hidden from non-admins. Other types always
                 // show. Sorting uses Corp, falling back to Name when Corp is null.
-                lstCt = lst.Where(p => p.tp != BFCType.cm || bAdm || !(p.mak != null && p.mak == 1)).OrderBy(p => p.Corp != null ? p.Corp : p.Name).ToList();
+                lstCt = lst.Where(p => p.tp != BFCType.Employee || bAdm || !(p.mak != null && p.mak == 1)).OrderBy(p => p.Corp != null ? p.Corp : p.Name).ToList();
             }
             else
             {
@@ -327,7 +327,7 @@ namespace Zalbezo.Client.Components
         /// </summary>
         protected async Task UpdMAList() {
             var firstLoad = lstMA == null;
-            lstMA = await _dts.GetAllCts(new[] { BFCType.cm });
+            lstMA = await _dts.GetAllCts(new[] { BFCType.Employee });
             if (firstLoad && lstMA != null)
             {
                 StateHasChanged();
@@ -619,7 +619,7 @@ namespace Zalbezo.Client.Components
                     edItm = new BFCont
                     {
                         Id = "N" + g.ToString(),
-                        tp = BFCType.prn,
+                        tp = BFCType.Private,
                         asp = new List<BFCAPers>(),
                     };
                     AspCtx = new List<EditContext>(((BFCont)edItm).asp.Count);
@@ -732,7 +732,7 @@ namespace Zalbezo.Client.Components
                                 ((BFCont)editCtx.Model).Id = itmId;
                                 // For company contacts the checked option sets mak to 0, otherwise
                                 // null; edOpt is reset after that test.
-                                if (((BFCont)editCtx.Model).tp == BFCType.cm)
+                                if (((BFCont)editCtx.Model).tp == BFCType.Employee)
                                 {
                                     ((BFCont)editCtx.Model).mak = edOpt == (int)EDOpt.Corp ? 0 : null;
                                 }
@@ -764,7 +764,7 @@ namespace Zalbezo.Client.Components
                                 var isok = true;
                                 // The names are checked manually only for person contacts. Each
                                 // name must be 1 to 254 characters.
-                                if ((((BFCont)editCtx.Model).tp == BFCType.prn) && ((((BFCont)editCtx.Model).FirstName == null
+                                if ((((BFCont)editCtx.Model).tp == BFCType.Private) && ((((BFCont)editCtx.Model).FirstName == null
                                         || ((BFCont)editCtx.Model).FirstName.Length < 1
                                         || ((BFCont)editCtx.Model).FirstName.Length > 254)
                                     || (((BFCont)editCtx.Model).LastName == null

@@ -32,7 +32,7 @@ namespace Zalbezo.Client.Components
                     {
                         bool isV = editCtx.Validate();
                         var bcn = (BFCont)edItm;
-                        if (bcn.tp == BFCType.Mitarbeiter)
+                        if (bcn.tp == BFCType.Employee)
                         {
                             var nsr = editCtx.Field("nsrt");
                             // Staff contacts need nsrt with at least two characters; shorter or
@@ -368,9 +368,9 @@ namespace Zalbezo.Client.Components
                     BFCont edc = (BFCont)edItm;
                     // A customer's objects must be loaded before the warning can say whether
                     // objects go too.
-                    if (lstObj == null && edc.tp == BFCType.Kunde) return;
+                    if (lstObj == null && edc.tp == BFCType.Customer) return;
                     // Only customers have objects counted in the warning.
-                    bool hasObjs = edc.tp == BFCType.Kunde ? lstObj.Count > 0 : false;
+                    bool hasObjs = edc.tp == BFCType.Customer ? lstObj.Count > 0 : false;
                     bool hasNts = lstNotes.Count > 0;
 
                     dlgMsg = (__builder) => {
@@ -378,7 +378,7 @@ namespace Zalbezo.Client.Components
                         __builder.OpenElement( 1623, "div");
                         __builder.OpenElement( 1624, "div");
                         __builder.AddContent( 1625, "Aktuellen ");
-                        __builder.AddContent( 1626, edc.tp == BFCType.Mitarbeiter ? "Mitarbeiter" : (edc.tp == BFCType.Kunde ? "Kunden" : "Kontakt"));
+                        __builder.AddContent( 1626, edc.tp == BFCType.Employee ? "Mitarbeiter" : (edc.tp == BFCType.Customer ? "Kunden" : "Kontakt"));
                         __builder.AddMarkupContent( 1627, " wirklich löschen?");
                         __builder.CloseElement();
                         if (hasObjs || hasNts)

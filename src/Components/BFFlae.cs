@@ -1104,7 +1104,7 @@ namespace Zalbezo.Client.Components
 			if(crl != null && crl.StartsWith("C"))
 			{
 				Task.Run(async () => {
-					lstKD = await _dts.GetAllCts(new List<BFCType> { BFCType.KeyPoint });
+					lstKD = await _dts.GetAllCts(new List<BFCType> { BFCType.Customer });
 					StateHasChanged();
 				});
 			} else

@@ -514,8 +514,8 @@ public partial class BFTimeLine : ComponentBase
 
     protected async Task UpdateContactList()
     {
-        var gcts = await _dts.GetAllCts(new [] { BFCType.Person, BFCType.Company});
-        lstCt = gcts is not null ? gcts!.Where(p => p.tp != BFCType.Self).OrderBy(p => p.Corp!=null?p.Corp:p.Name).ToList() : null;
+        var gcts = await _dts.GetAllCts(new [] { BFCType.Private, BFCType.Customer});
+        lstCt = gcts is not null ? gcts!.Where(p => p.tp != BFCType.Employee).OrderBy(p => p.Corp!=null?p.Corp:p.Name).ToList() : null;
         StateHasChanged();
     }
 

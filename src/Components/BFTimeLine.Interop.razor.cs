@@ -175,7 +175,7 @@ namespace Zalbezo.Client.Components
         {
             // Member contact ids take the form "M-" plus the group id without its first character,
             // so group "M42" matches contact "M-42".
-            BFCont usr = (await _dts.GetAllCts(new List<BFCType>() { BFCType.Gmmb })).FirstOrDefault(p => p.Id == "M-" + mgid.Substring(1));
+            BFCont usr = (await _dts.GetAllCts(new List<BFCType>() { BFCType.Employee })).FirstOrDefault(p => p.Id == "M-" + mgid.Substring(1));
 
             if (usr != null) { selUsr = usr; StateHasChanged(); }
         }
@@ -185,7 +185,7 @@ namespace Zalbezo.Client.Components
         {
             // Setting the list to null first leaves it empty while the reload runs.
             lstCt = null;
-            lstCt = await _dts.GetAllCts(new BFCType[] { BFCType.Gmmb });
+            lstCt = await _dts.GetAllCts(new BFCType[] { BFCType.Employee });
 
         }
 
@@ -381,7 +381,7 @@ namespace Zalbezo.Client.Components
                 lstCt = null;
                 if (sgp.StartsWith("M"))
                 {
-                    lstCt = await _dts.GetAllCts(new BFCType[] { BFCType.Gmmb });
+                    lstCt = await _dts.GetAllCts(new BFCType[] { BFCType.Employee });
                     // Uses the same id mapping as UpdateSelUser to find the member contact for a
                     // member group.
                     selCt = lstCt.FirstOrDefault(p => p.Id == "M-" + sgp.Substring(1));

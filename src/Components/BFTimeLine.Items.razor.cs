@@ -258,7 +258,7 @@ namespace Zalbezo.Client.Components
         protected async Task UpdateGroupsData()
             {
             IList<BFCont> lco = await 
-            _dts.GetAllCts(new BFCType[] { BFCType.CORP});
+            _dts.GetAllCts(new BFCType[] { BFCType.Employee});
             IList<BFUGroup> lgr = await _dts.GetMAGroups();
 
             if (lco != null && lgr != null)
@@ -278,7 +278,7 @@ namespace Zalbezo.Client.Components
                 gx.AddRange(lgr.OrderBy(p=>p.nsrt));
 
                 gx.AddRange(
-                    lco.Where(p=>p.IsCorp == true && p.tp == BFCType.CORP)
+                    lco.Where(p=>p.IsCorp == true && p.tp == BFCType.Employee)
                     .Select(p=>new BFUGroup()
                     {
                         id="M" + p.Id.Substring(2),
@@ -317,8 +317,8 @@ namespace Zalbezo.Client.Components
                     // "CAdmin" or "CUser", items pointing at shared contacts show no contact text.
                     var canSeeAll = _cUsr.IsInRole("CAdmin") || _cUsr.IsInRole("CUser");
                     clst = await _dts.GetAllCts(canSeeAll ?
-                        new BFCType[] { BFCType.SHARED, BFCType.PERSONAL } :
-                        new BFCType[] { BFCType.PERSONAL });
+                        new BFCType[] { BFCType.Customer, BFCType.Private } :
+                        new BFCType[] { BFCType.Private });
                     }
 
                     lstItm = rs;

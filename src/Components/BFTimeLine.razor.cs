@@ -1506,7 +1506,7 @@ namespace Zalbezo.Client.Components
 								__builder2.OpenElement(834, "i");
 								// Contacts of type Contact get the custom icon; every other type
 								// is shown as a person.
-								__builder2.AddAttribute(835, "class", ct.tp == BFCType.Contact ? "bfi-cont" : "bi bi-person-fill");
+								__builder2.AddAttribute(835, "class", ct.tp == BFCType.Private ? "bfi-cont" : "bi bi-person-fill");
 								__builder2.CloseElement();
 								__builder2.OpenElement(836, "div");
 								__builder2.OpenElement(837, "div");
@@ -1800,7 +1800,7 @@ namespace Zalbezo.Client.Components
 				if (selCt != null)
 				{
 					// Contact ids starting with "K" are customers; all others are plain contacts.
-					BFCType ctType = selCt.Id.Substring(0, 1) == "K" ? BFCType.Customer : BFCType.Contact;
+					BFCType ctType = selCt.Id.Substring(0, 1) == "K" ? BFCType.Customer : BFCType.Private;
 					__builder.OpenElement(986, "div");
 					__builder.AddAttribute(987, "id", "vwct");
 					__builder.AddAttribute(988, "class", "col-auto card tln-card ms-0");

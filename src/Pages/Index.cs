@@ -646,7 +646,7 @@ namespace Zalbezo.Client.Pages
             if (tp == 1)
             {
                 this.bfCts.Show(BFCts.CtDlgMd.ct, BFCts.ResMd.cts,
-                    new BFCType[2] {BFCType.PrOwn, BFCType.Eig}, false);
+                    new BFCType[2] {BFCType.Private, BFCType.Customer}, false);
                 Console.WriteLine("TimeLine Dialog Kunden Contact request");
             }
             else

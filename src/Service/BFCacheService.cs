@@ -127,14 +127,14 @@ namespace Zalbezo.Client.Service
             }
             if (this._crl != null)
             {
-                // Signed-in users register Intern and Private as tracked but not loaded. Roles
-                // that start with 'C' also register Clinic. The number of entries is what Get(Cts)
+                // Signed-in users register Customer and Private as tracked but not loaded. Roles
+                // that start with 'C' also register Employee. The number of entries is what Get(Cts)
                 // uses to tell the roles apart.
-                this.dcCt.TryAdd(BFCType.Intern, null);
+                this.dcCt.TryAdd(BFCType.Customer, null);
                 this.dcCt.TryAdd(BFCType.Private, null);
                 if (this._crl.StartsWith('C'))
                 {
-                    this.dcCt.TryAdd(BFCType.Clinic, null);
+                    this.dcCt.TryAdd(BFCType.Employee, null);
                 }
 
             }
@@ -195,7 +195,7 @@ namespace Zalbezo.Client.Service
                         // Both branches run the same test. Every requested type must have a
                         // non-null stamp younger than ltHighPri. A requested type with no entry in
                         // dcCt throws KeyNotFoundException.
-                        if (msk.Count > 2 && t == BFCType.Clinic ) //Clinik     pvt inc
+                        if (msk.Count > 2 && t == BFCType.Employee ) //Clinik     pvt inc
                             all = dcCt[t] != null && dcCt[t]!.Value.AddMinutes(ltHighPri) > DateTime.Now;
                         else
                             all = dcCt[t] != null && dcCt[t]!.Value.AddMinutes(ltHighPri) > DateTime.Now;
@@ -316,9 +316,9 @@ namespace Zalbezo.Client.Service
                     {
                         // UpdateLDt can run before SetRole has filled dcCt. In that case all three
                         // types are registered so a full load stamps every one of them.
-                        dcCt.Add(BFCType.Intern, null);
+                        dcCt.Add(BFCType.Customer, null);
                         dcCt.Add(BFCType.Private, null);
-                        dcCt.Add(BFCType.Clinic, null);
+                        dcCt.Add(BFCType.Employee, null);
                     }
 
                     if (cok < 1)
@@ -677,7 +677,7 @@ namespace Zalbezo.Client.Service
                     foreach (var u in ((IList<BFCType>)cot))
                         mu += (int)u;
                 }
-                // If no types are passed, the mask defaults to 3 (Intern and Private) when fewer
+                // If no types are passed, the mask defaults to 3 (Customer and Private) when fewer
                 // than three types are registered, and to 5 otherwise. The filter below only runs
                 // when at least one type is passed, so this default never takes effect.
                 mu = (mu < 1)? ((this.dcCt.Count < 3) ? 3 : 5) : mu;
@@ -686,11 +686,11 @@ namespace Zalbezo.Client.Service
                 if (ck >= 1)
                 {
                     // The mask is the sum of the enum values, so it only works as a bit mask while
-                    // Intern, Private and Clinic are 1, 2 and 4. A duplicated type in cot adds its
+                    // Customer, Private and Employee are 1, 2 and 4. A duplicated type in cot adds its
                     // value twice and changes the mask.
-                    var filt = this.lstCts.Where(p => ((((mu & 1) == 1) && p.tp == BFCType.Intern)
+                    var filt = this.lstCts.Where(p => ((((mu & 1) == 1) && p.tp == BFCType.Customer)
                         || (((mu & 2) == 2) && p.tp == BFCType.Private)
-                        || (((mu & 4) == 4) && p.tp == BFCType.Clinic))).ToList();
+                        || (((mu & 4) == 4) && p.tp == BFCType.Employee))).ToList();
                     return filt;
                 }
                 return this.lstCts;

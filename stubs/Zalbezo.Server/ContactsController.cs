@@ -38,7 +38,7 @@ public class ContactsController : ControllerBase
         lock (d)
             return ls.Select(c =>
             {
-                var pf = c.tp == BFCType.Private ? "P-" : c.tp == BFCType.Clinic ? "M-" : "K-";
+                var pf = c.tp == BFCType.Private ? "P-" : c.tp == BFCType.Employee ? "M-" : "K-";
                 return d.cts.Save(c, () => d.cts.NewId(pf));
             }).ToList();
     }

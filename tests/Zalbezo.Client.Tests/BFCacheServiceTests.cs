@@ -48,7 +48,7 @@ public class BFCacheServiceTests
     {
         var a = new Auth("CUser");
         var c = new BFCacheService(a, null!);
-        await c.UpdateLDt(DatScope.Cts, new List<BFCont> { Ct("K-1", BFCType.Kunde) });
+        await c.UpdateLDt(DatScope.Cts, new List<BFCont> { Ct("K-1", BFCType.Customer) });
         Assert.True(c.CheckData(DatScope.Cts, null));
         a.SignOut();
         Assert.Null(c.Role);
@@ -72,23 +72,23 @@ public class BFCacheServiceTests
     public async Task Contacts_are_filtered_by_type_mask()
     {
         var c = new Cache("CUser");
-        await c.UpdateLDt(DatScope.Cts, new List<BFCont> { Ct("K-1", BFCType.Kunde), Ct("P-1", BFCType.prn), Ct("M-1", BFCType.Mitarbeiter) });
+        await c.UpdateLDt(DatScope.Cts, new List<BFCont> { Ct("K-1", BFCType.Customer), Ct("P-1", BFCType.Private), Ct("M-1", BFCType.Employee) });
         Assert.True(c.CheckData(DatScope.Cts, new[] { BFCType.Private }));
         Assert.Equal(new[] { "P-1" }, ((IList<BFCont>)c.Get(DatScope.Cts, new[] { BFCType.Private })).Select(p => p.Id));
-        Assert.Equal(new[] { "K-1", "M-1" }, ((IList<BFCont>)c.Get(DatScope.Cts, new List<BFCType> { BFCType.Intern, BFCType.Clinic })).Select(p => p.Id));
+        Assert.Equal(new[] { "K-1", "M-1" }, ((IList<BFCont>)c.Get(DatScope.Cts, new List<BFCType> { BFCType.Customer, BFCType.Employee })).Select(p => p.Id));
     }
 
     [Fact]
     public async Task Partial_contact_loads_merge_in_the_cache_only()
     {
         var c = new Cache("CUser");
-        await c.UpdateLDt(DatScope.Cts, new List<BFCont> { Ct("K-1", BFCType.Intern) }, new[] { BFCType.Intern });
+        await c.UpdateLDt(DatScope.Cts, new List<BFCont> { Ct("K-1", BFCType.Customer) }, new[] { BFCType.Customer });
         var prv = new List<BFCont> { Ct("P-1", BFCType.Private) };
         await c.UpdateLDt(DatScope.Cts, prv, new[] { BFCType.Private });
         Assert.Single(prv);
-        Assert.True(c.CheckData(DatScope.Cts, new[] { BFCType.Intern, BFCType.Private }));
-        Assert.False(c.CheckData(DatScope.Cts, new[] { BFCType.Clinic }));
-        Assert.Equal(new[] { "K-1" }, ((IList<BFCont>)c.Get(DatScope.Cts, new[] { BFCType.Intern })).Select(p => p.Id));
+        Assert.True(c.CheckData(DatScope.Cts, new[] { BFCType.Customer, BFCType.Private }));
+        Assert.False(c.CheckData(DatScope.Cts, new[] { BFCType.Employee }));
+        Assert.Equal(new[] { "K-1" }, ((IList<BFCont>)c.Get(DatScope.Cts, new[] { BFCType.Customer })).Select(p => p.Id));
     }
 
     [Fact]

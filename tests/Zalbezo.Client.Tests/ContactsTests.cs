@@ -72,7 +72,7 @@ public class ContactsTests : StandInContext
     public async Task Admin_only_staff_contact_is_listed_for_the_admin_only(string sub, bool listed)
     {
         SignIn(sub);
-        await Dts.UpdateCts([new BFCont { Id = "N1", tp = BFCType.cm, nsrt = "NA", Name = "Nuradmin", mak = 1 }]);
+        await Dts.UpdateCts([new BFCont { Id = "N1", tp = BFCType.Employee, nsrt = "NA", Name = "Nuradmin", mak = 1 }]);
         var cut = await Open(sub, CtDlgMd.ct);
         Assert.Equal(listed, Rows(cut).Contains("Nuradmin"));
     }
@@ -130,7 +130,7 @@ public class ContactsTests : StandInContext
         await Hd(cut, "Sichern").ClickAsync(new());
 
         Wait(cut, () => Assert.Contains("Tina " + nm, Rows(cut)));
-        var sv = (await Dts.GetAllCts([BFCType.prn])).Single(c => c.Name == nm);
+        var sv = (await Dts.GetAllCts([BFCType.Private])).Single(c => c.Name == nm);
         Assert.Equal(("2500", "Baden", "P-1"), (sv.Plz, sv.Ort, sv.asp!.Single().Id));
     }
 
@@ -181,7 +181,7 @@ public class ContactsTests : StandInContext
     public async Task Archived_contact_is_restored_from_the_history()
     {
         SignIn("cuser");
-        var c = (await Dts.UpdateCts([new BFCont { Id = "N1", tp = BFCType.prn, Name = "Archivfall" }]))[0];
+        var c = (await Dts.UpdateCts([new BFCont { Id = "N1", tp = BFCType.Private, Name = "Archivfall" }]))[0];
         await Dts.DelCts([c.Id]);
         var cut = await Open("cuser", CtDlgMd.ct);
         Assert.DoesNotContain("Archivfall", Rows(cut));
@@ -316,7 +316,7 @@ public class ContactsTests : StandInContext
     [Fact]
     public async Task Calendar_picks_a_contact_in_pick_mode_and_opens_for_the_selected_one()
     {
-        var cut = await Open("cuser", CtDlgMd.ct, ResMd.cts, new BFCType[2] { BFCType.PrOwn, BFCType.Eig });
+        var cut = await Open("cuser", CtDlgMd.ct, ResMd.cts, new BFCType[2] { BFCType.Private, BFCType.Customer });
         Assert.DoesNotContain("Lukas Berger", Rows(cut));
         await cut.FindAll("input.ct-flt")[3].ChangeAsync(true);
         Wait(cut, () => Assert.Contains("Lukas Berger", Rows(cut)));
