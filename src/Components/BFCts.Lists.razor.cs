@@ -764,7 +764,7 @@ namespace Zalbezo.Client.Components
                                 var isok = true;
                                 // The names are checked manually only for person contacts. Each
                                 // name must be 1 to 254 characters.
-                                if ((((BFCont)editCtx.Model).tp == BFCType.Private) && ((((BFCont)editCtx.Model).FirstName == null
+                                if (((BFCont)editCtx.Model).tp == BFCType.Private && ((((BFCont)editCtx.Model).FirstName == null
                                         || ((BFCont)editCtx.Model).FirstName.Length < 1
                                         || ((BFCont)editCtx.Model).FirstName.Length > 254)
                                     || (((BFCont)editCtx.Model).LastName == null
