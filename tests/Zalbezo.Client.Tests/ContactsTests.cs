@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Security.Claims;
 using AngleSharp.Dom;
 using Bunit;
@@ -18,8 +19,9 @@ public class ContactsTests : StandInContext
 
     public ContactsTests() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
 
-    // lets the fire-and-forget loads and selections BFCts starts after a save finish
-    static Task Settle() => Task.Delay(700);
+    // BFCts loads some lists in Task.Run tasks that end with no render: waits until the named one is there
+    static void Loaded(IRenderedComponent<BFCts> c, string list) => c.WaitForAssertion(() =>
+        Assert.NotNull(typeof(BFCts).GetProperty(list, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(c.Instance)));
 
     // BFCts calls StateHasChanged from its Task.Run tasks too; on the browser's one thread that is
     // harmless, but here such a call can make one from the dispatcher drop its render (the state is
@@ -37,10 +39,9 @@ public class ContactsTests : StandInContext
         SignIn(sub);
         var usr = new ClaimsPrincipal(new ClaimsIdentity(Server.Services.GetRequiredService<Accounts>().Find(sub).Claims(), "t"));
         var cut = Render<BFCts>(p => p.AddCascadingValue(usr).Add(x => x.OnContactSel, c => picked = c).Add(x => x.OnCtCalOpen, c => calCt = c));
-        await Settle(); // the cache service sets its role in the background; its dictionaries are not thread-safe
         await cut.InvokeAsync(() => cut.Instance.Show(md, rs, flt));
         Wait(cut, () => Assert.NotEmpty(cut.FindAll(".dct .lst li")));
-        await Settle();
+        Loaded(cut, "lstMA"); // the staff list goes through the cache service, whose dictionaries are not thread-safe
         return cut;
     }
 
@@ -82,7 +83,6 @@ public class ContactsTests : StandInContext
     {
         await Hd(cut, "Verlauf").ClickAsync(new());
         Wait(cut, () => Assert.Contains(name, Rows(cut)));
-        await Settle();
         await Pick(cut, name);
         await Hd(cut, "Wiederherstellen").ClickAsync(new());
         Wait(cut, () => Assert.Equal(title, cut.Find(".header .title").TextContent));
@@ -211,8 +211,7 @@ public class ContactsTests : StandInContext
         await F(cut, ".obj-ed input[placeholder=Straße]").ChangeAsync("Prüfweg");
         await F(cut, ".obj-ed select").ChangeAsync("3");
         await Hd(cut, "Sichern").ClickAsync(new());
-        Wait(cut, () => Assert.Contains("Prüfweg", Rows(cut)));
-        await Settle();
+        Wait(cut, () => Assert.Contains("active", cut.FindAll(".dct .lst li").Single(l => l.TextContent.Contains("Prüfweg")).ClassName)); // selected 250 ms after the save
 
         await Pick(cut, "Prüfweg");
         await Hd(cut, "Bearbeiten").ClickAsync(new());
@@ -220,14 +219,12 @@ public class ContactsTests : StandInContext
         await F(cut, ".obj-ed input[placeholder=Objektname]").ChangeAsync("Prüfpark");
         await Hd(cut, "Sichern").ClickAsync(new());
         Wait(cut, () => Assert.Contains("Prüfpark", cut.Find(".obj-det").TextContent));
-        await Settle();
         Assert.Contains("Park", F(cut, ".obj-det").TextContent);
 
         await Hd(cut, "Bearbeiten").ClickAsync(new());
         await Hd(cut, "Löschen").ClickAsync(new());
         await Confirm(cut);
         Wait(cut, () => Assert.DoesNotContain("Prüfpark", Rows(cut)));
-        await Settle();
 
         await RestoreFromHistory(cut, "Prüfpark", "Objekte");
     }
@@ -239,7 +236,6 @@ public class ContactsTests : StandInContext
         var n = (await Dts.GetBFObj(null))!.Count;
         await Hd(cut, "Neu").ClickAsync(new());
         await Hd(cut, "Sichern").ClickAsync(new());
-        await Settle();
         Wait(cut, () => Assert.Equal("Objekte - neu", cut.Find(".header .title").TextContent));
         Assert.Equal(n, (await Dts.GetBFObj(null))!.Count);
     }
@@ -250,10 +246,9 @@ public class ContactsTests : StandInContext
         var cut = await Open("cuser", CtDlgMd.ct);
         await Pick(cut, "Anna Huber");
         await cut.FindAll(".dct .lst li").First(l => l.TextContent.Contains("Franz Maier")).ClickAsync(new() { ShiftKey = true });
-        await Settle();
+        Loaded(cut, "lstObj"); // the first pick's objects, loaded in the background, must not replace the object view's
         await cut.FindAll(".dropdown-item").First(a => a.TextContent == "Objekte").ClickAsync(new());
         F(cut, ".dct.obj .lst li.active");
-        await Settle();
         await F(cut, ".dct.obj .lst li.active .dtl-tg").ClickAsync(new());
         Wait(cut, () => cut.Find(".dct.sbpg"));
     }
@@ -272,19 +267,16 @@ public class ContactsTests : StandInContext
         await F(cut, ".nts-sub textarea").ChangeAsync("Erste Notiz");
         await Hd(cut, "Sichern").ClickAsync(new());
         Wait(cut, () => Note("Erste Notiz"));
-        await Settle();
         await Note("Erste Notiz").ClickAsync(new());
         await Hd(cut, "Bearbeiten").ClickAsync(new());
         await F(cut, ".nts-sub textarea").ChangeAsync("Erste Notiz geändert");
         await Hd(cut, "Sichern").ClickAsync(new());
         Wait(cut, () => Note("geändert"));
-        await Settle();
 
         await Note("geändert").ClickAsync(new());
         await Hd(cut, "Löschen").ClickAsync(new());
         await Confirm(cut);
         Wait(cut, () => Assert.Empty(cut.FindAll(".nts-sub li")));
-        await Settle();
 
         await Hd(cut, "Verlauf").ClickAsync(new());
         Wait(cut, () => Note("geändert"));
@@ -320,7 +312,6 @@ public class ContactsTests : StandInContext
         Assert.DoesNotContain("Lukas Berger", Rows(cut));
         await cut.FindAll("input.ct-flt")[3].ChangeAsync(true);
         Wait(cut, () => Assert.Contains("Lukas Berger", Rows(cut)));
-        await Settle();
 
         await Pick(cut, "Franz Maier");
         await Hd(cut, "Kalender").ClickAsync(new());

@@ -66,11 +66,12 @@ public class FrameTests : StandInContext
         var cut = MapPage();
         var ml = cut.FindComponent<MainLayout>();
         cut.WaitForAssertion(() => Assert.NotEmpty(js.Invocations["bfapp.bfCt.hasLandingPgCookie"]), T);
+        var n = js.Invocations["getState"].Count;
         await ml.InvokeAsync(() => ml.Instance.OnDlgDropClicked());
-        await Task.Delay(500);
+        cut.WaitForAssertion(() => Assert.True(js.Invocations["getState"].Count > n), T); // its after-render has run
         cookie.SetResult(true);
         cut.WaitForAssertion(() => Assert.NotEmpty(js.Invocations["history.pushState"]), T);
-        await Task.Delay(500);
+        await Task.Delay(500); // where a second check would have pushed its entry
         Assert.Single(js.Invocations["history.pushState"]);
     }
 
@@ -109,15 +110,15 @@ public class FrameTests : StandInContext
     [InlineData(null, "ClientData", "")]
     [InlineData("cuser", "ClientData", "ClientData")]
     [InlineData(null, "no/such/page", "")]
-    public void Sub_pages_for_signed_in_users_and_unknown_routes_land_where_the_layout_says(string? acc, string route, string expected)
+    public async Task Sub_pages_for_signed_in_users_and_unknown_routes_land_where_the_layout_says(string? acc, string route, string expected)
     {
         Cookie(true);
         if (acc != null) SignIn(acc);
         var cut = Render<App>();
-        cut.InvokeAsync(() => Nav.NavigateTo(route));
-        Thread.Sleep(600);
+        await cut.InvokeAsync(() => Nav.NavigateTo(route));
+        await Task.Delay(600); // the layout sends a page back 200 ms after its render
         cut.WaitForAssertion(() => Assert.Equal(Nav.BaseUri + expected, Nav.Uri), T);
-        if (acc != null) Assert.Contains("Carl User", cut.Find("article").TextContent);
+        if (acc != null) cut.WaitForAssertion(() => Assert.Contains("Carl User", cut.Find("article").TextContent), T);
     }
 
     [Fact]

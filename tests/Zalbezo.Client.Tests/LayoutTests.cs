@@ -41,8 +41,8 @@ public class LayoutTests : StandInContext
         var cut = Render<DlgAlert>();
         await cut.InvokeAsync(() => cut.Instance.Show(DlgAlert.MsgType.UnexpErr, 2400));
         await cut.InvokeAsync(() => cut.Instance.Show(DlgAlert.MsgType.tlmsg004, 2400));
-        await Task.Delay(300);
-        Assert.Contains("Bitte erst", cut.Find(".alert").TextContent);
+        // the cancelled countdown ends on the dispatcher, before this check
+        await cut.InvokeAsync(() => Assert.Contains("Bitte erst", cut.Find(".alert").TextContent));
     }
 
     [Fact]
@@ -51,7 +51,7 @@ public class LayoutTests : StandInContext
         var cut = Render<DlgAlert>();
         await cut.InvokeAsync(() => cut.Instance.Show(DlgAlert.MsgType.UnexpErr, 300));
         await cut.InvokeAsync(() => cut.Instance.ShowErr("Server nicht erreichbar", 4000));
-        await Task.Delay(800);
-        Assert.Contains("Server nicht erreichbar", cut.Find(".alert").TextContent);
+        await Task.Delay(800); // the first countdown's 300 ms are over; its end is run on the dispatcher before this check
+        await cut.InvokeAsync(() => Assert.Contains("Server nicht erreichbar", cut.Find(".alert").TextContent));
     }
 }

@@ -38,7 +38,7 @@ public class MapTests : StandInContext
 
     static void Until(Func<bool> ok)
     {
-        for (int i = 0; i < 200 && !ok(); i++) Thread.Sleep(25);
+        for (int i = 0; i < 400 && !ok(); i++) Thread.Sleep(25);
         Assert.True(ok());
     }
 

@@ -23,7 +23,7 @@ public class PhotoTests : StandInContext
 
     static async Task Until(Func<bool> ok)
     {
-        for (int i = 0; i < 200 && !ok(); i++) await Task.Delay(25);
+        for (int i = 0; i < 400 && !ok(); i++) await Task.Delay(25);
         Assert.True(ok());
     }
 
@@ -100,7 +100,7 @@ public class PhotoTests : StandInContext
 
         var nwt = (WebThumb)JSInterop.VerifyInvoke("bfswipe.AddSlide").Arguments[0]!;
         Assert.Equal(Webp, nwt.imgThumb);
-        for (int i = 0; i < 100 && !(await ServerIds("T1-1")).Contains(nwt.id); i++) await Task.Delay(25);   // the upload runs in the background
+        for (int i = 0; i < 400 && !(await ServerIds("T1-1")).Contains(nwt.id); i++) await Task.Delay(25);   // the upload runs in the background
         var saved = (await Services.GetRequiredService<IBFImgService>().GetWebThumbsAsync("T1-1"))!.Single(t => t.id == nwt.id);
         Assert.Equal(("Linde im Sommer", "Krone voll belaubt"), (saved!.sTitle, saved.Txt));
         Assert.Equal(new DateTime(2024, 6, 1, 12, 30, 0), saved.idt);

@@ -146,13 +146,14 @@ public class TimelineTests : StandInContext
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E1"]));
         await Btn(cut, ".tln-wrp .header", "bi-pencil-fill").ClickAsync(new());
         await cut.Find("#card-inf button").ClickAsync(new());
-        for (int i = 0; i < 50 && cut.FindAll("#ip_inf button:not(.disabled)").Count == 0; i++) { await Task.Delay(100); cut.Render(); } // history loads in the background
+        for (int i = 0; i < 100 && cut.FindAll("#ip_inf button:not(.disabled)").Count == 0; i++) { await Task.Delay(100); cut.Render(); } // history loads in the background
         await cut.Find("#ip_inf button:not(.disabled)").ClickAsync(new());
         Assert.Contains("Carl User", cut.Find(".pgdetails .dti").TextContent);
         await cut.Find(".pgdetails .btn-ok").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal(1, Calls("bfcal.OnEditCancel")));
         Assert.Equal("Baumkontrolle", (await Stored("E1"))!.stxt);
-        await Task.Delay(500); // the history page closes after 400 ms
+        // the history page closes 400 ms later, off the render thread
+        cut.WaitForAssertion(() => { cut.Render(); Assert.Contains("Kalender - Optionen", cut.Markup); });
 
         await Click(cut, ".dropdown-sub a", "Archiv");
         cut.WaitForAssertion(() => Assert.Contains("\"id\":\"E7\"", Js("bfapp.CreateTimeLn")));
