@@ -46,7 +46,12 @@ public class ContactsTests : StandInContext
     }
 
     static string Rows(IRenderedComponent<BFCts> c) => string.Join("|", c.FindAll(".dct .lst li").Select(l => System.Text.RegularExpressions.Regex.Replace(l.TextContent, @"\s+", " ").Trim()));
-    static IElement Hd(IRenderedComponent<BFCts> c, string t) => c.FindAll($".dct .header button[title={t}]").FirstOrDefault() ?? throw new Exception(t + " missing in " + System.Text.RegularExpressions.Regex.Replace(c.Find(".dct .header").TextContent + "##" + c.Find(".dct").TextContent, @"\s+", " "));
+    static IElement Hd(IRenderedComponent<BFCts> c, string t)
+    {
+        var sel = $".dct .header button[title={t}]";
+        Wait(c, () => { if (c.FindAll(sel).Count == 0) throw new Exception(t + " missing in " + System.Text.RegularExpressions.Regex.Replace(c.Find(".dct .header").TextContent + "##" + c.Find(".dct").TextContent, @"\s+", " ")); });
+        return c.Find(sel);
+    }
     static Task Pick(IRenderedComponent<BFCts> c, string t) => c.FindAll(".dct .lst li").First(l => l.TextContent.Contains(t)).ClickAsync(new());
     static Task Confirm(IRenderedComponent<BFCts> c) => c.FindAll(".dcdlg.show button").Single(b => b.TextContent == "Löschen").ClickAsync(new());
 
