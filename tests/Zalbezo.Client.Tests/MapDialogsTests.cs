@@ -41,7 +41,7 @@ public class MapDialogsTests : StandInContext
 
             await cut.Find(".btn-ok").ClickAsync(new());
             Assert.Contains("Objekt fehlt", cut.Markup);
-            for (int i = 0; i < 200 && !cut.Markup.Contains(">Blum<"); i++) { await Task.Delay(50); cut.Render(); }   // loaded off the render thread
+            cut.WaitForAssertion(() => { cut.Render(); Assert.Contains(">Blum<", cut.Markup); });   // loaded off the render thread
             await cut.FindAll(".dropdown-item").First(a => a.TextContent == "Blum").ClickAsync(new());
             cut.WaitForAssertion(() => cut.FindAll(".dropdown-item").First(a => a.TextContent == "Baumschule Nord"));
             await cut.FindAll(".dropdown-item").First(a => a.TextContent == "Baumschule Nord").ClickAsync(new());
@@ -95,7 +95,7 @@ public class MapDialogsTests : StandInContext
         var cut = Render<BFFlae>(p => p.AddCascadingValue(usr));
         await cut.InvokeAsync(() => cut.Instance.ShowNew(parcel, [1650500.5f, 6154800.5f]));
         // the new-area form loads its contacts off the render thread: drawn first, that load can't race Show's render
-        for (int i = 0; i < 200 && !cut.Markup.Contains(">Blum<"); i++) { await Task.Delay(50); cut.Render(); }
+        cut.WaitForAssertion(() => { cut.Render(); Assert.Contains(">Blum<", cut.Markup); });
         await cut.InvokeAsync(() => cut.Instance.Show(fl));
         Assert.Contains("Flächen-Übersicht", cut.Markup);
         Assert.Empty(cut.FindAll(".btn-ok"));

@@ -146,7 +146,7 @@ public class TimelineTests : StandInContext
         await cut.InvokeAsync(() => cut.Instance.OnItemSelChanged(["E1"]));
         await Btn(cut, ".tln-wrp .header", "bi-pencil-fill").ClickAsync(new());
         await cut.Find("#card-inf button").ClickAsync(new());
-        for (int i = 0; i < 100 && cut.FindAll("#ip_inf button:not(.disabled)").Count == 0; i++) { await Task.Delay(100); cut.Render(); } // history loads in the background
+        cut.WaitForAssertion(() => { cut.Render(); cut.Find("#ip_inf button:not(.disabled)"); }); // history loads in the background
         await cut.Find("#ip_inf button:not(.disabled)").ClickAsync(new());
         Assert.Contains("Carl User", cut.Find(".pgdetails .dti").TextContent);
         await cut.Find(".pgdetails .btn-ok").ClickAsync(new());
